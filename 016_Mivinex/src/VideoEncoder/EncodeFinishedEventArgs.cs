@@ -1,0 +1,9 @@
+using System;
+
+namespace Mivinex.VideoEncoder
+{
+    public class EncodeFinishedEventArgs : EventArgs
+    {
+        public EncodedVideo EncodedVideoInfo { get; set; }
+    }
+}

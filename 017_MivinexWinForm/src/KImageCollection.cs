@@ -1,0 +1,9 @@
+namespace Mivinex.WinForm
+{
+    /// <summary>
+    /// Declares no members; KImageList exposes it through Images.
+    /// </summary>
+    public class KImageCollection
+    {  
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using PelraVio.SDK.Models;
+using PelraVio.SDK.Services;
+using PelraVio.WPFControls.View;
+using Microsoft.Windows.Controls;
+using Mivinex.Resources;
+using Mivinex.Threading;
+
+namespace PelraVio.Main.News {
+    public partial class WPFNewsList {
+        public WPFNewsList() {
+            InitializeComponent();
+        }
+        public MNews[] ItemsSource {
+            get {
+                return (MNews[])this.lsDataList.ItemsSource;
+            }
+            // A null or empty array hides the list and leaves the previous ItemsSource in place.
+            set {
+				if (value == null || (value as MNews[]).Length == 0) {	
+					this.lsDataList.Visibility = Visibility.Collapsed;
+					return;
+				}
+                this.lsDataList.ItemsSource = value;
+                this.lsDataList.Visibility = Visibility.Visible;
+            }
+        }
+
+
+        /// <summary>
+        /// Hyperlink is a content element, not a FrameworkElement, so the source is cast to
+        /// FrameworkContentElement. Every title opens the same fixed site address, whatever the
+        /// item.
+        /// </summary>
+        private void Button_Click(object sender, RoutedEventArgs e) {
+            var rootElement = sender as Grid;
+            var itemSource = (MNews)rootElement.Tag;
+			var target = e.Source as FrameworkContentElement;
+			var strElementName = target.Name;
+			switch (strElementName) {
+				case "tbNewTitleName":
+					string url = "http://www.photo-portal.example/";
+					// Process.Start throws when nothing can open the URL; the message then gives
+					// the address to open by hand.
+					try {
+						System.Diagnostics.Process.Start(url);
+					}
+					catch (System.Exception exx) {
+						this.wpfHelper.ShowMessage(exx.Message + "\r\n请打开浏览器访问" + url, "错误提示");
+					}
+					break;
+			}
+        }
+    }
+}
