@@ -2,12 +2,12 @@ using System;
 
 namespace Mivinex.DateTimes
 {
-    public class DateTimeHelper
+    public static class DateTimeHelper
     {
         /// <summary>
         /// 从Unix时间戳毫秒数取得本地时间
         /// </summary>
-        public static DateTime GetLocalDateTimeFromUnixMilliseconds(long d)
+        public static DateTime GetLocalDateTimeFromUnixMilliseconds(this long d)
         {
             // The epoch is shifted into local time first, so the result is local time plus d
             // milliseconds. The DateTime has Unspecified kind.

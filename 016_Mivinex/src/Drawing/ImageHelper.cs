@@ -9,7 +9,7 @@ namespace Mivinex.Drawing
     /// <summary>
     /// 这是一个图片处理Helper类
     /// </summary>
-    public class ImageHelper
+    public static class ImageHelper
     {
         /// <summary>
         /// 获取缩略图。缩略图 width或者 height 长。
@@ -106,7 +106,7 @@ namespace Mivinex.Drawing
         /// The whole picture is stretched to DestWidth x DestHeight. The caller owns the returned
         /// bitmap and must dispose it.
         /// </summary>
-        public static System.Drawing.Image GetNewSizedImage(System.Drawing.Image pic, int DestWidth, int DestHeight, System.Drawing.Imaging.ImageFormat format)
+        public static System.Drawing.Image GetNewSizedImage(this System.Drawing.Image pic, int DestWidth, int DestHeight, System.Drawing.Imaging.ImageFormat format)
         {
             int DestX = DestWidth;
             int DestY = DestHeight;
@@ -485,7 +485,7 @@ namespace Mivinex.Drawing
             }
         }
 
-        public static Image RotateImage(string picPath)
+        public static Image RotateImage(this string picPath)
         {
             try
             {
@@ -557,7 +557,7 @@ namespace Mivinex.Drawing
             }
         }
 
-        public static void ThumbnailAndRotateImageAndNoReturn(string imagePath, int maxWidth, int maxHeight, string savePath)
+        public static void ThumbnailAndRotateImageAndNoReturn(this string imagePath, int maxWidth, int maxHeight, string savePath)
         {
             using (Image oldImage = Image.FromFile(imagePath))
             {

@@ -5,7 +5,7 @@ using System.Web.Script.Serialization;
 
 namespace Mivinex.Serializable
 {
-    public class JsonHelper
+    public static class JsonHelper
     {
         /// <summary>
         /// 设置最大序列化数据的长度为48M 
@@ -13,12 +13,12 @@ namespace Mivinex.Serializable
         /// </summary>
         public static int MaxJsonLength = 48 * 1024 * 1024;
 
-        public static T1 Deserialize<T1>(string jsonString)
+        public static T1 Deserialize<T1>(this string jsonString)
         {
             return new JavaScriptSerializer() { MaxJsonLength = MaxJsonLength }.Deserialize<T1>(jsonString);
         }
 
-        public static string Serialize(object obj)
+        public static string Serialize(this object obj)
         {
             return new JavaScriptSerializer() { MaxJsonLength = MaxJsonLength }.Serialize(obj);
         }

@@ -87,7 +87,7 @@ namespace Mivinex.Net.Restful
             {
                 // Each entry is sent as a separate query or form field, depending on the HTTP
                 // method.
-                this._RestRequest.AddParameter(new Parameter { Name = item.Key, Value = item.Value, Type = ParameterType.GetOrPost });
+                this._RestRequest.AddParameter(new Parameter(item.Key, item.Value, ParameterType.GetOrPost));
             }
 
             return this;
@@ -379,7 +379,7 @@ namespace Mivinex.Net.Restful
                 Uri uri = null;
                 // The path is resolved against BaseUrl by standard URI rules. If the base does not
                 // end in a slash, its last segment is replaced.
-                if (Uri.TryCreate(new Uri(this._RestClient.BaseUrl), path, out uri))
+                if (Uri.TryCreate(this._RestClient.BaseUrl, path, out uri))
                 {
                     // Uses HttpWebRequest directly, so this client's cookies and the builder's
                     // headers are not sent.
