@@ -228,9 +228,21 @@ namespace PelraVio.SDK
         public static string NetWorkUrl { get; set; }
         public static string NewsResourceURL { get; set; }
         public static string IMResourceURL { get; set; }
+        public static string PelraVioManageResourceURL { get; set; }
+        public static string SinaAppKey { get; set; }
+        public static string SinaAppSecret { get; set; }
+        public static string SinaCallback { get; set; }
+        public static string QQAppKey { get; set; }
+        public static string QQAppSecret { get; set; }
+        public static string QQCallback { get; set; }
 
-        public enum EPackage { A, B, C, D, E }
-        public enum ESoftCustomerType { Wedding, Baby, Art, WeiXiangBen, ShopType }
+        public enum EPackage { A, B, C, D, E, sankuayun, Free }
+        /// <summary>
+        /// PelraVio, Student and CosJob are the names the customer pages use for the wedding, baby
+        /// and art types; 一体化 is the edition that holds every type.
+        /// </summary>
+        public enum ESoftCustomerType { Wedding, Baby, Art, WeiXiangBen, ShopType, 一体化, PelraVio = Wedding, Student = Baby, CosJob = Art }
+        public enum EChooseCustomer { SaveUrl }
 
 
         public static EPackage Package { get; set; }
@@ -243,11 +255,11 @@ namespace PelraVio.SDK
         /// <summary>
         /// 用户选择的版本类型
         /// </summary>
-        public static ESoftCustomerType ChooseCustomerType { get; set; }
+        public static EChooseCustomer ChooseCustomerType { get; set; }
 
         public enum ELevel { FREE, V1, V2 }
 
-        public enum EDebugModel { DEBUG, RELEASE };
+        public enum EDebugModel { DEBUG, RELEASE, Debug = DEBUG, Runing = RELEASE };
 
         /// <summary>
         /// 初始化安装环境 DEBUG 环境，不要弹出升级信息

@@ -225,6 +225,13 @@ namespace PelraVio.SDK.Models
         /// <summary>
         /// 自定义
         /// </summary>
-        CustomerShopType
+        CustomerShopType,
+        /// <summary>
+        /// Names the app sender uses: by the phone fields it reads, the wedding couple, the
+        /// parent of a baby and the single customer of an art shoot.
+        /// </summary>
+        Default = WEDDING,
+        Parent = BABY,
+        Custom = ART
     }
 }
