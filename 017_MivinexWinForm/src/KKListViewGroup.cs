@@ -4,9 +4,6 @@ namespace Mivinex.WinForm
     using System.Linq;
     using System.Windows.Forms;
 
-    using Mivinex.DocumentingSystem;
-    using Mivinex.Utility;
-
     public class KKListViewGroup
     {
         #region 字段

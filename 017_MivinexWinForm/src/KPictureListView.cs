@@ -145,7 +145,7 @@ namespace Mivinex.WinForm
                         {
                             //重绘 Item
                             var rect3 = Rectangle.Inflate(destRect, 5, 5);
-                            e.Graphics.DrawImage(Resources.listitem_bg, rect3);
+                            e.Graphics.DrawImage(Properties.Resources.listitem_bg, rect3);
                         }
 
                         if (_ItemDisableds.Contains(item))

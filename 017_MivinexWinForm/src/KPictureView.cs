@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using System.Runtime.CompilerServices;
-using Mivinex.Caching;
 using Mivinex.Drawing;
 
 namespace Mivinex.WinForm

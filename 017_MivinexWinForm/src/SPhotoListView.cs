@@ -355,7 +355,7 @@ namespace Mivinex.WinForm
                 // dragged items to items3 in DragedItems order. The list is rebuilt as
                 // items1+items3+items2. Example: dragging B and D from A B C D E to index 0 gives
                 // B D A C E.
-                var items1 = new List<SPhotoListViewItem>(), items2 = new List<SPhotoListViewItem>(), items3 = new List<SPhotoListViewItem>();
+                List<SPhotoListViewItem> items1 = new List<SPhotoListViewItem>(), items2 = new List<SPhotoListViewItem>(), items3 = new List<SPhotoListViewItem>();
                 for (var i = 0; i < this.Items.Count; i++)
                 {
                     var item = this.Items[i];

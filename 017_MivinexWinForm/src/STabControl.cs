@@ -21,11 +21,11 @@ namespace Mivinex.WinForm
         private Panel PanelHeader;
         private Panel PanelContent;
 
-        private Image _tabImage = Resources.Tab按钮;
-        private Image _tabCloserImage = Resources.Tab按钮_Closer;
+        private Image _tabImage = Properties.Resources.Tab按钮;
+        private Image _tabCloserImage = Properties.Resources.Tab按钮_Closer;
 
-        private Image _selectedTabImage = Resources.Tab按钮_选中;
-        private Image _selectedTabCloserImage = Resources.Tab按钮_选中_Closer;
+        private Image _selectedTabImage = Properties.Resources.Tab按钮_选中;
+        private Image _selectedTabCloserImage = Properties.Resources.Tab按钮_选中_Closer;
 
         private Point _tabCloserPosition = new Point(76, 2);
 

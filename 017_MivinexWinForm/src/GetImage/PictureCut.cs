@@ -26,6 +26,17 @@ namespace GetImage
         #region 初始化方法
         public PictureCut()
         {
+            InitializeComponent();
+            // 截取整个主屏幕作为窗体背景，并挂上鼠标与加载事件
+            Rectangle bounds = Screen.PrimaryScreen.Bounds;
+            this.screenImg = new Bitmap(bounds.Width, bounds.Height);
+            using (Graphics sg = Graphics.FromImage(this.screenImg))
+                sg.CopyFromScreen(bounds.Location, Point.Empty, bounds.Size);
+            this.Load += GetScreenImgForm_Load;
+            this.MouseDown += GetScreenImgForm_MouseDown;
+            this.MouseMove += GetScreenImgForm_MouseMove;
+            this.MouseUp += GetScreenImgForm_MouseUp;
+            this.MouseDoubleClick += GetScreenImgForm_MouseDoubleClick;
             // Drawing on this Graphics is not kept by the form; a repaint of the background
             // replaces the rubber-band lines.
             this.g = this.CreateGraphics();
