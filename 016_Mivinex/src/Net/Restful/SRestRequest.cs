@@ -57,8 +57,8 @@ namespace Mivinex.Net.Restful
         public SRestRequest AddJsonString(string jsonString)
         {
             this._RestRequest.RequestFormat = DataFormat.Json;
-            // The raw string is sent as the whole body under the serializer's JSON content type.
-            this._RestRequest.AddParameter(_RestRequest.JsonSerializer.ContentType, jsonString, ParameterType.RequestBody);
+            // The raw string is sent as the whole body under the JSON content type.
+            this._RestRequest.AddParameter("application/json", jsonString, ParameterType.RequestBody);
 
             return this;
         }
@@ -286,7 +286,10 @@ namespace Mivinex.Net.Restful
                 {
                     if (response.Content == null || response.Content.Length == 0)
                     {
-                        return Result<T>.CreateFailedResult(string.Format("网络访问出错：{0}", response.ErrorMessage));
+                        result = Result<T>.CreateFailedResult(string.Format("网络访问出错：{0}", response.ErrorMessage));
+                        // A response that never completed means the server could not be reached.
+                        result.connect_error = response.ResponseStatus != ResponseStatus.Completed;
+                        return result;
                     }
                     result = JsonHelper.Deserialize<Result<T>>(response.Content);
                     // The raw response text is kept on the result for callers that need fields the
