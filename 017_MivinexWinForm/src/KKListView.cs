@@ -379,11 +379,13 @@ namespace Mivinex.WinForm
         }
 
         /// <summary>
-        /// Each layout replaces the dictionaries instead of clearing them, dropping every hot area
-        /// and handler bound in the previous layout.
+        /// Each layout replaces the dictionaries, disposing every hot area of the previous layout so
+        /// that its handlers leave the control.
         /// </summary>
         private void _resetHotAreaDic<T>(ref Dictionary<T, HotArea> areas)
         {
+            if (areas != null)
+                foreach (var area in areas.Values) area.Dispose();
             areas = new Dictionary<T, HotArea>();
         }
 

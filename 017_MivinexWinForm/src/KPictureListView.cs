@@ -126,7 +126,7 @@ namespace Mivinex.WinForm
                 if (e.ClipRectangle.IntersectsWith(rect))
                 {
                     Image img = null;
-                    if (item.ImageIndex >= 0 && item.ImageIndex <= this.LargeImageList.Images.Count)
+                    if (item.ImageIndex >= 0 && item.ImageIndex < this.LargeImageList.Images.Count)
                         img = this.LargeImageList.Images[item.ImageIndex];
 
                     // ImageKey, when present in the list, takes precedence over ImageIndex.

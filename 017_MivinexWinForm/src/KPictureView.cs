@@ -92,8 +92,8 @@ namespace Mivinex.WinForm
                 }
             }
             this.BackgroundImage = bgImg;
-            // Confines the cursor to the viewer. The Disposed handler releases it.
-            Cursor.Clip = this.DisplayRectangle;
+            // Confines the cursor to the viewer (screen coordinates). The Disposed handler releases it.
+            Cursor.Clip = this.Bounds;
         }
 
         /// <summary>
@@ -315,7 +315,9 @@ namespace Mivinex.WinForm
         {
             // _SetPic is handed to PictureList as a callback, so it may run off the UI thread;
             // Invoke runs the body on the form's thread. This needs a window handle, which is why
-            // the constructor calls Show() before assigning the picture.
+            // the constructor calls Show() before assigning the picture. A viewer already closed
+            // takes no more pictures.
+            if (this.IsDisposed) return;
             this.Invoke(new Action(() =>
                 {
                     // A callback can arrive for a picture the user has already stepped past; only

@@ -284,7 +284,8 @@ namespace Mivinex.WinForm
                 _mouseIsDown = true;
                 Capture = true;
                 Cursor.Clip = RectangleToScreen(new Rectangle(0, 0, this.ClientSize.Width, this.ClientSize.Height));
-                _mouseRect = new Rectangle(e.X, e.Y, 0, 0);
+                // Panel coordinates moved to client ones, like the moves that follow.
+                _mouseRect = new Rectangle(e.X + Panel.Left, e.Y + Panel.Top, 0, 0);
                 // Each new press starts from an empty selection.
                 ClearSelects();
             };
@@ -344,6 +345,8 @@ namespace Mivinex.WinForm
                 dragArgs.DragTargetGroup = DragTargetGroup;
                 dragArgs.DragTargetIndex = DragTargetIndex;
                 OnItemDragDroping(this, dragArgs);
+                // The target is copied into dragArgs, so the mark goes now, whichever way the drop ends.
+                ClearDragInfo();
 
                 if (dragArgs.Cancel) return;
 
@@ -535,7 +538,7 @@ namespace Mivinex.WinForm
                 if (p.Y >= group.Top && p.Y <= group.Top + group.Height)
                 {
                     // Fallback used only when the group has no items; the index then stays 0.
-                    depend_y1 = group.Top + group.GroupHeader.Top + ItemMargin.Top;
+                    depend_y1 = group.Top + ItemMargin.Top;
                     depend_y2 = group.Top + group.Height - ItemMargin.Bottom;
                     depend_x = ItemMargin.Left - 1;
                     foreach (var item in group.Items)

@@ -12,8 +12,8 @@ namespace GetImage
     {
         #region 字段
         /// <summary>
-        /// Start point is set on mouse down and size on mouse up; dragging up or left leaves a
-        /// negative width or height.
+        /// Start point is set on mouse down and size on mouse up; a drag up or left is turned
+        /// into the same rectangle with positive width and height.
         /// </summary>
         private System.Drawing.Rectangle imgRect = new Rectangle();//截取的区域范围
         private System.Drawing.Image screenImg;//屏幕的图像
@@ -80,6 +80,7 @@ namespace GetImage
                 // (300,200) gives 200 by 150.
                 this.imgRect.Width = e.X - this.imgRect.X;
                 this.imgRect.Height = e.Y - this.imgRect.Y;
+                this.imgRect = Rectangle.FromLTRB(Math.Min(imgRect.Left, imgRect.Right), Math.Min(imgRect.Top, imgRect.Bottom), Math.Max(imgRect.Left, imgRect.Right), Math.Max(imgRect.Top, imgRect.Bottom));
             }
         }
 
@@ -167,9 +168,8 @@ namespace GetImage
                     {
                         return;
                     }
-                    // The file name comes from the dialog; Save without a format argument does not
-                    // by itself choose the encoder from the .jpg extension.
-                    cutImg.Save(sfDialog.FileName);
+                    // The file name comes from the dialog, which offers only .jpg.
+                    cutImg.Save(sfDialog.FileName, ImageFormat.Jpeg);
                     this.Close();
                 }
             }
