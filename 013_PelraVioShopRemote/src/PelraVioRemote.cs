@@ -1,5 +1,4 @@
 using Mivinex.Net.Restful;
-using Mivinex.Net.Socket;
 using Mivinex.Resources;
 using System;
 using System.Net;
@@ -8,7 +7,6 @@ using PelraVio.SDK.Delegates;
 using SuperSocket.ClientEngine;
 using System.Threading;
 using System.Management;
-using Mivinex.Utils;
 using RestSharp;
 using PelraVio.SDK;
 using Mivinex;
@@ -132,8 +130,8 @@ namespace PelraVio.Shop.Remote
         #region 小店后台资源相关
 
         /// <summary>
-        /// Both management requests share PelraVioCookieContainer, so a login made through one is
-        /// sent with the other.
+        /// The management requests share PelraVioCookieContainer, so a login made through one is
+        /// sent with the others.
         /// </summary>
         public static SRestRequest GetWeiShopManageRestRequest()
         {
@@ -142,6 +140,10 @@ namespace PelraVio.Shop.Remote
         public static SRestRequest GetShopClientRestRequest()
         {
             return new SRestRequest(SoftEnv.ShopClientResourceURL) { CookieContainer = PelraVioCookieContainer };
+        }
+        public static SRestRequest GetPelraVioManageRestRequest()
+        {
+            return new SRestRequest(SoftEnv.PelraVioManageResourceURL) { CookieContainer = PelraVioCookieContainer };
         }
         private static readonly object _pelraVioCookieContainerLocker = new object();        //！！！同步锁，防止重复实例化导致数据丢失
         static private volatile CookieContainer _pelraVioCookieContainer;  //！！！小店后台CookieContainer（永久有效Cookies包含登录信息，同时对于任何登录用户总是一致）
