@@ -7,10 +7,7 @@ using System.Data.Linq.Mapping;
 using System.Reflection.Emit;
 using DbLinq;
 using DbLinq.Sqlite;
-using DbLinq.Schema;
-using DbLinq.Schema.Dbml;
 using DbLinq.Data.Linq;
-using DbLinq.Data.Linq.Mapping;
 using Mivinex.Resources;
 using System.Collections.Generic;
 using Mivinex.Net.Restful;
@@ -504,6 +501,11 @@ CREATE TABLE [db_album](
 				}
 			}
 		}
+		
+		/// <summary>
+		/// Set by DbMember's album set. db_album has no member column, so it is kept in memory only.
+		/// </summary>
+		public DbMember DbMember { get; set; }
 		
         public event PropertyChangingEventHandler PropertyChanging;
         

@@ -14,7 +14,7 @@ namespace PelraVio.Shop.DB
 	
 	[Table(Name = "main.db_app")]
 	[global::Mivinex.Resources.Resource("customer/{customer_id}/app")]
-	[global::Mivinex.Entity(@"
+	[Entity(@"
 CREATE TABLE [db_app](
 [_id] varchar(32) PRIMARY KEY NOT NULL
 ,[name] varchar(50)
@@ -27,7 +27,7 @@ CREATE TABLE [db_app](
 ,[__data_status] varchar(12)
 ,[__sync_status] varchar(12)
 );")]
-	public class DbApp : global::Mivinex.Resources.ResourceEntity, INotifyPropertyChanging, INotifyPropertyChanged
+	public class DbApp : ResourceEntity, IResourceEntity, IDBEntity, INotifyPropertyChanging, INotifyPropertyChanged
 	{
 		
 		/// <summary>

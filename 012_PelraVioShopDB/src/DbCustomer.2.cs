@@ -5,7 +5,6 @@ namespace PelraVio.Shop.DB
     using System;
     using System.Data.Linq.Mapping;
     using DbLinq.Data.Linq;
-    using DbLinq.Data.Linq.Mapping;
     using DbLinq.Vendor;
     using System.ComponentModel;
     [Entity("\r" +

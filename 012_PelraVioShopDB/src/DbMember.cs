@@ -4,10 +4,10 @@ namespace PelraVio.Shop.DB {
     /// e.g. nickname and username to 32 characters and email to 64. Every column uses
     /// AutoSync.Never, so values are never reread from the database after an insert or update.
     /// </summary>
-    [global::Mivinex.DAO.EntityAttribute("\r\nCREATE TABLE [db_member](\r\n[_id] varchar(32) PRIMARY KEY NOT NULL\r\n,[nickname] varchar(32)\r\n,[username] varchar(32)\r\n,[email] varchar(64)\r\n,[mobile] varchar(24)\r\n,[logo] varchar(256)  \r\n,[login_time] bigint\r\n,[__remember] bit\r\n,[__pass] varchar(32)\r\n,[__auto_login] bit\r\n,[__deleted] bit NOT NULL\r\n,[__update_tick] bigint NOT NULL\r\n,[__data_status] varchar(12)\r\n,[__sync_status] varchar(12)\r\n);")]
+    [EntityAttribute("\r\nCREATE TABLE [db_member](\r\n[_id] varchar(32) PRIMARY KEY NOT NULL\r\n,[nickname] varchar(32)\r\n,[username] varchar(32)\r\n,[email] varchar(64)\r\n,[mobile] varchar(24)\r\n,[logo] varchar(256)  \r\n,[login_time] bigint\r\n,[__remember] bit\r\n,[__pass] varchar(32)\r\n,[__auto_login] bit\r\n,[__deleted] bit NOT NULL\r\n,[__update_tick] bigint NOT NULL\r\n,[__data_status] varchar(12)\r\n,[__sync_status] varchar(12)\r\n);")]
     [global::Mivinex.Resources.ResourceAttribute("member")]
     [global::System.Data.Linq.Mapping.TableAttribute(Name="main.db_member")]
-    public class DbMember : global::Mivinex.Resources.ResourceEntity, global::Mivinex.Resources.IResourceEntity, global::Mivinex.DAO.IDBEntity, global::System.ComponentModel.INotifyPropertyChanging, global::System.ComponentModel.INotifyPropertyChanged {
+    public class DbMember : ResourceEntity, IResourceEntity, IDBEntity, global::System.ComponentModel.INotifyPropertyChanging, global::System.ComponentModel.INotifyPropertyChanged {
         /// <summary>
         /// One shared instance with an empty property name serves every changing notification.
         /// PropertyChanging listeners learn that the entity is about to change but not which

@@ -4,8 +4,6 @@ using System.Data.Linq;
 using System.Data.Linq.Mapping;
 using DbLinq.Data.Linq;
 using DbLinq.Vendor;
-using DbLinq.Data.Linq.Sugar.Implementation;
-using DbLinq.Data.Linq.Sugar.Expressions;
 using Mivinex.Resources;
 
 namespace PelraVio.Shop.DB

@@ -341,7 +341,7 @@ namespace PelraVio.Shop.DB
         /// Dirty-row state rules. Rows in sys tables are never logged, so dirty rows do not log
         /// themselves. Once an entity is DeletedNormal, any further mark throws. Deleting an entity
         /// that is still InsertNormal drops its pending dirty row, because it never reached the
-        /// server. An insert is accepted only if the entity's _DataStatus is already InsertNormal.
+        /// server. An insert is accepted for a new entity (no status yet) or one already InsertNormal.
         /// Updating an inserted or updated entity adds no new row. A throw here aborts the whole
         /// submit, because base.SubmitChanges is never reached.
         /// </summary>
@@ -385,7 +385,7 @@ namespace PelraVio.Shop.DB
                     }
                     else if (dataStatus == DataStatus.InsertNormal)
                     {
-                        if (entity._DataStatus != DataStatus.InsertNormal)
+                        if (entity._DataStatus != DataStatus.InsertNormal && entity._DataStatus != DataStatus.Invalid)
                         {
                             var ex = new Exception(string.Format("已存在的数据不能设置为新数据,来自表：{0},ID:{1},操作:{2}", tableName, entity.ID, dataStatus));
                             SoftEnv.Logger.Fatal(ex);
@@ -683,7 +683,7 @@ namespace PelraVio.Shop.DB
 
         /// <summary>
         /// ID is set before func runs, so func can read or replace it. Only IResourceEntity types
-        /// get a dirty row, and only when _DataStatus is already InsertNormal.
+        /// get a dirty row.
         /// </summary>
         public static IResult<T> Insert<T>(Action<T> func) where T : class, IDBEntity, new()
         {

@@ -12,7 +12,6 @@ using Mivinex.Net;
 using PelraVio.SDK.RemoteModels.Customers;
 using PelraVio.SDK.Models;
 using Mivinex.Drawing;
-using Mivinex.DigestMD5;
 using Mivinex.Linq;
 namespace PelraVio.Shop.DB
 {

@@ -22,7 +22,7 @@ namespace PelraVio.Shop.DB
     /// changed together. NOT NULL columns map to non-nullable CLR types (int, long, bool,
     /// DateTime), and nullable bit columns map to bool?.
     /// </summary>
-    [Mivinex.Database.Entity(@"
+    [Entity(@"
 CREATE TABLE [db_photo](
 [_id] varchar(32) PRIMARY KEY NOT NULL
 ,[width] int NOT NULL

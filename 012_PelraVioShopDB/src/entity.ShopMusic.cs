@@ -18,7 +18,7 @@ namespace PelraVio.Shop.DB
     /// Only _id and __deleted are NOT NULL, so path, name and shop_id can be absent. Keep this
     /// script and the Column attributes in step.
     /// </summary>
-    [Mivinex.Database.Entity(@"
+    [Entity(@"
 CREATE TABLE [db_shop_music](
 [_id] varchar(32) PRIMARY KEY NOT NULL
 ,[path] varchar(256)
