@@ -160,10 +160,11 @@ namespace Mivinex.WinForm
                 Cursor.Clip = Rectangle.Empty;
             };
 
-            // Switching to another window dismisses the viewer.
+            // Switching to another window dismisses the viewer. Mono takes the focus away again
+            // while the closing form is destroyed; that one must not close it a second time.
             this.LostFocus += (sender, e) =>
             {
-                Close();
+                if (!this.Disposing) Close();
             };
             _PictureArea.DoubleClick += area =>
             {
