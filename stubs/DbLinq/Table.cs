@@ -103,7 +103,8 @@ namespace DbLinq.Data.Linq
     /// Turns a query over tables into one over the tables' rows in memory. A lambda body that
     /// names a parameter of another lambda (built by hand, typed as an interface) is bound to the
     /// lambda's own parameter, and its members are found by name on the entity type. Reads through
-    /// a missing reference and string tests on a null column give null / false, as SQL would.
+    /// a missing reference, string tests on a null column and comparisons of a null column's
+    /// Value give null / false, as SQL would.
     /// </summary>
     internal sealed class InMemoryQuery : ExpressionVisitor
     {
@@ -147,6 +148,10 @@ namespace DbLinq.Data.Linq
         protected override Expression VisitMember(MemberExpression node)
         {
             var inner = Visit(node.Expression);
+            if (inner != null && node.Member.Name == "Value" && Nullable.GetUnderlyingType(inner.Type) != null)
+            {
+                return Expression.Call(inner, "GetValueOrDefault", null);
+            }
             var result = inner != null && !node.Member.DeclaringType.IsAssignableFrom(inner.Type)
                 ? Expression.PropertyOrField(inner, node.Member.Name)
                 : node.Update(inner);
@@ -154,6 +159,25 @@ namespace DbLinq.Data.Linq
             if (reference != null && reference.Expression is ParameterExpression && MetaTable.IsEntity(inner.Type))
             {
                 return Expression.Condition(Expression.Equal(inner, Expression.Constant(null, inner.Type)), Expression.Default(result.Type), result);
+            }
+            return result;
+        }
+
+        protected override Expression VisitBinary(BinaryExpression node)
+        {
+            var result = base.VisitBinary(node);
+            var binary = result as BinaryExpression;
+            if (binary == null || result.Type != typeof(bool) || result.NodeType == ExpressionType.AndAlso || result.NodeType == ExpressionType.OrElse)
+            {
+                return result;
+            }
+            foreach (var side in new[] { binary.Left, binary.Right })
+            {
+                var call = side as MethodCallExpression;
+                if (call != null && call.Method.Name == "GetValueOrDefault" && call.Object != null && Nullable.GetUnderlyingType(call.Object.Type) != null)
+                {
+                    result = Expression.AndAlso(Expression.Property(call.Object, "HasValue"), result);
+                }
             }
             return result;
         }
