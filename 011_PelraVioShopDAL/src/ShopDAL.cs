@@ -14,32 +14,18 @@ using System.Linq.Expressions;
 using PelraVio.Shop.DB;
 using System.IO;
 using PelraVio.SDK.RemoteModels.Customers;
-using PelraVio.SDK.RemoteModels.Customers.PrintProducts;
-using PelraVio.SDK.RemoteModels.Movie;
 using PelraVio.Shop.Remote;
-using Mivinex.Client;
-using PelraVio.SDK.RemoteModels.App;
 using Mivinex.Threading;
 using Mivinex.Net.Restful;
 using PelraVio.SDK.Delegates;
-using PelraVio.SDK.Models.GiftPoints;
 using PelraVio.SDK.Models.Shop;
-using Mivinex.Net.HTTP.Sync;
 using DataStatus = Mivinex.Resources.DataStatus;
 using SyncStatus = Mivinex.Resources.SyncStatus;
 using Mivinex.Models.GeneralArguments;
 using PelraVio.SDK.Arguments;
-using Mivinex.Models.ConnectivityArguments;
 using System.ComponentModel;
-using Mivinex.Security.AES;
-using Mivinex.Models.MiscArguments;
-using PelraVio.SDK.Utility;
-using Mivinex.Serializable.Json;
-using Mivinex.Drawing.Gif;
 using Mivinex.Drawing;
 using Mivinex.Video;
-using PelraVio.SDK.Arguments.Shop;
-using PelraVio.SDK.RemoteModels.Remote;
 
 namespace PelraVio.Shop.DAL
 {
@@ -359,7 +345,7 @@ namespace PelraVio.Shop.DAL
             SetSoftEnvLevel(codeLogin.shop.level);
             ShopLoginLog(codeLogin.shop);
 
-            if (codeLogin.shop != null && codeLogin.shop.package != null && !codeLogin.shop.package.ToUpper().Equals(SoftEnv.Package.ToString()))
+            if (codeLogin.shop != null && codeLogin.shop.package != null && !codeLogin.shop.package.ToUpper().Equals(SoftEnv.Package.ToString().ToUpper()))
             {
                 return Result<MShop>.CreateFailedResult("该帐号套餐不符合该客户端,请联系客服。");//因为套餐不一致而登录失败，应是NG
             }
@@ -405,7 +391,7 @@ namespace PelraVio.Shop.DAL
 
                 ShopLoginLog(rlt.data);
 
-                if (rlt.data != null && rlt.data.package != null && !rlt.data.package.ToUpper().Equals(SoftEnv.Package.ToString()))
+                if (rlt.data != null && rlt.data.package != null && !rlt.data.package.ToUpper().Equals(SoftEnv.Package.ToString().ToUpper()))
                 {
                     return Result<MShop>.CreateFailedResult("该帐号套餐不符合该客户端,请联系客服。");//因为套餐不一致而登录失败，应是NG
                 }
@@ -516,7 +502,12 @@ namespace PelraVio.Shop.DAL
                             return Result<MAccount>.CreateFailedResult("输入的用户有误或密码错误");
                         }
                         else
-                            return null;
+                        {
+                            // Offline the account's rights are unknown, so it logs in with none.
+                            var account = new MAccount { name = aLogin.name, role = new string[0], shop = ShopGetModel(model) };
+                            InitSoftAccountConfig(account);
+                            return Result<MAccount>.CreateSuccessResult(account);
+                        }
                     }
                 }
 
@@ -1194,7 +1185,7 @@ namespace PelraVio.Shop.DAL
                 var dragPhotosIDs = dragPhotos.Select(p => p._id).ToArray();
                 using (var lpo = PelraVioData.CreateDB())
                 {
-                    lpo.SelectAll<DbPhoto>(null, entity => entity.Where(p => p.CustomerID == customerID && dragPhotosIDs.Contains(p.ID)));
+                    PelraVioData.SelectAll<DbPhoto>(lpo, null, entity => entity.Where(p => p.CustomerID == customerID && dragPhotosIDs.Contains(p.ID)));
 
                     lpo.SubmitChanges();
                 }
@@ -1520,6 +1511,14 @@ namespace PelraVio.Shop.DAL
             return this._UpdateByID<RCustomerAlbum, DbAlbum>(id, model, this.AlbumGetModel, this.AlbumLoadEntity, "修改相册失败");
         }
 
+        /// <summary>
+        /// 按是否自动生成获取所有相册
+        /// </summary>
+        public IResult<RCustomerAlbum[]> AlbumGetAllByIsAutoBuild(bool isAutoBuild, APager pager = null)
+        {
+            return this._GetAll<RCustomerAlbum, DbAlbum>(entity => entity.Where(p => p.IsAutoBuild == isAutoBuild), pager, this.AlbumGetModel, "获取相册列表失败");
+        }
+
         public IResult<RCustomerAlbum[]> AlbumGetAllByCustomerID(string customerID, APager pager = null)
         {
             return this._GetAll<RCustomerAlbum, DbAlbum>(entity =>
@@ -1661,8 +1660,8 @@ namespace PelraVio.Shop.DAL
                 };
 
                 _RegisteredEvents.Add(modelChanged, entityHandler);
+                PelraVioData.DataChanged += entityHandler;
             }
-            PelraVioData.DataChanged += entityHandler;
         }
 
         private static void UnRegisterChangedHandler<TEntity, TModel>(Action<string, TModel> modelChanged)
@@ -1843,8 +1842,8 @@ namespace PelraVio.Shop.DAL
                 };
 
                 _RegisteredEvents.Add(modelChanged, entityHandler);
+                PelraVioData.DataChanged += entityHandler;
             }
-            PelraVioData.DataChanged += entityHandler;
         }
 
         private static void UnRegisterChangedHandler<TEntity, TModel>(Action<Mivinex.Resources.DataStatus, Mivinex.Resources.SyncStatus, TModel> modelChanged)

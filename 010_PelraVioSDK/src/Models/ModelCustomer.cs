@@ -227,11 +227,12 @@ namespace PelraVio.SDK.Models
         /// </summary>
         CustomerShopType,
         /// <summary>
-        /// Names the app sender uses: by the phone fields it reads, the wedding couple, the
-        /// parent of a baby and the single customer of an art shoot.
+        /// Names the data layer uses: by the phone fields the app sender reads, the wedding couple,
+        /// the parent of a baby and the single customer of an art shoot; CUSTOM is "custom".
         /// </summary>
         Default = WEDDING,
         Parent = BABY,
-        Custom = ART
+        Custom = ART,
+        CUSTOM = CustomerShopType
     }
 }
