@@ -33,6 +33,10 @@ namespace PelraVio.SDK.Models
         public string MD5 { get; set; }
         public SyncStatus SyncStatus { get; set; }
         public string path { get; set; }
+        /// <summary>
+        /// The same value as path, under the name EditPhotoPanel fills and reads.
+        /// </summary>
+        public string file_path { get { return path; } set { path = value; } }
         public string OriginalPath { get; set; }
         public DateTime ClientCreateDate { get; set; }
         public string URLPath { get; set; }

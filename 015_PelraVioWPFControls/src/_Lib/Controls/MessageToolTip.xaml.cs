@@ -21,7 +21,7 @@ namespace PelraVio.WPFControls._Lib.Controls {
         /// <summary>
         /// The given control replaces the default text block in the content area.
         /// </summary>
-        public MessageToolTip(string title = "", ContentControl content = null) {
+        public MessageToolTip(string title, ContentControl content) {
             this.title = title;
             this.content = "测试";
             InitializeComponent();

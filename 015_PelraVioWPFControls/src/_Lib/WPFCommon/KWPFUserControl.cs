@@ -11,7 +11,7 @@ namespace PelraVio.WPFControls._Lib.WPFCommon
         {
             // The helper is bound to this control, so subclasses can use it for messages such as
             // the error dialog in PictureChange.
-            wpfHelper = new WPFCommon.WPFHelper(this);
+            wpfHelper = new WPFHelper(this);
             //设置当前控件背景为白色
             this.Background = Brushes.White;
         }

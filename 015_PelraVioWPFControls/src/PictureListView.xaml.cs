@@ -26,21 +26,21 @@ using System.Windows.Shapes;
 namespace PelraVio.WPFControls
 {
     /// <summary>
-    /// _ImageListView.xaml 的交互逻辑
+    /// _PictureListView.xaml 的交互逻辑
     /// </summary>
-    public partial class ImageListView : KWPFUserControl
+    public partial class PictureListView : KWPFUserControl
     {
         public static string[] PhotoExtensions = new[] { "jpg", "png", "jpeg" };
         //
         public string ItemTitle { get; set; }
-        public ImageListView()
+        public PictureListView()
         {
             InitializeComponent();
 
             _InitSet();
         }
 
-        public string ImageResourceUrl { get; set; }
+        public string PictureResourceUrl { get; set; }
 
         private void _InitSet()
         {
@@ -68,40 +68,40 @@ namespace PelraVio.WPFControls
             }
         }
 
-        public ImageItemCollection ImageItems
+        public PictureItemCollection PictureItems
         {
             get
             {
-                return (ImageItemCollection)this.ListView.ItemsSource;
+                return (PictureItemCollection)this.ListView.ItemsSource;
             }
             set
             {
  
                 // The count shown is taken before the add button is inserted, so it counts only
-                // the caller's items. With a single item, an empty or null collection, or no
-                // ItemTitle, the given collection is not shown at all: the list is replaced by one
-                // holding only the add button.
+                // the caller's items. With a single item, an empty collection or no ItemTitle the
+                // collection is shown without title or add button; only a null collection is
+                // replaced by one holding just the add button.
                 if (value != null && value.Count > 1 && !string.IsNullOrEmpty(ItemTitle))
                 {
                     tbTitle.Text = value.Count + "个" + ItemTitle;
                     tbTitle.Visibility = Visibility.Visible;
                     if (AllowAdd)
                     {
-                        // The add button is an ordinary ImageItem with key "addButton" and IsAdd
+                        // The add button is an ordinary PictureItem with key "addButton" and IsAdd
                         // true, which hides both close buttons through the template triggers.
                         // Inserting it raises CollectionChanged, so it gets its _Parent from the
                         // collection.
-                        value.Insert(0, new ImageItem("addButton", "", "", "", true, true));
+                        value.Insert(0, new PictureItem("addButton", "", "", "", true, true));
                     }
                     this.ListView.ItemsSource = value;
                 }
                 else
                 {
                     tbTitle.Visibility = System.Windows.Visibility.Collapsed;
-                    var temCollection = new ImageItem("addButton", "", "", "", true, true);
-                    // CreateImageItemCollection sets _Parent itself, because items passed to the
+                    var temCollection = new PictureItem("addButton", "", "", "", true, true);
+                    // CreatePictureItemCollection sets _Parent itself, because items passed to the
                     // collection constructor raise no CollectionChanged.
-                    this.ListView.ItemsSource =CreateImageItemCollection(temCollection);
+                    this.ListView.ItemsSource = value ?? CreatePictureItemCollection(temCollection);
                 }
                
             }
@@ -153,11 +153,11 @@ namespace PelraVio.WPFControls
 
         #region 从操作系统拖动图片
 
-        ImageDragingFromOSHandler _ImageDragingFromOSHandler;
+        PictureDragingFromOSHandler _ImageDragingFromOSHandler;
         /// <summary>
         /// 允许从操作系统中拖动文件到控件来进行上传
         /// </summary>
-        public event ImageDragingFromOSHandler ImageDragingFromOS
+        public event PictureDragingFromOSHandler PictureDragingFromOS
         {
             add
             {
@@ -193,7 +193,7 @@ namespace PelraVio.WPFControls
                         var files = e.Data.GetData(DataFormats.FileDrop, false) as string[];
                         // Cancel is set by subscribers, but nothing in this control reads it after
                         // the event.
-                        ImageDragingFromOSEventArgs eventArgs = new ImageDragingFromOSEventArgs()
+                        PictureDragingFromOSEventArgs eventArgs = new PictureDragingFromOSEventArgs()
                         {
                             Files = files,
                             Cancel = false,
@@ -208,10 +208,10 @@ namespace PelraVio.WPFControls
         }
 
         #endregion
-        public class ImageItem : ICloneable, INotifyPropertyChanged
+        public class PictureItem : ICloneable, INotifyPropertyChanged
         {
             /// <summary>
-            /// These placeholders are shared by every item and built once, when ImageItem is first
+            /// These placeholders are shared by every item and built once, when PictureItem is first
             /// used. Reading IconImage before loading finishes returns this bitmap.
             /// </summary>
             private static ImageSource _TempIconImage = CreateBitmapSource(Properties.Resources.nophoto, 120, 120);
@@ -222,7 +222,7 @@ namespace PelraVio.WPFControls
             /// The key is required because status updates and delete callbacks find items by Key.
             /// An empty or null key throws at construction.
             /// </summary>
-            public ImageItem(string key, string path, string urlPath = null, string name = "", bool isImageFile = true, bool IsAdd = false)
+            public PictureItem(string key, string path, string urlPath = null, string name = "", bool isImageFile = true, bool IsAdd = false)
             {
                 if (!string.IsNullOrEmpty(key))
                 {
@@ -285,11 +285,11 @@ namespace PelraVio.WPFControls
                         {
                             // A null or empty Path skips the download and goes to the local
                             // thumbnail branch below. _Parent must already be set here, from the
-                            // collection or from CreateImageItemCollection, or reading
-                            // ImageResourceUrl throws and the error is only logged.
+                            // collection or from CreatePictureItemCollection, or reading
+                            // PictureResourceUrl throws and the error is only logged.
                             if (!string.IsNullOrEmpty(ts.Path) && !File.Exists(ts.Path))//如果本地没有该文件，则从网络上下载
                             {
-                                SRestRequest sr = new SRestRequest(ts._Parent.ImageResourceUrl);
+                                SRestRequest sr = new SRestRequest(ts._Parent.PictureResourceUrl);
                                 if (!string.IsNullOrEmpty(ts.UrlPath))
                                 {
                                     if (this.IsImageFile)
@@ -311,7 +311,7 @@ namespace PelraVio.WPFControls
                                         // Invoke arguments are evaluated before the call. Only the
                                         // property assignment runs on the UI thread, and the
                                         // worker waits until it is done.
-                                        ts._Parent.Dispatcher.Invoke(new Action<ImageItem, ImageSource>((ts1, is1) =>
+                                        ts._Parent.Dispatcher.Invoke(new Action<PictureItem, ImageSource>((ts1, is1) =>
                                         {
                                             ts1.IconImage = is1;
                                         }),
@@ -329,7 +329,7 @@ namespace PelraVio.WPFControls
                                             // For videos the cover frame is saved under the item's
                                             // own Path, then shrunk to 120×120 before it is shown.
                                             sr.Download(ts.UrlPath + "/cover", ts.Path);   //下载文件至本地
-                                            ts._Parent.Dispatcher.Invoke(new Action<ImageItem, ImageSource>((ts1, is1) =>
+                                            ts._Parent.Dispatcher.Invoke(new Action<PictureItem, ImageSource>((ts1, is1) =>
                                             {
                                                 ts1.IconImage = is1;
                                             }),
@@ -356,7 +356,7 @@ namespace PelraVio.WPFControls
                                 // The local file is used as is. If it is missing or unreadable,
                                 // the thumbnail call throws on the worker and the outer catch logs
                                 // it, so the placeholder stays.
-                                ts._Parent.Dispatcher.Invoke(new Action<ImageItem, ImageSource>((ts1, is1) =>
+                                ts._Parent.Dispatcher.Invoke(new Action<PictureItem, ImageSource>((ts1, is1) =>
                                 {
                                     try
                                     {
@@ -459,7 +459,7 @@ namespace PelraVio.WPFControls
             #endregion
 
             #region Internal properties
-            internal ImageListView _Parent { get; set; }
+            internal PictureListView _Parent { get; set; }
             #endregion
 
             public void RaisePropertyChanged(string propertyName)
@@ -482,7 +482,7 @@ namespace PelraVio.WPFControls
                 // Only Key and Path go through the constructor. Name, IsAdd and IsImageFile fall
                 // back to their defaults. Reading IconImage here can start a load on the source
                 // item and copies whatever it holds at that moment, possibly the placeholder.
-                return new ImageItem(Key, Path)
+                return new PictureItem(Key, Path)
                 {
                     Image = this.Image,
                     Tag = this.Tag,
@@ -494,22 +494,22 @@ namespace PelraVio.WPFControls
             #endregion
         }
 
-        public class ImageItemCollection : ObservableCollection<ImageItem>
+        public class PictureItemCollection : ObservableCollection<PictureItem>
         {
             #region Internal Constructors
 
-            internal ImageItemCollection(ImageListView imageListView)
+            internal PictureItemCollection(PictureListView imageListView)
             {
                 _Init(imageListView);
             }
 
-            internal ImageItemCollection(ImageListView imageListView, IEnumerable<ImageItem> items)
+            internal PictureItemCollection(PictureListView imageListView, IEnumerable<PictureItem> items)
                 : base(items)
             {
                 _Init(imageListView);
             }
 
-            internal ImageItemCollection(ImageListView imageListView, IList<ImageItem> items)
+            internal PictureItemCollection(PictureListView imageListView, IList<PictureItem> items)
                 : base(items)
             {
                 _Init(imageListView);
@@ -519,7 +519,7 @@ namespace PelraVio.WPFControls
 
             #region Internal Properties
 
-            internal ImageListView ImageListView { get; private set; }
+            internal PictureListView PictureListView { get; private set; }
 
             internal void SetStatus(string key, string status)
             {
@@ -534,22 +534,22 @@ namespace PelraVio.WPFControls
 
             #region Private methods
 
-            void _Init(ImageListView imageListView)
+            void _Init(PictureListView imageListView)
             {
-                this.ImageListView = imageListView;
-                this.CollectionChanged += ImageItemCollection_CollectionChanged;
+                this.PictureListView = imageListView;
+                this.CollectionChanged += PictureItemCollection_CollectionChanged;
             }
 
-            void ImageItemCollection_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+            void PictureItemCollection_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
             {
                 if (e.NewItems != null)
                 {
-                    foreach (ImageItem item in e.NewItems)
+                    foreach (PictureItem item in e.NewItems)
                     {
                         // The parent is attached on Add and Insert so that the icon loader can
-                        // reach ImageResourceUrl and the Dispatcher. Items given to the
+                        // reach PictureResourceUrl and the Dispatcher. Items given to the
                         // constructor are not covered here.
-                        item._Parent = this.ImageListView;
+                        item._Parent = this.PictureListView;
                     }
                 }
             }
@@ -587,7 +587,7 @@ namespace PelraVio.WPFControls
         {
             Button bn = sender as Button;
             // Tag is bound to the item itself, so the button identifies which item to delete.
-            ImageItem img = bn.Tag as ImageItem;
+            PictureItem img = bn.Tag as PictureItem;
             if(ItemDeleteClick ==null)
             {
                 MessageBox.Show("删除效果未实现！");
@@ -601,7 +601,7 @@ namespace PelraVio.WPFControls
                         // The subscriber receives the key and a callback, and the item is removed
                         // only if it invokes that callback. Exceptions thrown by the subscriber
                         // are logged, not rethrown.
-                        ItemDeleteClick(img.Key, () => { ImageItems.Remove(img); });
+                        ItemDeleteClick(img.Key, () => { PictureItems.Remove(img); });
                     }
                     catch (Exception ex)
                     {
@@ -682,10 +682,10 @@ namespace PelraVio.WPFControls
                         {
 
                             //获取拖动列表的第一个实体
-                            var firstImageItem = listOfFiles[0] as ImageItem;
+                            var firstImageItem = listOfFiles[0] as PictureItem;
                             // Only the first dragged item's position is used as the source. It
-                            // comes from ImageItems, which may include the add button at index 0.
-                            int indx = ImageItems.IndexOf(firstImageItem); //被拖动item所在的索引
+                            // comes from PictureItems, which may include the add button at index 0.
+                            int indx = PictureItems.IndexOf(firstImageItem); //被拖动item所在的索引
                             if (indx == index)
                             {
                                 e.Handled = true;
@@ -696,7 +696,7 @@ namespace PelraVio.WPFControls
                             // index 4, Move(1,4) runs twice.
                             for (int i = 0; i < listOfFiles.Count; i++)
                             {
-                                ImageItems.Move(indx, index);
+                                PictureItems.Move(indx, index);
                                 SortAction(indx, index);
                             }
                             //清空选择列表
@@ -773,7 +773,7 @@ namespace PelraVio.WPFControls
         #endregion
 
         #endregion
-        public ImageItemCollection CreateImageItemCollection(params ImageItem[] imageItems)
+        public PictureItemCollection CreatePictureItemCollection(params PictureItem[] imageItems)
         {
             // Null entries are passed through unchanged into the collection. The query runs lazily
             // when the base constructor copies the items, and that is when _Parent is set.
@@ -786,7 +786,7 @@ namespace PelraVio.WPFControls
                 p._Parent = this;
                 return p;
             });
-            return new ImageItemCollection(this, items);
+            return new PictureItemCollection(this, items);
         }
 
         #region 创建BitmapSource
@@ -841,17 +841,17 @@ namespace PelraVio.WPFControls
 
         public void SetStatus(string key, string status)
         {
-            this.ImageItems.SetStatus(key, status);
+            this.PictureItems.SetStatus(key, status);
         }
 
 
-        public class ImageDragingFromOSEventArgs : EventArgs
+        public class PictureDragingFromOSEventArgs : EventArgs
         {
             public bool Cancel { get; set; }
             public string[] Files { get; internal set; }
         }
 
-        public delegate void ImageDragingFromOSHandler(object sender, ImageDragingFromOSEventArgs e);
+        public delegate void PictureDragingFromOSHandler(object sender, PictureDragingFromOSEventArgs e);
     }
 
     public class StatusConverter : IValueConverter
