@@ -233,6 +233,12 @@ namespace PelraVio.SDK.Models
         Default = WEDDING,
         Parent = BABY,
         Custom = ART,
-        CUSTOM = CustomerShopType
+        CUSTOM = CustomerShopType,
+        /// <summary>
+        /// The invitation editor's names, by whose phone it fills in: the groom of a wedding, the
+        /// parent of a baby (Parent), the customer of an art shoot.
+        /// </summary>
+        Boy = WEDDING,
+        Girl = ART
     }
 }
