@@ -86,9 +86,6 @@ namespace PelraVio.Chat.Chat
         /// </summary>
         private void SetUserLastReadTime()
         {
-            // The indexer throws KeyNotFoundException when the friend has no entry yet, so an
-            // entry must exist before a chat opens.
-            var LastReadTime = AdviceUserList.LASTREADMESSAGE[relation.friend._id];
             AdviceUserList.LASTREADMESSAGE[relation.friend._id] = DateTime.Now;
         }
 
@@ -319,7 +316,7 @@ namespace PelraVio.Chat.Chat
                         }
                         catch (Exception exc)
                         {
-                            PelraVio.SDK.SoftEnv._logger.Fatal("聊天界面出现错误：",exc);
+                            PelraVio.SDK.SoftEnv.Logger.Fatal("聊天界面出现错误：",exc);
                         }
                     }
                     else
@@ -384,8 +381,6 @@ namespace PelraVio.Chat.Chat
                     return;
                 }
                 var request = PelraVioRemote.GetShopIMRestRequest();
-                // The parameter name is friend.remark, while EditUserInfo sends remark for the
-                // same endpoint.
                 request.AddParameter("friend.remark", temp_name);
                 request.AddUrlSegment("relation_id", relation._id);
                 var result = request.PUT("/relationship/{relation_id}");
@@ -404,7 +399,7 @@ namespace PelraVio.Chat.Chat
             }
             catch (Exception exc)
             {
-                PelraVio.SDK.SoftEnv._logger.Fatal("修改昵称失败",exc);
+                PelraVio.SDK.SoftEnv.Logger.Fatal("修改昵称失败",exc);
             }
             finally
             {

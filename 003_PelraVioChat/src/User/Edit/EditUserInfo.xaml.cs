@@ -6,7 +6,6 @@ using PelraVio.SDK.Models;
 using System.Windows;
 using Mivinex.Net.Restful;
 using PelraVio.Shop.Remote;
-using PelraVio.WPFControls._Lib.LanguageExt;
 using Mivinex.Threading;
 
 namespace PelraVio.Chat.User.Edit
@@ -62,19 +61,26 @@ namespace PelraVio.Chat.User.Edit
             busyIndicator.BusyContent = "正在提交数据,请稍后...";
             busyIndicator.IsBusy = true;
 
-            // Runs the PUT off the UI thread; nothing here clears IsBusy, so the indicator stays
-            // on after the request returns.
+            // Runs the PUT off the UI thread; the result is handled back on the UI thread, where
+            // a saved remark closes the dialog with true.
             ThreadPoolHelper.QueueUserWorkItem<EditUserInfo, String>((ts, nn) =>
             {
                 var request = PelraVioRemote.GetShopIMRestRequest();
-                request.AddParameter("remark", nn);
+                request.AddParameter("friend.remark", nn);
                 request.AddUrlSegment("relation_id", mRelation._id);
                 var result = request.PUT("/relationship/{relation_id}");
-                if (!result.success)
+                ts.Dispatcher.Invoke(new Action(() =>
                 {
-                    // Called from the worker thread, not the UI thread.
-                    wpfHelper.ShowMessage("保存失败", "");
-                }
+                    ts.busyIndicator.IsBusy = false;
+                    if (result.success)
+                    {
+                        ts.wpfHelper.CloseOwnerForm(true);
+                    }
+                    else
+                    {
+                        ts.wpfHelper.ShowMessage("保存失败", "");
+                    }
+                }));
             }, this, nickName);
         }
     }
