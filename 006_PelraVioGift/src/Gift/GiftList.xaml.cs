@@ -132,10 +132,12 @@ namespace PelraVio.Gift.Gift
         private void _InitInviteData(int pageIndex)
         {
             ShowBusy();
+            string query = this.tbGiftQuery.Text;
             ThreadPoolHelper.QueueUserWorkItem<GiftList, int>((ts, pi) =>
             {
                
                 SRestRequest request = PelraVioRemote.GetShopClientRestRequest();
+                request.AddParameter("q", query);
 
                 request.AddParameter("offset", (pi - 1) * SoftEnv.PageSize);
                 request.AddParameter("limit", SoftEnv.PageSize);

@@ -187,6 +187,7 @@ namespace PelraVio.Gift.Gift.Edits
             catch (Exception)
             {
 
+                busyIndicator.IsBusy = false;
                 wpfHelper.ShowMessage("数量必须为数字！");
                 return;
             }
@@ -220,6 +221,7 @@ namespace PelraVio.Gift.Gift.Edits
             else
             {
                 // In Debug mode the raw response is only logged and no message is shown.
+                busyIndicator.IsBusy = false;
                 if (SoftEnv.DebugModel == SoftEnv.EDebugModel.Debug)
                 {
                     SoftEnv.Logger.Debug(result.content);
@@ -228,7 +230,6 @@ namespace PelraVio.Gift.Gift.Edits
                 {
                     SoftEnv.Logger.Error(result.msg);
                     wpfHelper.ShowMessage(result.msg);
-                    busyIndicator.IsBusy = false;
                 }
             }
         }
