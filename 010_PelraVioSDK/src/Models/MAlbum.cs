@@ -10,6 +10,9 @@ namespace PelraVio.SDK.Models
         public string _id { get; set; }
         public string name { get; set; }
         public string title { get; set; }
+        public string description { get; set; }
+        //排序（微相本相册）
+        public int index { get; set; }
         public string file_path { get; set; }
         /// <summary>
         /// 点赞数
