@@ -12,14 +12,11 @@ using PelraVio.SDK.Models;
 using Mivinex.Net.Restful;
 using Mivinex.Resources;
 using Mivinex.Serializable;
-using Mivinex.Security.Cryptography;
 using System.Windows.Threading;
 using Mivinex.Threading;
-using PelraVio.WPFControls._Lib.Utils;
 using PelraVio.WPFControls._Lib.WPFCommon;
 using PelraVio.WPFControls._Lib;
 using PelraVio.WPFControls._Lib.Validate;
-using PelraVio.SDK.Helper;
 using Mivinex.DateTimes;
 
 
@@ -381,9 +378,9 @@ namespace PelraVio.Coupon.View
                     ts.busyIndicator.IsBusy = false;
                     ts.wpfHelper.ShowMessage("保存成功", "");
                     save.IsEnabled = true;
-                    // Reloads the form from the server after saving, so the fields and photos show
-                    // what was actually stored.
-                    _initData();
+                    // Closes with true, so the caller reloads its list and a second save cannot
+                    // create the coupon again.
+                    ts.wpfHelper.CloseOwnerForm(true);
                 }));
             }, coupon, newPhotos, delPhotos, this);
         }

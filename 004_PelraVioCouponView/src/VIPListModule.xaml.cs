@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using PelraVio.WPFControls._Lib.WPFCommon;
-using PelraVio.WPFControls._Lib.WPFNotifications;
 using PelraVio.SDK.Models;
 
 namespace PelraVio.Coupon.View
