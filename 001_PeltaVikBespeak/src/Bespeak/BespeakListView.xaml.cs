@@ -105,5 +105,15 @@ namespace PeltaVik.Bespeak.Bespeak
 
             wpfCustomerList.RefeshListAction += new Action(wpfCustomerList_RefeshListAction);
         }
+
+        private void listPager_PageChanged(object sender, global::PelraVio.WPFControls._Lib.Controls.Paging.PageChangedEventArgs e)
+        {
+            _InitData(listPager.PageIndex);
+        }
+
+        private void wpfCustomerList_RefeshListAction()
+        {
+            _InitData(listPager.PageIndex);
+        }
     }
 }
