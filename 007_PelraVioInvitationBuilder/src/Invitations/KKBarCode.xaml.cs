@@ -45,7 +45,7 @@ namespace PelraVio.InvitationBuilder.Invitations
             // When the file is missing, the avatar image is simply left empty.
             if (System.IO.File.Exists(mInvitation.file_path))
             {
-                imgAvater.Source = ImageHelper.GetImageSource(mInvitation.file_path);
+                imgAvater.Source = PelraVio.WPFControls._Lib.Helper.ImageHelper.GetImageSource(mInvitation.file_path);
             }
         }      
         private void SetShopName()
@@ -60,7 +60,7 @@ namespace PelraVio.InvitationBuilder.Invitations
         #region 生成二维码图标
         private System.Windows.Media.ImageSource GetImageSourceByUrl(string url)
         {
-            return ImageHelper.GetImageSource(BarCodeHelper.CreateQRcode(url));
+            return PelraVio.WPFControls._Lib.Helper.ImageHelper.GetImageSource(BarCodeHelper.CreateQRcode(url));
         }
         #endregion
     }

@@ -1,9 +1,7 @@
 using PelraVio.Shop.Remote;
 using PelraVio.WPFControls._Lib.Helper;
 using Mivinex.Net.Restful;
-using Mivinex.Net.RestRemote;
 using Mivinex.Resources;
-using Mivinex.Resources.Conventions;
 using System.Drawing;
 using System.Drawing.Imaging;
 using PelraVio.SDK;
@@ -78,6 +76,7 @@ namespace PelraVio.InvitationBuilder.Invitations
                         if (result.success)
                         {
                             wpfHelper.ShowMessage("请帖头像设置成功", "");
+                            wpfHelper.CloseOwnerForm(true);
                         }
                         else
                         {

@@ -19,8 +19,6 @@ using Mivinex.Threading;
 using System.Drawing;
 using System.Drawing.Imaging;
 using Mivinex.Drawing;
-using Mivinex.Resources.Conventions;
-using Mivinex.Net.RestRemote;
 using Mivinex.Resources;
 using Mivinex.Net.Restful;
 using Mivinex.Net;
@@ -96,9 +94,30 @@ namespace PelraVio.InvitationBuilder.Invitations
             this.lvPhotos.AllowSort = true;
         }
 
+        /// <summary>
+        /// Fills the header with the invitation's name and the cover the invitation list cached.
+        /// </summary>
         void _BindInvitationInfo()
         {
-
+            ThreadPoolHelper.QueueUserWorkItem<UcInvitationSingle>(ts =>
+            {
+                var restRequest = PelraVioRemote.GetShopClientRestRequest();
+                restRequest.AddUrlSegment("invitation_id", ts.InvitationID);
+                var result = restRequest.GET<MInvitation>("/invitation/{invitation_id}");
+                ts.Dispatcher.Invoke(new Action(delegate
+                {
+                    if (result.success && result.data != null)
+                    {
+                        ts.Invitation = result.data;
+                        ts.lcName.Text = result.data.name;
+                        string icon = SoftEnv.BaseDirectory + "invitation\\" + ts.InvitationID + "\\" + ts.InvitationID + "_icon.jpg";
+                        if (File.Exists(icon))
+                        {
+                            ts.user_photo.Source = WPFControls._Lib.Helper.ImageHelper.GetImageSource(icon);
+                        }
+                    }
+                }));
+            }, this);
         }
 
         void _initListData(int pageIndex)

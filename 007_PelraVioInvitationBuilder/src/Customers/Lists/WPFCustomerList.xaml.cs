@@ -14,7 +14,7 @@ using PelraVio.SDK.RemoteModels;
 using PelraVio.Shop.Remote;
 using PelraVio.WPFControls;
 using PelraVio.WPFControls._Lib.WPFCommon;
-using PelraVio.WPFControls._Lib.WPFHelper;
+using static PelraVio.WPFControls._Lib.WPFHelper;
 using Mivinex.Models.GeneralArguments;
 using Mivinex.Net.Restful;
 using Mivinex.Resources;
