@@ -22,10 +22,11 @@ namespace PelraVio.Chat.HelperClass
         public static MIMUser LoginIMServer(MShop shop,MAccount account)
         {
             // With no account the shop's own credentials are used, otherwise the staff account's
-            // name and password.
+            // name and password. The login keeps the shop's password DES-encrypted (as every other
+            // sender does, it is decrypted first); the account's is kept plain.
             if (account == null)
             {
-                return LoginIMServer(email: shop.email, password: shop.password, account_name: "", account_password: "");
+                return LoginIMServer(email: shop.email, password: Mivinex.Security.DESEncrypt.Decrypt(shop.password), account_name: "", account_password: "");
             }
             else
             {
