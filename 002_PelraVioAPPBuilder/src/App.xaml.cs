@@ -1,6 +1,4 @@
 using PelraVio.Shop.Remote;
-using Mivinex.MouseKeyboard;
-using PelraVio.SDK.Helpers;
 using PelraVio.SDK.Models;
 using PelraVio.SDK;
 using System.Windows;
@@ -9,10 +7,7 @@ using PelraVio.WPFControls._Lib.WPFCommon;
 using System.Windows.Forms;
 using PelraVio.Shop.DAL;
 using PelraVio.APPBuilder.CreateApp;
-using Mivinex.MacAddress;
-using Mivinex.Json;
 using Mivinex.Resources;
-using PelraVio.SDK.Classes;
 using Mivinex.Video;
 using PelraVio.WPFControls;
 using Mivinex;

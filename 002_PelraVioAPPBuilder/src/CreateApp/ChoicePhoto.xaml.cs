@@ -352,7 +352,7 @@ namespace PelraVio.APPBuilder.CreateApp
         }
 
         //同时添加数据库
-        public void InsertPhotoToDB()
+        public void InsertPhotoToDB(string albumID = "", bool video = false)
         {
             // The paths are read here on the UI thread, before the worker starts, so the upload
             // gets the list as it was at this moment.
@@ -361,7 +361,7 @@ namespace PelraVio.APPBuilder.CreateApp
             {
                 try
                 {
-                    var result = wpfHelper.ShopDAL.PhotoAddWithFile(fileNames, MainCreateAppContainer.CUSTOMERID, "", "", 0, false);
+                    var result = wpfHelper.ShopDAL.PhotoAddWithFile(fileNames, MainCreateAppContainer.CUSTOMERID, albumID, "", 0, video);
                     // The upload counts as done only when the result, its success flag and its
                     // data are all present.
                     if (result != null && result.success && result.data != null)

@@ -51,13 +51,13 @@ namespace PelraVio.APPBuilder.Customers
             if (System.IO.File.Exists(mCustomer.file_path))
             {
 
-                imgAvater.Source = ImageHelper.GetImageSource(mCustomer.file_path);
+                imgAvater.Source = PelraVio.WPFControls._Lib.Helper.ImageHelper.GetImageSource(mCustomer.file_path);
 
             }
             else
             {
                
-                imgAvater.Source = ImageHelper.GetImageSource(_defaultFile);
+                imgAvater.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/PelraVio.APPBuilder;component" + _defaultFile));
             }
         }
 
@@ -72,13 +72,13 @@ namespace PelraVio.APPBuilder.Customers
             // "boy和girl".
             switch (mCustomer.ctype)
             {
-                case CUSTOMER_TYPE.KK婚礼:
+                case CUSTOMER_TYPE.WEDDING:
                     lcName.Text = mCustomer.boy_name + "和" + mCustomer.girl_name;
                     break;
-                case CUSTOMER_TYPE.KK宝贝:
+                case CUSTOMER_TYPE.BABY:
                     lcName.Text = "宝贝" + mCustomer.baby_name;
                     break;
-                case CUSTOMER_TYPE.KK情侣:
+                case CUSTOMER_TYPE.ART:
                     lcName.Text = mCustomer.name;
                     break;
                 default:
@@ -94,7 +94,7 @@ namespace PelraVio.APPBuilder.Customers
 
             // CreateQRcode returns a GDI image, which ImageHelper turns into a WPF ImageSource for
             // the Image control.
-            return ImageHelper.GetImageSource((System.Drawing.Image)img);
+            return PelraVio.WPFControls._Lib.Helper.ImageHelper.GetImageSource((System.Drawing.Image)img);
 
         }
 

@@ -23,7 +23,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using Webcam_Capture;
 using PelraVio.WPFControls;
 using Mivinex.Models.GeneralArguments;
 using PelraVio.WPFControls._Lib;
@@ -46,8 +45,14 @@ namespace PelraVio.APPBuilder.Customers
     {
         private APPSender customer_appSender;
         private int AgainCount = 0;
+        /// <summary>
+        /// The page of a 微动像 customer (opened from the movie navigation): its photos are the
+        /// video-flagged ones of the customer's video album, and the build makes the movie.
+        /// </summary>
+        private bool _Movie;
+        private bool _EventsBound;
 
-        public string Title
+        public override string Title
         {
             get
             {
@@ -59,10 +64,11 @@ namespace PelraVio.APPBuilder.Customers
         public string CustomerNo { get; set; }
         public MCustomer Customer { get; set; }
         public bool IsFromList { get; set; }
-        public UcCustomerSingle(string customerId)
+        public UcCustomerSingle(string customerId, bool movie = false)
         {
             InitializeComponent();
             CustomerID = customerId;
+            _Movie = movie;
             InitThemes();
             Loaded += UcCustomerSingle_Loaded;
         }
@@ -74,8 +80,15 @@ namespace PelraVio.APPBuilder.Customers
             _InitPhotoListConfig();
             _BindCustomerInfo();
             _InitPhotos();
-            _BindPhotoStateChangeEvents();
-            _InitDragFromOS();
+            // Loaded comes again each time the page is shown again; the handlers are bound once.
+            if (!_EventsBound)
+            {
+                _EventsBound = true;
+                _BindPhotoStateChangeEvents();
+                _InitDragFromOS();
+                lvPhotos.action += lvPhotos_action;
+                lvPhotos.SortAction += lvPhotos_SortAction;
+            }
 
             // The auto-build poll starts only when the customer loaded here is flagged for
             // auto-build; the flag is read after _BindCustomerInfo has set Customer, so this order
@@ -135,12 +148,12 @@ namespace PelraVio.APPBuilder.Customers
                 }
                 else
                 {
-                    btSendApp.Content = "生成并发送";
+                    btSendApp.Content = _Movie ? "生成微动像" : "生成并发送";
                 }
 
-                if (Customer.HeadPhoto != null)
+                if (File.Exists(Customer.file_path))
                 {
-                    user_photo.Source = PelraVio.WPFControls._Lib.Helper.ImageHelper.GetImageSource(Customer.HeadPhoto);
+                    user_photo.Source = PelraVio.WPFControls._Lib.Helper.ImageHelper.GetImageSource(Customer.file_path);
                 }
             });
         }
@@ -269,10 +282,10 @@ namespace PelraVio.APPBuilder.Customers
         private void _InitPhotos()
         {
             lvPhotos.PictureResourceUrl = SoftEnv.ShopClientResourceURL;
-            var photosResult = wpfHelper.ShopDAL.PhotoGetAllByCustomerID(CustomerID, false, null);
+            var photosResult = wpfHelper.ShopDAL.PhotoGetAllByCustomerID(CustomerID, _Movie, null);
             // An empty local list always causes a server query, so a customer who really has no
             // photos queries the server each time this runs.
-            if (photosResult != null && photosResult.data.Length > 0)
+            if (photosResult != null && photosResult.data != null && photosResult.data.Length > 0)
             {
                 wpfHelper.ViewResult(photosResult, photos =>
                 {
@@ -300,7 +313,7 @@ namespace PelraVio.APPBuilder.Customers
 
                     ts.Dispatcher.Invoke(new Action(() =>
                     {
-                        photosResult = wpfHelper.ShopDAL.PhotoGetAllByCustomerID(CustomerID, false, null);
+                        photosResult = wpfHelper.ShopDAL.PhotoGetAllByCustomerID(CustomerID, _Movie, null);
                         wpfHelper.ViewResult(photosResult, photos =>
                         {
                             this.lvPhotos.PictureItems = lvPhotos.CreatePictureItemCollection(photos.Select(p => _GetPictureItem(p)).ToArray());
@@ -319,10 +332,6 @@ namespace PelraVio.APPBuilder.Customers
                     resetButton();
                 };
             }
-            // These are added each time _InitPhotos runs, and it runs again after add, cancel and
-            // errors, so the handlers pile up and each button refresh may run several times.
-            lvPhotos.action += lvPhotos_action;
-            lvPhotos.SortAction += lvPhotos_SortAction;      
         }
 
         private void lvPhotos_SortAction(int arg1, int arg2)
@@ -566,6 +575,13 @@ namespace PelraVio.APPBuilder.Customers
                 wpfHelper.ShowMessage("最多还可添加" + (SoftEnv.ListPhotoMaxCount - this.lvPhotos.PictureItems.Count) + "张照片/动态影像。", "");
             }
 
+            // A movie customer's photos go into its video album.
+            var movieAlbum = _Movie ? _GetMovieAlbum() : null;
+            if (_Movie && movieAlbum == null)
+            {
+                return;
+            }
+            string albumID = _Movie ? movieAlbum._id : "";
             this.busyIndicator.IsBusy = true;
             busyIndicator.DataContext = new MBusyIndicator() { value = 0, content = "正在添加，请稍后." };
 
@@ -614,7 +630,7 @@ namespace PelraVio.APPBuilder.Customers
                         {
                             // The new photo's index is the current list count, which places it at
                             // the end.
-                            var r = wpfHelper.ShopDAL.PhotoAddWithFileByAlbumID(fns[i], CustomerID, "", this.lvPhotos.PictureItems.Count, false);
+                            var r = wpfHelper.ShopDAL.PhotoAddWithFileByAlbumID(fns[i], CustomerID, albumID, this.lvPhotos.PictureItems.Count, _Movie);
                             if (r != null && r.success && r.data != null)
                             {
                                 // Any content change clears the built flag, so the next send
@@ -817,6 +833,53 @@ namespace PelraVio.APPBuilder.Customers
         }
 
         /// <summary>
+        /// The customer's album on the server: the video album of a movie customer, otherwise the
+        /// app's album (BuildAppAndSendToMobile also leaves video albums out).
+        /// </summary>
+        private string _AlbumQuery
+        {
+            get { return _Movie ? "{\"video\":true}" : "{\"video\":{\"$ne\":true}}"; }
+        }
+
+        /// <summary>
+        /// The movie customer's video album, made on first use.
+        /// </summary>
+        private RCustomerAlbum _GetMovieAlbum()
+        {
+            var albums = wpfHelper.ShopDAL.AlbumGetAllByCustomerID(CustomerID, true, null);
+            if (albums.success && albums.data != null && albums.data.Length > 0)
+            {
+                return albums.data[0];
+            }
+            var created = wpfHelper.ShopDAL.AlbumCreate(new RCustomerAlbum() { name = Customer.name, customer_id = CustomerID, video = true });
+            RCustomerAlbum album = null;
+            wpfHelper.ViewResult(created, a => album = a);
+            return album;
+        }
+
+        /// <summary>
+        /// Builds the 微动像 of the customer's video album (its photos must have reached the
+        /// server); the QR code and the download link then give the movie.
+        /// </summary>
+        private void BuildMovie()
+        {
+            if (!wpfHelper.ShowConfirm("你确定要生成该微动像吗？"))
+            {
+                return;
+            }
+            var album = _GetMovieAlbum();
+            if (album == null)
+            {
+                return;
+            }
+            var r = wpfHelper.ShopDAL.MovieBulid(new RCustomerAlbum() { _id = album._id, name = Customer.name, customer_id = Customer._id, music_id = Customer.music_id }, false);
+            wpfHelper.ViewResult(r, ok =>
+            {
+                wpfHelper.ShowMessage("微动像生成成功,可查看二维码或复制下载链接发送给顾客。", "");
+            });
+        }
+
+        /// <summary>
         /// 修改Customer的生成状态。
         /// </summary>
         /// <param name="_id"></param>
@@ -861,6 +924,11 @@ namespace PelraVio.APPBuilder.Customers
                 wpfHelper.ShowMessage("未上传照片,无法生成App", "");
                 return;
             }
+            if (_Movie)
+            {
+                BuildMovie();
+                return;
+            }
             if (Customer.file_path == null || !File.Exists(Customer.file_path))
             {
                 wpfHelper.ShowMessage("未设置应用图标,无法生成App", "");
@@ -892,7 +960,7 @@ namespace PelraVio.APPBuilder.Customers
                     string message = "";//提示信息
                     // When the required phones are already present, the method returns here, after
                     // starting the expand animation but before any prompt.
-                    if (this.Customer.ctype == CUSTOMER_TYPE.Parent)
+                    if (this.Customer.ctype == CUSTOMER_TYPE.WEDDING)
                     {
                         bool bb = this.Customer.boy_mobile == null || this.Customer.boy_mobile.ToString() == "";
                         bool gb = this.Customer.girl_mobile == null || this.Customer.girl_mobile.ToString() == "";
@@ -907,14 +975,14 @@ namespace PelraVio.APPBuilder.Customers
                             message = "该客户电话信息不完整,是否设置？";
                         }
                     }
-                    else if (this.Customer.ctype == CUSTOMER_TYPE.Student)
+                    else if (this.Customer.ctype == CUSTOMER_TYPE.ART)
                     {
                         bool b = this.Customer.mobile == null || this.Customer.mobile.ToString() == "";
                         if (!b)
                             return;
                         message = "该客户电话信息未设置,是否设置？";
                     }
-                    else if (this.Customer.ctype == CUSTOMER_TYPE.Teacher)
+                    else if (this.Customer.ctype == CUSTOMER_TYPE.BABY)
                     {
                         bool b = this.Customer.parent_mobile == null || this.Customer.parent_mobile.ToString() == "";
                         if (!b)
@@ -1064,6 +1132,7 @@ namespace PelraVio.APPBuilder.Customers
                 customer_appSender.Customer = computerRsult.data;
             }
             this.Customer = computerRsult.data;
+            _BindCustomerInfo();
         }
 
         /// <summary>
@@ -1077,6 +1146,7 @@ namespace PelraVio.APPBuilder.Customers
                 restReq.AddParameter("offset", 0);
                 restReq.AddParameter("limit", 1);
                 restReq.AddUrlSegment("customer_id", Customer._id);
+                restReq.AddParameter("query", _AlbumQuery);
                 var albumResult = restReq.GET<MAlbum[]>("/customer/{customer_id}/album");//1.先查看Customer下的相册
                 if (albumResult.success && albumResult.data != null)
                 {
@@ -1170,6 +1240,7 @@ namespace PelraVio.APPBuilder.Customers
                         customer_appSender.Customer = CustomerResult.data;
                     }
                     this.Customer = CustomerResult.data;
+                    _BindCustomerInfo();
                 }
             }
             else
@@ -1255,6 +1326,7 @@ namespace PelraVio.APPBuilder.Customers
             restReq.AddParameter("offset", 0);
             restReq.AddParameter("limit", 1);
             restReq.AddUrlSegment("customer_id", Customer._id);
+            restReq.AddParameter("query", _AlbumQuery);
             //1.先查看Customer下的相册
             var albumResult = restReq.GET<MAlbum[]>("/customer/{customer_id}/album");
 
@@ -1295,6 +1367,7 @@ namespace PelraVio.APPBuilder.Customers
             restReq.AddParameter("offset", 0);
             restReq.AddParameter("limit", 1);
             restReq.AddUrlSegment("customer_id", Customer._id);
+            restReq.AddParameter("query", _AlbumQuery);
             //1.先查看Customer下的相册
             var albumResult = restReq.GET<MAlbum[]>("/customer/{customer_id}/album");
 

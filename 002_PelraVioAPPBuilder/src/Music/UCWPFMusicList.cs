@@ -193,7 +193,7 @@ namespace PelraVio.APPBuilder.Music
                                     var rsmusic = restreq.POST<MMusic>("/file/{file_id}/music");
                                     if (!rsmusic.success)
                                     {
-                                        rmsg += rsmusic.data.file.name + ",";
+                                        rmsg += Path.GetFileName(fileName) + ",";
                                         rs = false;
                                     }
                                 }

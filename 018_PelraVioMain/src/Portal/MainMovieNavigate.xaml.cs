@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using PelraVio.WPFControls._Lib.WPFCommon;
 using PelraVio.WPFControls._Lib.WPFHelper;
-using PelraVio.APPBuilder.Projects;
 using PelraVio.SDK;
 using PelraVio.WPFControls;
 using PelraVio.WPFControls._Lib;
@@ -26,7 +25,7 @@ namespace PelraVio.Main.Portal
         }
         private void btnCustomerList_Click(object sender, RoutedEventArgs e)
         {
-            PelraVio.MovieBuilder.Customers.UcWPFCustomerList ucWpfCustomerList = new MovieBuilder.Customers.UcWPFCustomerList();
+            PelraVio.APPBuilder.Customers.UcWPFCustomerList ucWpfCustomerList = new PelraVio.APPBuilder.Customers.UcWPFCustomerList(true);
             
             _RegisteredMainWindow.AddPageControl(FormPage.FormMovie, ucWpfCustomerList);
             e.Handled = true;
@@ -48,7 +47,7 @@ namespace PelraVio.Main.Portal
             }
             try
             {
-                PelraVio.MovieBuilder.CreateApp.MainCreateAppContainer piContainer = new PelraVio.MovieBuilder.CreateApp.MainCreateAppContainer(false);
+                PelraVio.APPBuilder.CreateApp.MainCreateAppContainer piContainer = new PelraVio.APPBuilder.CreateApp.MainCreateAppContainer(false, true);
                 // The dialog is owned by the first window in Application.Current.Windows, which is
                 // assumed to exist when this runs.
                 var dr = wpfHelper.ShowDModalWindow("制作微动像", piContainer, Application.Current.Windows[0]);

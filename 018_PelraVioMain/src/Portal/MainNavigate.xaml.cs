@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using PelraVio.WPFControls._Lib.WPFCommon;
 using PelraVio.WPFControls._Lib.WPFHelper;
-using PelraVio.APPBuilder.Projects;
 using PelraVio.SDK;
 using PelraVio.WPFControls;
 using PelraVio.WPFControls._Lib;

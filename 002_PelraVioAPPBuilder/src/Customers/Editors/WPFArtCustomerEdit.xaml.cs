@@ -1,7 +1,6 @@
 using PelraVio.SDK.Arguments;
 using PelraVio.SDK.Models;
-using PelraVio.SDK.SoftEnv;
-using PelraVio.Shop.DAL.ShopDAL;
+using PelraVio.SDK;
 using PelraVio.Shop.Remote;
 using PelraVio.WPFControls._Lib;
 using PelraVio.WPFControls._Lib.Validate;
@@ -215,7 +214,7 @@ namespace PelraVio.APPBuilder.Customers.Editors
                 is_builded = false,
             };
             // The record is always saved as an artist customer, whatever type it had before.
-            customer.ctype = CUSTOMER_TYPE.ARTIST; // 艺术照客户
+            customer.ctype = CUSTOMER_TYPE.ART; // 艺术照客户
             customer.shop_id = wpfHelper.Passport._id; // 店铺ID
             if (cbMusic.SelectedItem != null)
             {

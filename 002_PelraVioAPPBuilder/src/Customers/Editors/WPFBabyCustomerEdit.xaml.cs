@@ -1,6 +1,6 @@
 using PelraVio.SDK.Arguments;
 using PelraVio.SDK.Models;
-using PelraVio.SDK.SoftEnv;
+using PelraVio.SDK;
 using PelraVio.Shop.Remote;
 using PelraVio.WPFControls._Lib;
 using PelraVio.WPFControls._Lib.Validate;

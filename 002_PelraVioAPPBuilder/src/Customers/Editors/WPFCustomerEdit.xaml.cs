@@ -193,7 +193,7 @@ namespace PelraVio.APPBuilder.Customers.Editors
                 is_builded=false
                 
             };
-            p.ctype = CUSTOMER_TYPE.KK婚礼;
+            p.ctype = CUSTOMER_TYPE.WEDDING;
             p.shop_id=wpfHelper.Passport._id;
             // With no selection, music_id stays unset, which can clear a track that was stored
             // before.

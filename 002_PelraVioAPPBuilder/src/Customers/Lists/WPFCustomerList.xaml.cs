@@ -25,6 +25,11 @@ namespace PelraVio.APPBuilder.Customers.Lists
             InitializeComponent();
         }
 
+        /// <summary>
+        /// The list of the movie navigation: a customer opens as a 微动像 customer.
+        /// </summary>
+        public bool Movie { get; set; }
+
         public MCustomer[] ItemsSource
         {
             get
@@ -198,8 +203,8 @@ namespace PelraVio.APPBuilder.Customers.Lists
         /// <param name="mcustomer"></param>
         private void _ShowCustomerSingle(MCustomer mcustomer,bool isShowUpload)
         {
-            UcCustomerSingle ucCustomer = new UcCustomerSingle(mcustomer._id);
-            PelraVio.WPFControls._Lib.WPFHelper._RegisteredMainWindow.AddPageControl(FormPage._EntityInfoPageA, ucCustomer);
+            UcCustomerSingle ucCustomer = new UcCustomerSingle(mcustomer._id, Movie);
+            PelraVio.WPFControls._Lib.WPFHelper._RegisteredMainWindow.AddPageControl(Movie ? FormPage.CustomerInfo : FormPage._EntityInfoPageA, ucCustomer);
             if (isShowUpload)
                 ucCustomer.AddPhotoClick();
         }
