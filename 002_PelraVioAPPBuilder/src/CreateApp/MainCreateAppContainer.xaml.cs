@@ -2,12 +2,11 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using PelraVio.APPBuilder.Customers;
+using System.Windows;
 using PelraVio.SDK;
 using PelraVio.SDK.Models;
 using PelraVio.SDK.RemoteModels;
 using PelraVio.WPFControls;
-using PelraVio.WPFControls._Lib;
 using PelraVio.WPFControls._Lib.WPFCommon;
 
 namespace PelraVio.APPBuilder.CreateApp
@@ -28,7 +27,7 @@ namespace PelraVio.APPBuilder.CreateApp
 
         private readonly bool _Movie;
         private readonly ChoicePhoto choicePhoto;
-        private readonly SettingAPPIcon settingIcon = new SettingAPPIcon();
+        private SettingAPPIcon settingIcon;
         private readonly SettingAPPTitle settingTitle = new SettingAPPTitle();
         private readonly SettingAPPMusic settingMusic = new SettingAPPMusic();
         private string iconPath;
@@ -46,8 +45,6 @@ namespace PelraVio.APPBuilder.CreateApp
             _Movie = movie;
             choicePhoto = new ChoicePhoto(openFileDialog);
             choicePhoto.NextStep += choicePhoto_NextStep;
-            settingIcon.SBPrevStepAction += () => _ShowStep(choicePhoto, "第一步：选择照片/动态影像,并选中一张照片作为图标");
-            settingIcon.SBNextStepAction += settingIcon_SBNextStepAction;
             settingTitle.SBPrevStepAction += () => _ShowStep(settingIcon, "第二步：设置图标");
             settingTitle.SBNextStepAction += settingTitle_SBNextStepAction;
             settingMusic.SBPrevStepAction += () => _ShowStep(settingTitle, "第三步：设置名称");
@@ -55,11 +52,21 @@ namespace PelraVio.APPBuilder.CreateApp
             _ShowStep(choicePhoto, "第一步：选择照片/动态影像,并选中一张照片作为图标");
         }
 
+        /// <summary>
+        /// Each step stays in the panel once added (its Loaded work runs once) and only the
+        /// current one is visible.
+        /// </summary>
         private void _ShowStep(KWPFUserControl step, string text)
         {
             tbStep.Text = text;
-            stepPanel.Children.Clear();
-            stepPanel.Children.Add(step);
+            if (!stepPanel.Children.Contains(step))
+            {
+                stepPanel.Children.Add(step);
+            }
+            foreach (UIElement child in stepPanel.Children)
+            {
+                child.Visibility = child == step ? Visibility.Visible : Visibility.Collapsed;
+            }
         }
 
         private void choicePhoto_NextStep()
@@ -70,7 +77,16 @@ namespace PelraVio.APPBuilder.CreateApp
                 wpfHelper.ShowMessage("请选择一张照片作为APP的图标！");
                 return;
             }
+            // The icon step loads its picture when it is added, so a new one is made for the
+            // photo chosen now.
+            if (settingIcon != null)
+            {
+                stepPanel.Children.Remove(settingIcon);
+            }
+            settingIcon = new SettingAPPIcon();
             settingIcon.imagePath = item.Path;
+            settingIcon.SBPrevStepAction += () => _ShowStep(choicePhoto, "第一步：选择照片/动态影像,并选中一张照片作为图标");
+            settingIcon.SBNextStepAction += settingIcon_SBNextStepAction;
             _ShowStep(settingIcon, "第二步：设置图标");
         }
 
@@ -105,8 +121,8 @@ namespace PelraVio.APPBuilder.CreateApp
         }
 
         /// <summary>
-        /// Makes the customer (and a movie's video album) with the icon, adds the photos and opens
-        /// the customer's page, where the build shows as 将要自动发送 until it is done.
+        /// Makes the customer (and a movie's video album) with the icon and adds the photos; the
+        /// customer's page shows the app as 将要自动发送 until the sync has built it.
         /// </summary>
         private void _Finish(string musicId)
         {
@@ -150,11 +166,8 @@ namespace PelraVio.APPBuilder.CreateApp
             {
                 choicePhoto.InsertPhotoToDB();
             }
+            wpfHelper.ShowMessage("客户" + title + "已创建,照片上传后将自动生成" + (_Movie ? "微动像" : "APP") + ",可在客户列表中查看。", "");
             wpfHelper.CloseOwnerForm(true);
-            if (WPFHelper._RegisteredMainWindow != null)
-            {
-                WPFHelper._RegisteredMainWindow.AddPageControl(_Movie ? FormPage.CustomerInfo : FormPage._EntityInfoPageA, new UcCustomerSingle(CUSTOMERID, _Movie));
-            }
         }
     }
 }
