@@ -405,6 +405,23 @@ namespace PelraVio.Main
             SoftEnv.ShopTypeHostUrl = "http://www.shoptype.example";
             SoftEnv.Client = "";
             SoftEnv.WebSocketURL = "ws://203.0.113.10:9002/";
+            SoftEnv.PelraVioManageResourceURL = "http://my.photoservice.example/";
+            // The addresses above are defaults: a node of the same name in config.xml points the
+            // program elsewhere, e.g. <WeiShopManageResourceURL>http://127.0.0.1:5080/weishopmanage/</WeiShopManageResourceURL>.
+            SoftEnv.ShopClientResourceURL = ConfigOverride("ShopClientResourceURL", SoftEnv.ShopClientResourceURL);
+            SoftEnv.WeiShopManageResourceURL = ConfigOverride("WeiShopManageResourceURL", SoftEnv.WeiShopManageResourceURL);
+            SoftEnv.ShopClientManageResourceURL = ConfigOverride("ShopClientManageResourceURL", SoftEnv.ShopClientManageResourceURL);
+            SoftEnv.PelraVioManageResourceURL = ConfigOverride("PelraVioManageResourceURL", SoftEnv.PelraVioManageResourceURL);
+            SoftEnv.IMResourceURL = ConfigOverride("IMResourceURL", SoftEnv.IMResourceURL);
+            SoftEnv.NewsResourceURL = ConfigOverride("NewsResourceURL", SoftEnv.NewsResourceURL);
+            SoftEnv.WebSocketURL = ConfigOverride("WebSocketURL", SoftEnv.WebSocketURL);
+            // The Sina and QQ sign-in keys of the account binding come only from config.xml.
+            SoftEnv.SinaAppKey = ConfigOverride("SinaAppKey", null);
+            SoftEnv.SinaAppSecret = ConfigOverride("SinaAppSecret", null);
+            SoftEnv.SinaCallback = ConfigOverride("SinaCallback", null);
+            SoftEnv.QQAppKey = ConfigOverride("QQAppKey", null);
+            SoftEnv.QQAppSecret = ConfigOverride("QQAppSecret", null);
+            SoftEnv.QQCallback = ConfigOverride("QQCallback", null);
             SoftEnv.Package = SoftEnv.EPackage.sankuayun;
 
             //安装包类型 1.免费基础版 2.商库云 3.摄影版  4.微动云 5.摄商版 6.商库云摄影版 7.商品图 8.商铺V达 9.展厅 10.品牌服饰
@@ -459,6 +476,15 @@ namespace PelraVio.Main
         }
 
 		#region 私有方法
+
+        /// <summary>
+        /// The value of the config.xml node of that name when it is there, else the default.
+        /// </summary>
+        private static string ConfigOverride(string name, string defaultValue)
+        {
+            string value = SoftEnv.ReadConfigXML(name);
+            return string.IsNullOrEmpty(value) ? defaultValue : value;
+        }
 
 		private static Microsoft.Win32.RegistryKey OpenRegistryPath(Microsoft.Win32.RegistryKey root, string s) {
 			// Drops the first character, expected to be a leading backslash, and adds a trailing

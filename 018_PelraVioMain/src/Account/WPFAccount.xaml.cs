@@ -6,7 +6,6 @@ using PelraVio.SDK;
 using PelraVio.SDK.Models;
 using PelraVio.Shop.Remote;
 using PelraVio.WPFControls._Lib.WPFCommon;
-using PelraVio.WPFControls._Lib.WPFHelper;
 using Mivinex.Net.Restful;
 using Mivinex.Resources;
 using Mivinex.Serializable;
@@ -102,9 +101,10 @@ namespace PelraVio.Main.Account
         private void _initMemberInfo()
         {
 
-            SRestRequest request = PelraVioRemote.GetPelraVioManageRestRequest();
-            request.AddUrlSegment("member_id", wpfHelper.Passport._id);
-            IResult<MMember> result = request.GET<MMember>("/member/{member_id}");
+            // The login is the shop (Passport), so its e-mail and mobile are the shop's.
+            SRestRequest request = PelraVioRemote.GetWeiShopManageRestRequest();
+            request.AddUrlSegment("shop_id", wpfHelper.Passport._id);
+            IResult<MShop> result = request.GET<MShop>("/shop/{shop_id}");
 
             if (result.success)
             {
@@ -154,11 +154,11 @@ namespace PelraVio.Main.Account
                 // Dispatcher, because WPF controls belong to the UI thread.
                 ThreadPoolHelper.QueueUserWorkItem<WPFAccount, string>((ts, em) =>
                 {
-                    SRestRequest tSearch = PelraVioRemote.GetPelraVioManageRestRequest();
+                    SRestRequest tSearch = PelraVioRemote.GetWeiShopManageRestRequest();
                     tSearch.AddParameter("email", em);
-                    tSearch.AddUrlSegment("member_id", wpfHelper.Passport._id);
+                    tSearch.AddUrlSegment("shop_id", wpfHelper.Passport._id);
 
-                    IResult<MMember> result = tSearch.PUT<MMember>("/member/{member_id}");
+                    IResult<MShop> result = tSearch.PUT<MShop>("/shop/{shop_id}");
 
 
                     ts.Dispatcher.Invoke(new Action(() =>
@@ -347,11 +347,11 @@ namespace PelraVio.Main.Account
 
                 ThreadPoolHelper.QueueUserWorkItem<WPFAccount, string>((ts, m) =>
                     {
-                        SRestRequest tSearch = PelraVioRemote.GetPelraVioManageRestRequest();
+                        SRestRequest tSearch = PelraVioRemote.GetWeiShopManageRestRequest();
                         tSearch.AddParameter("mobile", m);
-                        tSearch.AddUrlSegment("member_id", wpfHelper.Passport._id);
+                        tSearch.AddUrlSegment("shop_id", wpfHelper.Passport._id);
 
-                        IResult<MMember> result = tSearch.PUT<MMember>("/member/{member_id}");
+                        IResult<MShop> result = tSearch.PUT<MShop>("/shop/{shop_id}");
 
                         ts.Dispatcher.Invoke(new Action(() =>
                         {

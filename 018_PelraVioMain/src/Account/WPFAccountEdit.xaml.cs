@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using PelraVio.WPFControls._Lib.WPFCommon;
-using PelraVio.WPFControls._Lib.WPFHelper;
 
 namespace PelraVio.Main.Account
 {

@@ -8,7 +8,6 @@ using Mivinex.Resources;
 using Mivinex.Threading;
 using PelraVio.Shop.Remote;
 using PelraVio.WPFControls._Lib.WPFCommon;
-using PelraVio.WPFControls._Lib.WPFHelper;
 using PelraVio.WPFControls;
 using PelraVio.SDK;
 using PelraVio.SDK.Models;
@@ -111,7 +110,7 @@ namespace PelraVio.Main.Album
 
         private void btnGotoMain_Click(object sender, RoutedEventArgs e)
         {
-            wpfHelper._RegisteredMainWindow.BackPageControl(FormPage.PHOTOALBUM_LIST);
+            PelraVio.WPFControls._Lib.WPFHelper._RegisteredMainWindow.BackPageControl(FormPage.PHOTOALBUM_LIST);
         }
 
         private void ibtnAddPhoto_Click(object sender, RoutedEventArgs e)

@@ -2,7 +2,6 @@ using PelraVio.SDK;
 using PelraVio.SDK.Models;
 using PelraVio.Shop.Remote;
 using PelraVio.WPFControls._Lib.WPFCommon;
-using PelraVio.WPFControls._Lib.WPFToolKit.Extended.MessageBox;
 using Microsoft.Win32;
 using Mivinex.Net.Restful;
 using Mivinex.Resources;

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using PelraVio.SDK.Models;
-using PelraVio.SDK.Services;
-using PelraVio.WPFControls.View;
 using Microsoft.Windows.Controls;
 using Mivinex.Resources;
 using Mivinex.Threading;
@@ -13,6 +11,27 @@ namespace PelraVio.Main.News {
     public partial class WPFNewsList {
         public WPFNewsList() {
             InitializeComponent();
+            this.Loaded += WPFNewsList_Loaded;
+        }
+
+        /// <summary>
+        /// Loads the first page of the news from the news server.
+        /// </summary>
+        private void WPFNewsList_Loaded(object sender, RoutedEventArgs e) {
+            ThreadPoolHelper.QueueUserWorkItem<WPFNewsList>((ts) => {
+                var request = PelraVio.Shop.Remote.PelraVioRemote.GetShopNewsRestRequest();
+                request.AddParameter("offset", 0);
+                request.AddParameter("limit", PelraVio.SDK.SoftEnv.PageSize);
+                IResult<MNews[]> result = request.GET<MNews[]>("/news");
+                ts.Dispatcher.Invoke(new Action(() => {
+                    if (result.success) {
+                        ts.ItemsSource = result.data;
+                    }
+                    else {
+                        PelraVio.SDK.SoftEnv.Logger.Error("获取资讯失败,错误信息：" + result.msg);
+                    }
+                }));
+            }, this);
         }
         public MNews[] ItemsSource {
             get {

@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Navigation;
 using PelraVio.WPFControls._Lib.WPFCommon;
-using PelraVio.WPFControls._Lib.WPFHelper;
 using PelraVio.SDK;
 
 namespace PelraVio.Main.OpenPlant

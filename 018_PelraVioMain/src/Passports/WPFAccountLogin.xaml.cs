@@ -8,7 +8,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using PelraVio.SDK.Arguments;
-using PelraVio.SDK.SoftEnv;
+using static PelraVio.SDK.SoftEnv;
 using PelraVio.WPFControls._Lib.Validate;
 using Color = System.Drawing.Color;
 using Pen = System.Drawing.Pen;
@@ -16,7 +16,6 @@ using Brush = System.Drawing.Brush;
 using Point = System.Drawing.Point;
 using PelraVio.WPFControls._Lib.WPFCommon;
 using PelraVio.SDK.Models;
-using PelraVio.SDK.Utils;
 
 namespace PelraVio.Main.Passports
 {

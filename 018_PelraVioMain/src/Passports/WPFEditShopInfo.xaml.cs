@@ -2,7 +2,6 @@ using PelraVio.Main.Shop.Address;
 using PelraVio.Main.Shop.Friend;
 using PelraVio.Main.Shop.Logo;
 using PelraVio.SDK;
-using PelraVio.SDK.Dao.Shop;
 using PelraVio.SDK.Models;
 using PelraVio.Shop.Remote;
 using PelraVio.WPFControls._Lib.Controls;

@@ -1,5 +1,4 @@
 using PelraVio.SDK;
-using PelraVio.SDK.Dao.Shop;
 using PelraVio.SDK.Models;
 using PelraVio.Shop.Remote;
 using PelraVio.WPFControls._Lib.Validate;

@@ -91,8 +91,14 @@ namespace PelraVio.Main.Passports
                             ts.wpfHelper.AccountPassport = result.data.account;
                             ts.wpfHelper.AccountPassport.password = result.data.account.password;
                         }
-                        //記錄用戶登錄狀態
-                        wpfHelper.ShopDAL.SetLoginedConfig(result.data);
+                        //記錄用戶登錄狀態; a shop of another package is not let in
+                        var logined = wpfHelper.ShopDAL.SetLoginedConfig(result.data);
+                        if (!logined.success)
+                        {
+                            QRCodeLoginTimer.Stop();
+                            ts.wpfHelper.ShowMessage(logined.msg, "");
+                            return;
+                        }
                         //停止计时器
                         QRCodeLoginTimer.Stop();
                         //关闭登录窗口
@@ -122,6 +128,8 @@ namespace PelraVio.Main.Passports
                 if (mShop.remember)
                 {
                     aLoginShop.password = DESEncrypt.Decrypt(mShop.password);
+                    // A PasswordBox cannot be bound, so the remembered password is put in by hand.
+                    password.Password = aLoginShop.password;
                 }
 
                 LoginTab.DataContext = aLoginShop;
@@ -146,6 +154,7 @@ namespace PelraVio.Main.Passports
                 if (mShop.remember)
                 {
                     aLoginShop.password = DESEncrypt.Decrypt(mShop.password);
+                    AccountPwd.Password = aLoginShop.password;
                 }
 
                 AccountLoginTab.DataContext = aLoginShop;
@@ -161,6 +170,8 @@ namespace PelraVio.Main.Passports
         {
             //初始化密碼栏状态
             _initPasswordBoxOrTextBox();
+            // The code login is polled while the login is open; a login stops it.
+            _initQRCodeLoginTimer();
             LoginTab.DataContext = new ALoginShop();
             RegisterTab.DataContext = new ARegisterShop();
             if (isLogin && mShop != null)

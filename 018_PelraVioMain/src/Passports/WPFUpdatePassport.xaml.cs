@@ -1,5 +1,4 @@
 using PelraVio.SDK;
-using PelraVio.SDK.Dao.Shop;
 using PelraVio.WPFControls._Lib.Validate;
 using PelraVio.WPFControls._Lib.WPFCommon;
 using Mivinex.Resources;
@@ -16,9 +15,26 @@ namespace PelraVio.Main.Passports
             InitializeComponent();
             this.Loaded += new RoutedEventHandler(WPFUpdatePassport_Loaded);
         }
+
+        /// <summary>
+        /// True when the login has no password yet: then no old password is asked for.
+        /// </summary>
+        private readonly bool noPassword;
+
+        public WPFUpdatePassport(bool noPassword) : this()
+        {
+            this.noPassword = noPassword;
+        }
+
         void WPFUpdatePassport_Loaded(object sender, RoutedEventArgs e)
         {
             _initPasswordBoxOrTextBox();
+            if (noPassword)
+            {
+                this.lbPassword_old.Visibility = Visibility.Collapsed;
+                this.password_old.Visibility = Visibility.Collapsed;
+                this.tbPassword_old.Visibility = Visibility.Collapsed;
+            }
         }
 
         /// <summary>
@@ -95,8 +111,11 @@ namespace PelraVio.Main.Passports
             string pwdNew = SoftEnv.PassWordBoxIsTextBox ? tbPassword_new.Text : password_new.Password;
             string pwdConfirm = SoftEnv.PassWordBoxIsTextBox ? tbPassword_confirm.Text : password_confirm.Password;
 
-            msg = string.IsNullOrEmpty(msg) ? KKWPFControlsValidator.CheckPwd(pwdOld, "密码") : msg;
-            msg = string.IsNullOrEmpty(msg) ? KKWPFControlsValidator.CheckLength(pwdOld, "密码", 12, 6) : msg;
+            if (!noPassword)
+            {
+                msg = string.IsNullOrEmpty(msg) ? KKWPFControlsValidator.CheckPwd(pwdOld, "密码") : msg;
+                msg = string.IsNullOrEmpty(msg) ? KKWPFControlsValidator.CheckLength(pwdOld, "密码", 12, 6) : msg;
+            }
 
             msg = string.IsNullOrEmpty(msg) ? KKWPFControlsValidator.CheckPwd(pwdNew, "新密码") : msg;
             msg = string.IsNullOrEmpty(msg) ? KKWPFControlsValidator.CheckLength(pwdNew, "新密码", 12, 6) : msg;

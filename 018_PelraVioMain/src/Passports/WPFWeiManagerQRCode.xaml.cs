@@ -27,7 +27,7 @@ namespace PelraVio.Main.Passports
         /// </summary>
         void WPFWeiManagerQRCode_Loaded(object sender, RoutedEventArgs e)
         {
-            this.WeiManagerQRCodeImage.Source = ImageHelper.GetImageSource(BarCodeHelper.CreateQRcode(SoftEnv.WeiManagerDowloadURL));
+            this.WeiManagerQRCodeImage.Source = PelraVio.WPFControls._Lib.Helper.ImageHelper.GetImageSource(BarCodeHelper.CreateQRcode(SoftEnv.WeiManagerDowloadURL));
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using PelraVio.WPFControls._Lib.WPFCommon;
-using PelraVio.WPFControls._Lib.WPFHelper;
+using static PelraVio.WPFControls._Lib.WPFHelper;
 using PelraVio.SDK;
 using PelraVio.WPFControls;
 using PelraVio.WPFControls._Lib;

@@ -2,9 +2,9 @@ using System.Windows;
 using System.Windows.Controls;
 using PelraVio.SDK.Models;
 using PelraVio.Shop.Remote;
-using Mivinex.Models.ModelException;
 using PelraVio.WPFControls._Lib.WPFCommon;
 using PelraVio.WPFControls;
+using PelraVio.WPFControls._Lib;
 using PelraVio.WPFControls._Lib.Helper;
 using Mivinex.Drawing;
 namespace PelraVio.Main.Portal
@@ -22,9 +22,9 @@ namespace PelraVio.Main.Portal
         void MobileMainPage_Loaded(object sender, RoutedEventArgs e)
         {
             //获取喜昵称
-            this.tbNickName.Text = wpfHelper.Passport.nickname;
+            this.tbNickName.Text = wpfHelper.Passport.name;
             //获取url二维码
-            this.imgAppQRCodeImage.Source = ImageHelper.GetImageSource(BarCodeHelper.CreateQRcode("http://app.example"));
+            this.imgAppQRCodeImage.Source = PelraVio.WPFControls._Lib.Helper.ImageHelper.GetImageSource(BarCodeHelper.CreateQRcode("http://app.example"));
         }
 
         #region 三大页快速跳转按钮

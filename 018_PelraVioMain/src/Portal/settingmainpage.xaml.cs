@@ -3,15 +3,12 @@ using System.Windows;
 using System.Windows.Controls;
 using Mivinex.Drawing;
 using PelraVio.SDK;
-using PelraVio.SDK.Configuration;
 using PelraVio.SDK.Models;
-using PelraVio.SDK.Resources;
 using Mivinex.Resources;
 using PelraVio.WPFControls._Lib;
 using PelraVio.WPFControls._Lib.WPFCommon;
 using PelraVio.WPFControls;
 using PelraVio.Shop.Remote;
-using Mivinex.Log;
 using Mivinex.Net.Restful;
 using PelraVio.Main.PortalView;
 namespace PelraVio.Main.Portal
@@ -29,7 +26,7 @@ namespace PelraVio.Main.Portal
         void SettingMainPage_Loaded(object sender, RoutedEventArgs e)
         {
             //获取喜昵称
-            this.tbNickName.Text = wpfHelper.Passport.nickname;
+            this.tbNickName.Text = wpfHelper.Passport.name;
             //版本信息
             this.tbVersion.Text = SoftEnv.Version.name + " " + SoftEnv.Version.version.Major + "." + SoftEnv.Version.version.Minor + "." + SoftEnv.Version.version.Build;
             this._initSettingWindowPanelBasicConfig();
@@ -68,11 +65,9 @@ namespace PelraVio.Main.Portal
         /// </summary>
         private void btnSettingPassword_Click(object sender, RoutedEventArgs e)
         {
-            var req = PelraVioRemote.GetPelraVioManageRestRequest();
-            req.AddUrlSegment("member_id", wpfHelper.Passport._id);
-            // Fetches the member record fresh from the server each click, so binding changes made
-            // elsewhere are seen.
-            var rst = req.GET<MMember>("/member/{member_id}");
+            // The login's own record (Passport is the shop), as the login stored it in the local
+            // database.
+            var rst = wpfHelper.ShopDAL.ShopGetByID(wpfHelper.Passport._id);
             if (rst.success)
             {
                 // Password change needs a bound email or mobile number; without one the user gets
@@ -80,7 +75,7 @@ namespace PelraVio.Main.Portal
                 if (!string.IsNullOrEmpty(rst.data.email)||!string.IsNullOrEmpty(rst.data.mobile))
                 {
                     swp.CurrentTitle = "修改密码";
-                    // The flag passed to WPFUpdatePassport is true when the member has no password
+                    // The flag passed to WPFUpdatePassport is true when the login has no password
                     // yet, false when one is already set.
                     if (!string.IsNullOrEmpty(rst.data.password))
                         swp.ItemControl = new Passports.WPFUpdatePassport(false);
@@ -149,6 +144,11 @@ namespace PelraVio.Main.Portal
                     {
                         this.ClearMemberLoginSetting();
                     }
+                    else
+                    {
+                        e.Handled = true;
+                        return;
+                    }
                 }
                 else
                 {
@@ -172,7 +172,7 @@ namespace PelraVio.Main.Portal
             // otherwise nothing is stored to clear.
             if (SoftEnv.Shop.remember)
             {
-                var rst_member = wpfHelper.ShopDAL.MemberGetByID(wpfHelper.Passport._id);
+                var rst_member = wpfHelper.ShopDAL.ShopGetByID(wpfHelper.Passport._id);
                 if (rst_member.success)
                 {
                     // A successful lookup can still return no member; in that case nothing is
@@ -180,19 +180,25 @@ namespace PelraVio.Main.Portal
                     if (rst_member.data!=null)
                     {
                         // Both flags are reset so the next start neither signs in automatically
-                        // nor pre-fills this member.
+                        // nor pre-fills this shop.
                         rst_member.data.autoLogin = false;
                         rst_member.data.remember = false;
-                        wpfHelper.ShopDAL.UpdateMember(rst_member.data);
+                        wpfHelper.ShopDAL.UpdateShop(rst_member.data);
                     }
 
                 }
 
             }
         }
+        /// <summary>
+        /// 门店信息
+        /// </summary>
         private void btninfo_Click(object sender, RoutedEventArgs e)
         {
-
+            swp.CurrentTitle = "门店信息";
+            swp.ItemControl = new PelraVio.Main.Passports.WPFEditShopInfo();
+            WPFHelper._RegisteredMainWindow.AddPageControl(FormPage.SettingPage, swp);
+            e.Handled = true;
         }
 
         /// <summary>
@@ -210,9 +216,19 @@ namespace PelraVio.Main.Portal
         /// </summary>
         private PelraVio.Main.PortalView.SettingWindowPanel swp=new PelraVio.Main.PortalView.SettingWindowPanel();
 
+        /// <summary>
+        /// 推广代言: opens the promotion page (SoftEnv.PromotionUrl) in the browser.
+        /// </summary>
         private void btnInvite_Click(object sender, RoutedEventArgs e)
         {
-
+            try
+            {
+                System.Diagnostics.Process.Start(SoftEnv.PromotionUrl);
+            }
+            catch (Exception ex)
+            {
+                wpfHelper.ShowMessage(ex.Message + "\r\n请打开浏览器访问" + SoftEnv.PromotionUrl, "错误提示");
+            }
         }
 
 

@@ -289,9 +289,8 @@ namespace PelraVio.Main.Account.Edit
             string message = "";
             if (this.EditMode == PopMode.Create)
             {
-                // In create mode the name check reads accountName, not tbAccountName, the box
-                // actually shown for input.
-                message = string.IsNullOrEmpty(message) ? KKWPFControlsValidator.CheckRequire(this.accountName.Text, "用户名") : message;
+                // In create mode the name is typed into tbAccountName, the name that save sends.
+                message = string.IsNullOrEmpty(message) ? KKWPFControlsValidator.CheckRequire(this.tbAccountName.Text, "用户名") : message;
             }
             string passWord = SoftEnv.PassWordBoxIsTextBox ? this.tbaccountPassword.Text : this.accountPassword.Password;
             string confirPassWord = SoftEnv.PassWordBoxIsTextBox ? this.tbaccountConfirmPassword.Text : this.accountConfirmPassword.Password;

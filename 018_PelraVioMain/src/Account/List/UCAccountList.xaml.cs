@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using PelraVio.SDK;
-using PelraVio.SDK.BLL.API;
 using PelraVio.SDK.Models;
 using PelraVio.WPFControls;
 using PelraVio.WPFControls._Lib.WPFCommon;

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using PelraVio.Main.VoucherUser;
 using PelraVio.WPFControls;
 using PelraVio.WPFControls._Lib.WPFCommon;
-using PelraVio.WPFControls._Lib.WPFHelper;
+using static PelraVio.WPFControls._Lib.WPFHelper;
 
 namespace PelraVio.Main.BolloonWindow.VoucherUser
 {

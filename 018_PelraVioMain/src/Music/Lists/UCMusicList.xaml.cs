@@ -3,8 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using PelraVio.SDK.Services;
-using PelraVio.WPFControls.View;
 using Microsoft.Windows.Controls;
 using Mivinex.Resources;
 using Mivinex.Threading;

@@ -1,5 +1,4 @@
 using PelraVio.Main.Shop.Address.Editors;
-using PelraVio.Main.Shop.Category.Editors;
 using PelraVio.SDK;
 using PelraVio.SDK.Models.Shop;
 using PelraVio.Shop.Remote;

@@ -1,5 +1,4 @@
 using System.Windows;
-using PelraVio.Main.Str;
 using PelraVio.SDK;
 using PelraVio.Shop.Remote;
 using PelraVio.WPFControls._Lib.WPFCommon;

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using PelraVio.SDK;
 using PelraVio.SDK.Models;
 using PelraVio.WPFControls._Lib.WPFCommon;
-using Mivinex.Extension;
 using Mivinex.Net.Restful;
 using Mivinex.Threading;
 using PelraVio.Shop.Remote;

@@ -65,13 +65,16 @@ namespace PelraVio.Main.Shop.Address.Editors
         {
             // 1 map初始化，因为是异步操作 所以 wb.LoadCompleted 后._initData
             string exePath = AppDomain.CurrentDomain.BaseDirectory; // 应用程序所在路径
-            // Navigate can throw synchronously, and then the local copy under the application
-            // directory is used instead. A random query value makes every load bypass the browser
-            // cache.
+            // The page shipped under the application directory is used when it is there (it needs
+            // no network); else the map site, and its local copy if Navigate throws synchronously.
+            // A random query value makes every load bypass the browser cache.
             try
             {
                 Random r = new Random();
-                wbMap.Navigate("http://www.mapsite.example/html/map/map.html?r=" + r.Next(99999999));
+                if (System.IO.File.Exists(exePath + @"HTML\map\map.html"))
+                    wbMap.Navigate(new Uri(exePath + @"HTML\map\map.html"));
+                else
+                    wbMap.Navigate("http://www.mapsite.example/html/map/map.html?r=" + r.Next(99999999));
             }
             catch (Exception)
             {

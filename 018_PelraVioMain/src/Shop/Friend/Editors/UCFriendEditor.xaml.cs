@@ -40,7 +40,9 @@ namespace PelraVio.Main.Shop.Friend.Editors
                     _id = friend._id,
                     name = friend.name,
                     path = friend.path,
-                    description = friend.description  
+                    description = friend.description,
+                    address = friend.address,
+                    tel = friend.tel
                 };
             }
 			this.Loaded += new RoutedEventHandler(UCFriendEditor_Loaded);
@@ -53,10 +55,14 @@ namespace PelraVio.Main.Shop.Friend.Editors
 		{
             _initData();
 
-            // The local logo cache file is named "logo" plus the friend id.
-            logoPath = SoftEnv.BaseDirectory + SoftEnv.ICONDirectory + "logo" + this.mShopFriend._id;
+            // A new friend has no id, and so no logo, until it is saved.
+            if (this.mShopFriend != null)
+            {
+                // The local logo cache file is named "logo" plus the friend id.
+                logoPath = SoftEnv.BaseDirectory + SoftEnv.ICONDirectory + "logo" + this.mShopFriend._id;
 
-		    LoadLogo();
+                LoadLogo();
+            }
 		}
 
         private void LoadLogo()
@@ -122,16 +128,55 @@ namespace PelraVio.Main.Shop.Friend.Editors
         }
 
 
+        /// <summary>
+        /// Adds the friend (POST /friend) or changes it (PUT /friend/{friend_id}); the caller
+        /// reloads its list on a true result.
+        /// </summary>
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-
-
-
+            string msg = PelraVio.WPFControls._Lib.Validate.KKWPFControlsValidator.CheckRequire(tbName.Text.Trim(), "名称");
+            if (!string.IsNullOrEmpty(msg))
+            {
+                this.wpfHelper.ShowMessage(msg, "");
+                return;
+            }
+            SRestRequest restRequest = PelraVioRemote.GetWeiShopManageRestRequest();
+            restRequest.AddParameter("name", tbName.Text.Trim());
+            restRequest.AddParameter("address", tbAddress.Text.Trim());
+            restRequest.AddParameter("tel", tbTel.Text.Trim());
+            IResult<MShopFriend> result;
+            if (this.EditMode == PopMode.Edit)
+            {
+                restRequest.AddUrlSegment("friend_id", mShopFriend._id);
+                result = restRequest.PUT<MShopFriend>("/friend/{friend_id}");
+            }
+            else
+            {
+                result = restRequest.POST<MShopFriend>("/friend");
+            }
+            if (result.success)
+            {
+                this.wpfHelper.CloseOwnerForm(true);
+            }
+            else
+            {
+                SoftEnv.Logger.Error("保存联盟商家失败,错误信息：" + result.msg);
+                this.wpfHelper.ShowMessage(result.msg, "");
+            }
         }
 
+        /// <summary>
+        /// Uploads the logo picked by clicking the image; a friend not yet saved has no id to
+        /// upload it to.
+        /// </summary>
         private void UploadLogoFile_Click(object sender, RoutedEventArgs e)
         {
-            this.wpfHelper.ShowMessage("1","");
+            if (this.mShopFriend == null)
+            {
+                this.wpfHelper.ShowMessage("请先保存联盟商家，再上传Logo", "");
+                return;
+            }
+            UploadFile(tempPath);
         }
 
         /// <summary>
@@ -172,11 +217,10 @@ namespace PelraVio.Main.Shop.Friend.Editors
                     ThreadPoolHelper.QueueUserWorkItem<UCFriendEditor, String>((ts, fn) =>
                     {
                         SRestRequest restRequest = PelraVioRemote.GetWeiShopManageRestRequest();
-                        // The upload is keyed by the passport's shop id rather than the friend id,
-                        // yet the file is cached under the friend's logoPath.
-                        restRequest.AddUrlSegment("shop_id", wpfHelper.Passport._id);
+                        // The logo becomes the friend's path, cached under the friend's logoPath.
+                        restRequest.AddUrlSegment("friend_id", ts.mShopFriend._id);
                         restRequest.AddFile("logoFile", fn);
-                        IResult result = restRequest.POST("/shop/{shop_id}/logo");
+                        IResult result = restRequest.PUT("/friend/{friend_id}");
                         ts.Dispatcher.Invoke(new Action(() =>
                         {
                             ts.busyIndicator.IsBusy = false;

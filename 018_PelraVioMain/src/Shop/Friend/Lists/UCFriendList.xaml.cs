@@ -1,16 +1,10 @@
 using PelraVio.SDK.Models.Shop;
-using PelraVio.SDK.SuperBase;
 using PelraVio.WPFControls._Lib.WPFCommon;
-using Mivinex.Net.WCF;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using PelraVio.Shop.Remote.BlogWcf;
 using PelraVio.Shop.Remote;
-using PelraVio.Shop.Remote.WeiShopWcf;
-using log4net;
 using System.Linq;
-using PelraVio.SDK.Utils;
 using PelraVio.Main.Shop.Friend.Editors;
 using PelraVio.SDK;
 using Mivinex.Threading;
@@ -111,8 +105,8 @@ namespace PelraVio.Main.Shop.Friend.Lists
 					   if (mShopFriend != null)
 					   {
 						   SRestRequest sRestRequest = PelraVioRemote.GetWeiShopManageRestRequest();
-						   sRestRequest.AddUrlSegment("address_id", mShopFriend._id);
-						   IResult result = sRestRequest.DELETE("/address/{address_id}");
+						   sRestRequest.AddUrlSegment("friend_id", mShopFriend._id);
+						   IResult result = sRestRequest.DELETE("/friend/{friend_id}");
 						   ts.Dispatcher.Invoke(new Action(() =>
 					   {
 						   ts.busyIndicator.IsBusy = false;

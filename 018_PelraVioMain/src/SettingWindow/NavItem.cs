@@ -1,0 +1,15 @@
+namespace PelraVio.Main.SettingWindow
+{
+    /// <summary>
+    /// The tab MainSetting opens on.
+    /// </summary>
+    public enum NavItem
+    {
+        MusicPanel,
+        FreePanel,
+        SettingPanel,
+        ShopSettingPanel,
+        FeedBackPanel,
+        ShopTypeSetting
+    }
+}
