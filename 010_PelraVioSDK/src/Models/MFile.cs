@@ -19,8 +19,8 @@ namespace PelraVio.SDK.Models
         public int width { get; set; }
         public int height { get; set; }
         /// <summary>
-        /// Nullable, so a record with no creation date holds null rather than DateTime.MinValue.
+        /// Unix milliseconds, as the server sends its records' dates; null when absent.
         /// </summary>
-        public DateTime? created { get; set; }
+        public long? created { get; set; }
     }
 }
