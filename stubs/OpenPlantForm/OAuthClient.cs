@@ -51,7 +51,8 @@ namespace PelraVio.OpenPlantForm
         }
 
         /// <summary>
-        /// Exchanges the code for the access token and reads the service's answer into the client.
+        /// Exchanges the code for the access token and reads the service's answer into the client;
+        /// when the service cannot be reached or refuses, the token stays unset.
         /// </summary>
         public void GetAccessTokenByAuthorizationCode(string code)
         {
@@ -63,23 +64,37 @@ namespace PelraVio.OpenPlantForm
                 { "code", code },
                 { "redirect_uri", Callback },
             };
-            using (var client = new WebClient { Encoding = Encoding.UTF8 })
+            try
             {
-                string answer = Encoding.UTF8.GetString(client.UploadValues(AccessTokenUrl, form));
-                ReadToken(answer);
+                using (var client = new WebClient { Encoding = Encoding.UTF8 })
+                {
+                    ReadToken(Encoding.UTF8.GetString(client.UploadValues(AccessTokenUrl, form)));
+                }
+            }
+            catch (WebException)
+            {
+                AccessToken = null;
             }
         }
 
         protected abstract void ReadToken(string answer);
 
         /// <summary>
-        /// GET on the service's API with the access token; the answer's text as it is.
+        /// GET on the service's API with the access token; the answer's text as it is, empty when
+        /// the service cannot be reached or refuses.
         /// </summary>
         protected string Get(string url)
         {
-            using (var client = new WebClient { Encoding = Encoding.UTF8 })
+            try
             {
-                return client.DownloadString(url + (url.Contains("?") ? "&" : "?") + "access_token=" + Uri.EscapeDataString(AccessToken ?? ""));
+                using (var client = new WebClient { Encoding = Encoding.UTF8 })
+                {
+                    return client.DownloadString(url + (url.Contains("?") ? "&" : "?") + "access_token=" + Uri.EscapeDataString(AccessToken ?? ""));
+                }
+            }
+            catch (WebException)
+            {
+                return "";
             }
         }
 

@@ -205,6 +205,12 @@ namespace PelraVio.Main.Account
         /// </summary>
         private void hlSettingSina_Click(object sender, RoutedEventArgs e)
         {
+            // The sign-in keys come from config.xml; without them there is no page to sign in on.
+            if (string.IsNullOrEmpty(SoftEnv.SinaAppKey) || string.IsNullOrEmpty(SoftEnv.SinaCallback))
+            {
+                wpfHelper.ShowMessage("未设置新浪微博的应用密钥，无法绑定");
+                return;
+            }
             SinaClient sina = new SinaClient(SoftEnv.SinaAppKey, SoftEnv.SinaAppSecret, SoftEnv.SinaCallback);
 
             Nullable<bool> res = wpfHelper.ShowDModalWindow("新浪授权", new OpenPlantWebBrowser(sina.GetAuthorizeUrl(ResponseType.Code)));
@@ -260,6 +266,11 @@ namespace PelraVio.Main.Account
         private void hlSettingQQ_Click(object sender, RoutedEventArgs e)
         {
 
+            if (string.IsNullOrEmpty(SoftEnv.QQAppKey) || string.IsNullOrEmpty(SoftEnv.QQCallback))
+            {
+                wpfHelper.ShowMessage("未设置QQ的应用密钥，无法绑定");
+                return;
+            }
             TencentClient tencent = new TencentClient(SoftEnv.QQAppKey, SoftEnv.QQAppSecret, SoftEnv.QQCallback);
 
             Nullable<bool> res = wpfHelper.ShowDModalWindow("腾讯授权", new OpenPlantWebBrowser(tencent.GetAuthorizeUrl(ResponseType.Code)));

@@ -1,0 +1,135 @@
+using System.IO;
+using System.Linq;
+using Mivinex.Net.Restful;
+using Mivinex.Security;
+using PelraVio.SDK;
+using PelraVio.SDK.Arguments;
+using PelraVio.SDK.Models;
+using PelraVio.SDK.Models.Shop;
+using PelraVio.Tests.DAL;
+using Xunit;
+
+namespace PelraVio.Tests.Main
+{
+    /// <summary>
+    /// The calls 018's screens make on their own (not through a data-layer job the DAL tests
+    /// cover), sent as the screens send them.
+    /// </summary>
+    [Collection("DAL")]
+    public class MainJobTests
+    {
+        private readonly DalServer S;
+        public MainJobTests(DalServer s) { S = s; }
+
+        /// <summary>
+        /// WPFLogin keeps the login on the local shop record, MainWindow hands the last one to the
+        /// next login, and safe quit clears it there.
+        /// </summary>
+        [Fact]
+        public void LastShop_RemembersTheLoginUntilSafeQuit()
+        {
+            S.NewShop();
+            var shop = S.NewShop(password: "secret2", login: false);
+            var login = S.Dal.Login(new ALoginShop { email = shop.email, password = "secret2" });
+            Assert.True(login.success, login.msg);
+            login.data.password = DESEncrypt.Encrypt("secret2");
+            login.data.remember = login.data.autoLogin = true;
+            Assert.True(S.Dal.UpdateShop(login.data).success);
+
+            var last = S.Dal.ShopGetAll().data[0];
+            Assert.Equal(shop._id, last._id);
+            Assert.Equal("secret2", DESEncrypt.Decrypt(last.password));
+            Assert.True(last.remember && last.autoLogin);
+
+            var record = S.Dal.ShopGetByID(shop._id).data;
+            record.autoLogin = record.remember = false;
+            Assert.True(S.Dal.UpdateShop(record).success);
+            last = S.Dal.ShopGetAll().data[0];
+            Assert.Equal(shop._id, last._id);
+            Assert.False(last.remember || last.autoLogin);
+        }
+
+        /// <summary>UCFriendEditor adds, changes and uploads the logo; UCFriendList deletes.</summary>
+        [Fact]
+        public void Friends_AddUploadLogoAndDelete()
+        {
+            S.NewShop();
+            var add = S.Rest();
+            add.AddParameter("name", "Lens Shop");
+            add.AddParameter("address", "1 Road");
+            add.AddParameter("tel", "010-12345");
+            var created = add.POST<MShopFriend>("/friend");
+            Assert.True(created.success, created.msg);
+
+            var logo = S.Rest();
+            logo.AddUrlSegment("friend_id", created.data._id);
+            logo.AddFile("logoFile", S.Jpeg(200, 200, System.Drawing.Color.Red));
+            Assert.True(logo.PUT("/friend/{friend_id}").success);
+
+            var one = S.Rest();
+            one.AddUrlSegment("friend_id", created.data._id);
+            var got = one.GET<MShopFriend>("/friend/{friend_id}");
+            Assert.Equal("1 Road", got.data.address);
+            string cached = S.Dir + "logo" + created.data._id;
+            Assert.True(new SRestRequest(SoftEnv.ShopClientManageResourceURL).Download(got.data.path, cached));
+            Assert.True(new FileInfo(cached).Length > 0);
+
+            var del = S.Rest();
+            del.AddUrlSegment("friend_id", created.data._id);
+            Assert.True(del.DELETE("/friend/{friend_id}").success);
+            var list = S.Rest();
+            list.AddParameter("offset", 0);
+            list.AddParameter("limit", SoftEnv.PageSize);
+            Assert.DoesNotContain(list.GET<MShopFriend[]>("/friend").data, f => f._id == created.data._id);
+        }
+
+        /// <summary>WPFAccount binds a mobile to the login's shop record and reads it back.</summary>
+        [Fact]
+        public void AccountBinding_PutsTheMobileOnTheShop()
+        {
+            var shop = S.NewShop();
+            var put = S.Rest();
+            put.AddParameter("mobile", "13800000009");
+            put.AddUrlSegment("shop_id", shop._id);
+            Assert.True(put.PUT<MShop>("/shop/{shop_id}").success);
+
+            var get = S.Rest();
+            get.AddUrlSegment("shop_id", shop._id);
+            var read = get.GET<MShop>("/shop/{shop_id}");
+            Assert.True(read.success, read.msg);
+            Assert.Equal("13800000009", read.data.mobile);
+            Assert.Equal(shop.email, read.data.email);
+        }
+
+        /// <summary>WPFEditShopInfo makes the "shop" gallery, uploads a photo and deletes it.</summary>
+        [Fact]
+        public void ShopGallery_CreateUploadListAndDeletePhotos()
+        {
+            S.NewShop();
+            Assert.Empty(S.Rest().GET<MGallery[]>("/gallery").data);
+            var make = S.Rest();
+            make.AddParameter("name", "shop");
+            var gallery = make.POST<MGallery>("/gallery").data;
+
+            var upload = S.Rest();
+            upload.AddFile("file", S.Jpeg(40, 30, System.Drawing.Color.Blue));
+            upload.AddUrlSegment("gallery_id", gallery._id);
+            upload.AddParameter("width", 40);
+            upload.AddParameter("height", 30);
+            Assert.True(upload.POST("/gallery/{gallery_id}/photo").success);
+
+            var photos = S.Rest();
+            photos.AddUrlSegment("gallery_id", gallery._id);
+            var photo = photos.GET<MPhoto[]>("/gallery/{gallery_id}/photo").data.Single();
+            Assert.Equal(40, photo.width);
+
+            var del = S.Rest();
+            del.AddUrlSegment("gallery_id", gallery._id);
+            del.AddUrlSegment("photo_id", photo._id);
+            Assert.True(del.DELETE("/gallery/{gallery_id}/photo/{photo_id}").success);
+            photos = S.Rest();
+            photos.AddUrlSegment("gallery_id", gallery._id);
+            Assert.Empty(photos.GET<MPhoto[]>("/gallery/{gallery_id}/photo").data);
+        }
+    }
+}
