@@ -14,14 +14,22 @@ namespace PelraVio.Main
 {
     /// <summary>
     /// The program's window (App's StartupUri). It logs in first, then shows one tab for each
-    /// page of FormPage it hosts, each tab a stack of controls (the page's own control at the
-    /// bottom), and keeps the tray icon. The pages reach it as WPFHelper._RegisteredMainWindow.
+    /// page of FormPage it hosts, each page a stack of controls (the page's own control at the
+    /// bottom) in its panel, and keeps the tray icon. The pages reach it as WPFHelper._RegisteredMainWindow.
     /// </summary>
     public partial class MainWindow : KWPFWindow, IWPFMainWindow
     {
         public MainWindow()
         {
             InitializeComponent();
+            tabStudio.Tag = StudioPanel;
+            tabMovie.Tag = MoviePanel;
+            tabWeiShop.Tag = WeiShopPanel;
+            tabWeiLink.Tag = WeiLinkPanel;
+            tabNews.Tag = NewsPanel;
+            tabMobile.Tag = MobilePanel;
+            tabSetting.Tag = SettingPanel;
+            PageTabControl.SelectionChanged += PageTabControl_SelectionChanged;
             WPFHelper.RegisterMainWindow(this);
             taskbarIcon.Icon = Properties.Resources.ico;
             taskbarIcon.DataContext = this;
@@ -38,6 +46,8 @@ namespace PelraVio.Main
         /// </summary>
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            // Once: showing the window again from the tray must not log in again.
+            this.Loaded -= MainWindow_Loaded;
             this.Hide();
             var shops = wpfHelper.ShopDAL.ShopGetAll();
             MShop lastShop = shops.success && shops.data != null && shops.data.Length > 0 ? shops.data[0] : null;
@@ -73,11 +83,22 @@ namespace PelraVio.Main
         {
             if (open)
             {
-                ((Grid)tab.Content).Children.Add(page());
+                ((Grid)tab.Tag).Children.Add(page());
             }
             else
             {
                 PageTabControl.Items.Remove(tab);
+            }
+        }
+
+        /// <summary>
+        /// Shows the panel of the chosen tab only.
+        /// </summary>
+        private void PageTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            foreach (TabItem tab in PageTabControl.Items)
+            {
+                ((Grid)tab.Tag).Visibility = tab.IsSelected ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -105,7 +126,7 @@ namespace PelraVio.Main
         public void AddPageControl(FormPage formPage, KWPFUserControl control)
         {
             TabItem tab = PageTab(formPage);
-            Grid panel = (Grid)tab.Content;
+            Grid panel = (Grid)tab.Tag;
             foreach (UIElement child in panel.Children)
             {
                 child.Visibility = Visibility.Collapsed;
@@ -120,7 +141,7 @@ namespace PelraVio.Main
         /// </summary>
         public void BackPageControl(FormPage formPage)
         {
-            Grid panel = (Grid)PageTab(formPage).Content;
+            Grid panel = (Grid)PageTab(formPage).Tag;
             while (panel.Children.Count > 1)
             {
                 panel.Children.RemoveAt(panel.Children.Count - 1);
