@@ -4,13 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 
 using PelraVio.WPFControls;
-using PelraVio.WPFControls.KWPFInterfaces;
-using PelraVio.WPFControls.KWPFMenu;
 using PelraVio.SDK;
 using PelraVio.SDK.Models;
 
 using Mivinex.Net.Restful;
-using Mivinex.Utility;
 
 using PelraVio.WeiShop.Series;
 
@@ -22,7 +19,8 @@ namespace PelraVio.WeiShop
     public partial class MainWindow : Window       
     {
         /// <summary>
-        /// Opened at startup through StartupUri in App.xaml.
+        /// App.xaml's StartupUri names it; in this library (the program hosts MainUI.MainPage)
+        /// nothing opens it.
         /// </summary>
         public MainWindow()
         {

@@ -1,7 +1,5 @@
 using PelraVio.SDK;
-using PelraVio.SDK.Consts;
 using PelraVio.SDK.Models;
-using PelraVio.SDK.Services;
 using PelraVio.Shop.Remote;
 using PelraVio.WeiShop.Activities.Edit;
 using PelraVio.WeiShop.Activities.List;
@@ -11,7 +9,6 @@ using Mivinex.Net;
 using Mivinex.Net.Restful;
 using Mivinex.Resources;
 using Mivinex.Threading;
-using Mivinex.Utils;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -49,6 +46,9 @@ namespace PelraVio.WeiShop.Activities
         /// <param name="e"></param>
         private void UCActivitiesList_Loaded(object sender, RoutedEventArgs e)
         {
+            // Once: the list is loaded again each time its tab is shown, and the handlers must be
+            // attached once.
+            this.Loaded -= new RoutedEventHandler(UCActivitiesList_Loaded);
             // The pager size must be set before the first load, because the first query computes
             // its offset and limit from SoftEnv.PageSize.
             _initDataPagerConfig();

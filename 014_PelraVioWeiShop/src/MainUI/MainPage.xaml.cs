@@ -209,6 +209,8 @@ namespace PelraVio.WeiShop.MainUI
         /// </summary>
         private void MainPage_Loaded(object sender, RoutedEventArgs e)
         {
+            // Once: the host loads the page again each time it shows it, and the stacks must stay.
+            this.Loaded -= new RoutedEventHandler(this.MainPage_Loaded);
             if (SoftEnv.IsAccountLogin)
             {
                 if (!SoftEnv.HasShopAccess)

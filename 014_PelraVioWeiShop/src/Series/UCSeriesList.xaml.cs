@@ -1,12 +1,10 @@
 using System;
 using Microsoft.Windows.Controls;
 using PelraVio.WPFControls;
-using PelraVio.WPFControls.KWPFInterfaces;
 
 using PelraVio.SDK;
 using PelraVio.SDK.Models;
 using Mivinex.Net.Restful;
-using Mivinex.Utility;
 using PelraVio.WPFControls._Lib.WPFCommon;
 using PelraVio.WPFControls._Lib.Controls.Paging;
 using Mivinex.Resources;
@@ -39,6 +37,9 @@ namespace PelraVio.WeiShop.Series
         /// </summary>
         private void UCSeriesList_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
+            // Once: the list is loaded again each time its tab is shown, and the handlers must be
+            // attached once.
+            this.Loaded -= UCSeriesList_Loaded;
             _initDataPagerConfig();
             _initAction();
             _initData();

@@ -9,7 +9,6 @@ using System.Windows;
 using System.Collections.Generic;
 using PelraVio.WPFControls._Lib.WPFCommon;
 using PelraVio.WPFControls._Lib;
-using PelraVio.SDK.Utils;
 using PelraVio.SDK;
 using PelraVio.Shop.Remote;
 
@@ -317,9 +316,8 @@ namespace PelraVio.WeiShop.Activities.Edit
                 ts.Dispatcher.Invoke(new Action(() => {
                     this.HideBusy();
                     ts.wpfHelper.ShowMessage("保存成功");
-                    // Reloading re-reads mActivity; after a create it is still null, so the form
-                    // returns to create mode with an empty model.
-                    _initData();
+                    // Closing with true makes the list reload.
+                    ts.wpfHelper.CloseOwnerForm(true);
                 }));
 
             }, mActivity, newPhotos, delPhotos, this);

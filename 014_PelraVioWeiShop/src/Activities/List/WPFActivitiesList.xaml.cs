@@ -98,7 +98,7 @@ namespace PelraVio.WeiShop.Activities.List
         /// 给图片赋值
         /// </summary>
         private MActivity[] InitImageForData(MActivity[] value) {
-            string path = "/Resources/nophoto.gif";
+            string path = "pack://application:,,,/PelraVio.WeiShop;component/Resources/nophoto.gif";
             for (int i = 0; i < value.Count(); i++)
             {
                 if (value[i].photos.Count() > 0)

@@ -1,11 +1,9 @@
 using System;
 using Microsoft.Windows.Controls;
 using PelraVio.WPFControls;
-using PelraVio.WPFControls.KWPFInterfaces;
 using PelraVio.SDK;
 using PelraVio.SDK.Models;
 using Mivinex.Net.Restful;
-using Mivinex.Utility;
 using PelraVio.WPFControls._Lib.WPFCommon;
 using PelraVio.WPFControls._Lib.Controls.Paging;
 using Mivinex.Resources;

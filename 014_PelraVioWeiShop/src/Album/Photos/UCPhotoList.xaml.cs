@@ -35,11 +35,12 @@ namespace PelraVio.WeiShop.Album.Photos
         }
 
         /// <summary>
-        /// Setup runs on Loaded rather than in the constructor. Each further Loaded event would
-        /// attach the handlers again.
+        /// Setup runs on the first Loaded only: the control is loaded again each time its tab is
+        /// shown, and the handlers must be attached once.
         /// </summary>
         private void UCPhotoList_Loaded(object sender, RoutedEventArgs e)
         {
+            Loaded -= UCPhotoList_Loaded;
             _initListPhotosConfig();
             _InitDragFromOS();
             _initListData();

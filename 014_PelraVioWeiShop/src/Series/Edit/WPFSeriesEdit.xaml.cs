@@ -223,9 +223,8 @@ namespace PelraVio.WeiShop.Series.Edit
                 ts.Dispatcher.Invoke(new Action(delegate {
                     this.HideBusy();
                     this.wpfHelper.ShowMessage("保存成功", "");
-                    // Data is reloaded using mSeries. After a create it is still null, so the form
-                    // resets to an empty create form instead of showing the saved package.
-                    this._initData();
+                    // Closing with true makes the list reload.
+                    this.wpfHelper.CloseOwnerForm(true);
                 }));
             }, mSeries, newPhotos, delPhotos, this);
         }

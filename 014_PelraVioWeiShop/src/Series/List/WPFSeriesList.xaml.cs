@@ -2,12 +2,10 @@ using System;
 using System.Linq;
 using System.Windows.Controls;
 using PelraVio.WPFControls;
-using PelraVio.WPFControls.KWPFInterfaces;
 using PelraVio.SDK;
 using PelraVio.SDK.Models;
 using PelraVio.Shop.Remote;
 using Mivinex.Net.Restful;
-using Mivinex.Utility;
 using PelraVio.WPFControls._Lib.WPFCommon;
 using PelraVio.WPFControls._Lib.Controls.Paging;
 using Mivinex.Resources;
@@ -69,7 +67,7 @@ namespace PelraVio.WeiShop.Series.List
         /// </summary>
         private MSeries[] InitImageForData(MSeries[] value)
         {
-            string default_img = @"/Resources/nophoto.gif";
+            string default_img = @"pack://application:,,,/PelraVio.WeiShop;component/Resources/nophoto.gif";
             for (int i = 0; i < value.Count(); i++)
             {
 

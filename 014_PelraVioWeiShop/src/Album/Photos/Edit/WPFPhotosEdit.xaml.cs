@@ -1,14 +1,11 @@
 using PelraVio.SDK;
-using PelraVio.SDK.Consts;
 using PelraVio.SDK.Models;
-using PelraVio.SDK.Services;
 using PelraVio.Shop.Remote;
 using PelraVio.WPFControls._Lib;
 using PelraVio.WPFControls._Lib.WPFCommon;
 using Mivinex.Drawing;
 using Mivinex.Net.Restful;
 using Mivinex.Resources;
-using Mivinex.Utils;
 using System;
 using System.Drawing;
 using System.IO;
