@@ -769,7 +769,8 @@ namespace PelraVio.Shop.DAL
                         return result;
                     }
                     model.Password = Mivinex.SecureHelper.MD5(newPwd);
-                    lpd.SubmitChanges();
+                    // Not marked, as CacheShop: the local hash must not be uploaded as the password.
+                    lpd.SubmitChanges(false);
                 }
                 rlt = Result<bool>.CreateSuccessResult(true);
 
