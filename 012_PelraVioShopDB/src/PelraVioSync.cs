@@ -413,7 +413,7 @@ namespace PelraVio.Shop.DB
 
         /// <summary>
         /// One pass of the upload loop: picks at most one dirty record, pushes it, then requeues
-        /// itself through StartUploadDirtyData, so only one record is handled per pass and passes
+        /// itself through QueueUploadDirtyData, so only one record is handled per pass and passes
         /// never overlap while each pass ends by queueing the next.
         /// </summary>
         private static void UploadDirtyDataCallback(object stat)
@@ -423,6 +423,7 @@ namespace PelraVio.Shop.DB
             // until something calls StartUploadDirtyData again.
             if (_UploadDirtyDataRequiringStop)
             {
+                _uploadDirtyDataStarted = 0;
                 return;
             }
             // Each pass waits half a second, so an empty queue costs one database query and one
@@ -449,7 +450,7 @@ namespace PelraVio.Shop.DB
                     SoftEnv.Logger.Error("数据库访问错误", ex);
                     // On a query error the loop is requeued rather than stopped, so a database
                     // that stays unavailable is retried every half second and logged each time.
-                    StartUploadDirtyData();
+                    QueueUploadDirtyData();
                     return;
                 }
 
@@ -459,7 +460,7 @@ namespace PelraVio.Shop.DB
 
                     // An empty queue also requeues, which keeps the loop polling for new dirty
                     // records.
-                    StartUploadDirtyData();
+                    QueueUploadDirtyData();
                     return;
                 }
                 var resEntity = PelraVioData.GetEntity(db, dirtyData);
@@ -557,14 +558,24 @@ namespace PelraVio.Shop.DB
             }
             // Requeued after the database context is disposed, so each pass opens and closes its
             // own context.
-            StartUploadDirtyData();
+            QueueUploadDirtyData();
         }
         private static WaitCallback _uploadDirtyDataCallback;
+        private static int _uploadDirtyDataStarted;
 
         /// <summary>
         /// 开始远程更新数据
         /// </summary>
         public static void StartUploadDirtyData()
+        {
+            // Every login calls this; only the first starts the loop, which then requeues itself.
+            if (Interlocked.Exchange(ref _uploadDirtyDataStarted, 1) == 0)
+            {
+                QueueUploadDirtyData();
+            }
+        }
+
+        private static void QueueUploadDirtyData()
         {
             // The delegate is created once and reused for every requeue.
             if (_uploadDirtyDataCallback == null)
