@@ -5,6 +5,7 @@ using System.Linq;
 using PelraVio.SDK;
 using PelraVio.SDK.Models;
 using Mivinex.Models.GeneralArguments;
+using Mivinex.Resources;
 using PelraVio.SDK.RemoteModels;
 using Xunit;
 
@@ -63,9 +64,16 @@ namespace PelraVio.Tests.DAL
         public void Photos_ImportedForACustomer_AreStoredCountedAndNotDuplicated()
         {
             var c = Customer(Guid.NewGuid().ToString("N"), "Photo Customer");
+            int marked = 0;
+            Action<DataStatus, SyncStatus, MPhoto> changed = (d, sync, p) => { if (p.customer_id == c._id && sync == SyncStatus.UnSync) marked++; };
+            // 002 UcCustomerSingle registers its handler twice; it is called once a change.
+            S.Dal.RegisterPhotoChangedHandler(changed);
+            S.Dal.RegisterPhotoChangedHandler(changed);
             string red = S.Jpeg(64, 48, Color.Red);
             var added = S.Dal.PhotoAddWithFile(new[] { red }, c._id);
+            S.Dal.UnRegisterPhotoChangedHandler(changed);
             Assert.True(added.success, added.msg);
+            Assert.Equal(1, marked);
             var photo = added.data.Single();
             Assert.True(File.Exists(photo.FilePath));
             Assert.Equal(64, photo.width);
@@ -78,6 +86,7 @@ namespace PelraVio.Tests.DAL
 
             Assert.True(S.Dal.PhotoAddWithFile(new[] { S.Jpeg(32, 32, Color.Blue) }, c._id, startIndex: 1).success);
             Assert.Equal(2, S.Dal.CustomerGetByID(c._id).data.photoCount);
+            Assert.Equal(1, marked);
             var list = S.Dal.PhotoGetAllByCustomerID(c._id, false).data;
             Assert.Equal(new[] { photo._id }, list.Take(1).Select(p => p._id));
             Assert.Equal(2, list.Length);

@@ -82,6 +82,11 @@ namespace PelraVio.Tests.DAL
             var mine = sms.data.Where(m => m.message.Contains(app.data._id)).ToList();
             Assert.Equal(new[] { "13700000001", "13700000002" }, mine.SelectMany(m => m.mobile).OrderBy(m => m));
             Assert.Contains(SoftEnv.APPResourceURL + "app/" + app.data._id, mine[0].message);
+
+            // A baby customer's link goes to the parent.
+            var baby = S.Dal.CustomerCreate(new MCustomer { name = "Kid", type = "baby", shop_id = shop._id, parent_mobile = "13700000003" }).data;
+            Assert.True(S.Dal.SendMessage(app.data, baby).success);
+            Assert.Contains(DalServer.ServerGet<MSMS[]>("sms").data, m => m.message.Contains(app.data._id) && m.mobile.SequenceEqual(new[] { "13700000003" }));
         }
 
         [Fact]
@@ -97,6 +102,7 @@ namespace PelraVio.Tests.DAL
             Assert.True(first.success, first.msg);
             Assert.True(File.Exists(SoftEnv.BaseDirectory + SoftEnv.MusicDirectory + "song.mp3"));
             Assert.Equal("song", S.Dal.ShopMusicGetByShopID(shop._id).data.name);
+            Assert.Contains(DalServer.ServerGet<MShopMusic[]>("music").data, m => m.name == "song");
 
             string other = S.Dir + "tune.mp3";
             File.WriteAllBytes(other, new byte[16]);
