@@ -131,5 +131,80 @@ namespace PelraVio.Tests.Main
             photos.AddUrlSegment("gallery_id", gallery._id);
             Assert.Empty(photos.GET<MPhoto[]>("/gallery/{gallery_id}/photo").data);
         }
+
+        /// <summary>UCAddressEditor saves a map-picked address, changes it; UCAddressList deletes.</summary>
+        [Fact]
+        public void Addresses_SavePickedPointEditAndDelete()
+        {
+            S.NewShop();
+            var post = S.Rest();
+            post.AddParameter("remark", "1 Road");
+            post.AddParameter("province", "Beijing");
+            post.AddParameter("longitude", 116.4f);
+            post.AddParameter("latitude", 39.9f);
+            var created = post.POST<MShopAddress>("/address");
+            Assert.True(created.success, created.msg);
+            Assert.True(created.data.longitude > 116 && created.data.latitude > 39);
+
+            var put = S.Rest();
+            put.AddParameter("remark", "2 Road");
+            put.AddUrlSegment("address_id", created.data._id);
+            Assert.Equal("2 Road", put.PUT<MShopAddress>("/address/{address_id}").data.remark);
+
+            var del = S.Rest();
+            del.AddUrlSegment("address_id", created.data._id);
+            Assert.True(del.DELETE("/address/{address_id}").success);
+            var list = S.Rest();
+            list.AddParameter("offset", 0);
+            list.AddParameter("limit", SoftEnv.PageSize);
+            var left = list.GET<MShopAddress[]>("/address");
+            Assert.True(left.success, left.msg);
+            Assert.DoesNotContain(left.data, a => a._id == created.data._id);
+        }
+
+        /// <summary>UCTagManager adds a tag with its icon, reads it back with the icon's address and hides it.</summary>
+        [Fact]
+        public void Tags_AddWithIconReadAndHide()
+        {
+            var shop = S.NewShop();
+            var post = S.Rest();
+            post.AddParameter("name", "样照");
+            post.AddParameter("type", "album");
+            post.AddFile("file", S.Jpeg(25, 25, System.Drawing.Color.Green));
+            post.AddParameter("hidden", "false");
+            post.AddUrlSegment("shop_id", shop._id);
+            Assert.True(post.POST("/shop/{shop_id}/tag").success);
+
+            var get = S.Rest();
+            get.AddUrlSegment("shop_id", shop._id);
+            var tag = get.GET<MTag[]>("/shop/{shop_id}/tag").data.Single();
+            Assert.Equal("album", tag.type);
+            Assert.False(tag.hidden.Value);
+            Assert.True(S.Rest().Download(tag.path, S.Dir + tag.filename + "." + tag.extension));
+
+            var put = S.Rest();
+            put.AddParameter("type", "album");
+            put.AddParameter("hidden", "true");
+            put.AddUrlSegment("tag_id", tag._id);
+            Assert.True(put.PUT("/tag/{tag_id}").success);
+            get = S.Rest();
+            get.AddUrlSegment("shop_id", shop._id);
+            Assert.True(get.GET<MTag[]>("/shop/{shop_id}/tag").data.Single().hidden.Value);
+        }
+
+        /// <summary>WPFForgotPassword: a registered e-mail gets the server's message, another fails.</summary>
+        [Fact]
+        public void ForgotPassword_AnswersOnlyARegisteredEmail()
+        {
+            var shop = S.NewShop(login: false);
+            var ok = S.Rest();
+            ok.AddParameter("email", shop.email);
+            var sent = ok.POST("/resetpassword");
+            Assert.True(sent.success, sent.msg);
+            Assert.False(string.IsNullOrEmpty(sent.msg));
+            var other = S.Rest();
+            other.AddParameter("email", "nobody@example.com");
+            Assert.False(other.POST("/resetpassword").success);
+        }
     }
 }
