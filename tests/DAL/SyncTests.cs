@@ -27,6 +27,9 @@ namespace PelraVio.Tests.DAL
             var remote = DalServer.Poll(() => DalServer.ServerGet<RCustomer>("customer/" + c._id), r => r.success);
             Assert.True(remote.success, remote.msg);
             Assert.Equal("Upload Me", remote.data.name);
+            // A record still being uploaded refuses a new change ("数据正在同步中"): wait for the loop to finish it.
+            DalServer.Poll(() => { using (var db = PelraVio.Shop.DB.PelraVioData.CreateDB()) return db.DbCustomer.Single(p => p.ID == c._id)._SyncStatus; },
+                st => st == SyncStatus.Remote_Success);
 
             c.name = "Uploaded";
             S.Dal.CustomerUpdateByID(c._id, c);
