@@ -43,6 +43,7 @@ namespace DbLinq.Data.Linq
         private readonly Dictionary<Type, Dictionary<object, Tracked>> _identity = new Dictionary<Type, Dictionary<object, Tracked>>();
         private readonly List<object> _inserts = new List<object>();
         private readonly List<object> _deletes = new List<object>();
+        private readonly Dictionary<string, object[]> _queryValues = new Dictionary<string, object[]>();
 
         /// <summary>
         /// The connection string names the ADO.NET connection class in DbLinqConnectionType, e.g.
@@ -155,22 +156,31 @@ namespace DbLinq.Data.Linq
         }
 
         /// <summary>
-        /// Only the text of the command is meant to be read: values of the query are written into
-        /// it as SQL literals, so it can be handed on to ExecuteQuery as it is.
+        /// Only the text of the command is meant to be read: it holds placeholders {0}, {1}, ...
+        /// for the query's values, which this context keeps, so the text can be handed on to
+        /// ExecuteQuery with no arguments.
         /// </summary>
         public IDbCommand GetIDbCommand(IQueryable query)
         {
+            var sql = new SqlText(this);
             var command = _connection.CreateCommand();
-            command.CommandText = new SqlText(this).Select(query.Expression);
+            command.CommandText = sql.Select(query.Expression);
+            _queryValues[command.CommandText] = sql.Values.ToArray();
             return command;
         }
 
         /// <summary>
         /// Rows come back as tracked entities of the given type; a row already tracked returns the
-        /// tracked instance. {0}, {1}, ... in the text become parameters holding the arguments.
+        /// tracked instance. {0}, {1}, ... in the text become parameters holding the arguments, or,
+        /// with none given, the values of the GetIDbCommand query that wrote the text.
         /// </summary>
         public IEnumerable ExecuteQuery(Type elementType, string query, params object[] parameters)
         {
+            object[] values;
+            if ((parameters == null || parameters.Length == 0) && _queryValues.TryGetValue(query, out values))
+            {
+                parameters = values;
+            }
             return WithConnection(() => Read(elementType, Command(null, Placeholders(query, parameters), parameters)));
         }
 

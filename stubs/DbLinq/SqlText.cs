@@ -1,8 +1,7 @@
 // Stand-in for DbLinq's SQL writer (DbLinq is not served by any registry here): the SELECT of a
-// table filtered by Where, as GetIDbCommand returns it.
+// table filtered by Where, as GetIDbCommand returns it, with its values as parameters.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 
@@ -11,12 +10,14 @@ namespace DbLinq.Data.Linq
     /// <summary>
     /// Writes table.Where(...).Where(...) as one SELECT. Predicates may compare mapped members
     /// (found by name on the entity type, whatever type the parameter has) with values, joined by
-    /// &amp;&amp;, || and !; values are written as literals.
+    /// &amp;&amp;, || and !; values are written as placeholders {0}, {1}, ... for Values.
     /// </summary>
     internal sealed class SqlText
     {
         private readonly DataContext _context;
         private MetaTable _meta;
+
+        public readonly List<object> Values = new List<object>();
 
         public SqlText(DataContext context)
         {
@@ -107,28 +108,13 @@ namespace DbLinq.Data.Linq
                 return _context.Quote(column.Name);
             }
             var constant = e as ConstantExpression;
-            return Literal(constant != null ? constant.Value : Expression.Lambda(e).Compile().DynamicInvoke());
-        }
-
-        private static string Literal(object value)
-        {
+            object value = constant != null ? constant.Value : Expression.Lambda(e).Compile().DynamicInvoke();
             if (value == null)
             {
                 return "NULL";
             }
-            if (value is bool)
-            {
-                return (bool)value ? "1" : "0";
-            }
-            if (value is string || value is Enum || value is char)
-            {
-                return "'" + value.ToString().Replace("'", "''") + "'";
-            }
-            if (value is DateTime)
-            {
-                return "'" + ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture) + "'";
-            }
-            return Convert.ToString(value, CultureInfo.InvariantCulture);
+            Values.Add(value is Enum || value is char ? value.ToString() : value);
+            return "{" + (Values.Count - 1) + "}";
         }
     }
 }
