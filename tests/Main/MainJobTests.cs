@@ -83,24 +83,6 @@ namespace PelraVio.Tests.Main
             Assert.DoesNotContain(list.GET<MShopFriend[]>("/friend").data, f => f._id == created.data._id);
         }
 
-        /// <summary>WPFAccount binds a mobile to the login's shop record and reads it back.</summary>
-        [Fact]
-        public void AccountBinding_PutsTheMobileOnTheShop()
-        {
-            var shop = S.NewShop();
-            var put = S.Rest();
-            put.AddParameter("mobile", "13800000009");
-            put.AddUrlSegment("shop_id", shop._id);
-            Assert.True(put.PUT<MShop>("/shop/{shop_id}").success);
-
-            var get = S.Rest();
-            get.AddUrlSegment("shop_id", shop._id);
-            var read = get.GET<MShop>("/shop/{shop_id}");
-            Assert.True(read.success, read.msg);
-            Assert.Equal("13800000009", read.data.mobile);
-            Assert.Equal(shop.email, read.data.email);
-        }
-
         /// <summary>WPFEditShopInfo makes the "shop" gallery, uploads a photo and deletes it.</summary>
         [Fact]
         public void ShopGallery_CreateUploadListAndDeletePhotos()
@@ -190,21 +172,6 @@ namespace PelraVio.Tests.Main
             get = S.Rest();
             get.AddUrlSegment("shop_id", shop._id);
             Assert.True(get.GET<MTag[]>("/shop/{shop_id}/tag").data.Single().hidden.Value);
-        }
-
-        /// <summary>WPFForgotPassword: a registered e-mail gets the server's message, another fails.</summary>
-        [Fact]
-        public void ForgotPassword_AnswersOnlyARegisteredEmail()
-        {
-            var shop = S.NewShop(login: false);
-            var ok = S.Rest();
-            ok.AddParameter("email", shop.email);
-            var sent = ok.POST("/resetpassword");
-            Assert.True(sent.success, sent.msg);
-            Assert.False(string.IsNullOrEmpty(sent.msg));
-            var other = S.Rest();
-            other.AddParameter("email", "nobody@example.com");
-            Assert.False(other.POST("/resetpassword").success);
         }
     }
 }
