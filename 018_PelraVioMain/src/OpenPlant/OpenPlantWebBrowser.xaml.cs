@@ -84,9 +84,9 @@ namespace PelraVio.Main.OpenPlant
 
             #region 新浪处理
             // Only a fresh navigation whose URL begins with the registered callback counts; back
-            // and forward navigations are ignored.
+            // and forward navigations are ignored. A callback config.xml does not give is skipped.
             if (e.NavigationMode == System.Windows.Navigation.NavigationMode.New &&
-                e.Uri.ToString().StartsWith(SoftEnv.SinaCallback))
+                !string.IsNullOrEmpty(SoftEnv.SinaCallback) && e.Uri.ToString().StartsWith(SoftEnv.SinaCallback))
             {
                 wb.Visibility = System.Windows.Visibility.Hidden;
 
@@ -121,7 +121,7 @@ namespace PelraVio.Main.OpenPlant
 
             #region 腾讯
             if (e.NavigationMode == System.Windows.Navigation.NavigationMode.New &&
-                e.Uri.ToString().StartsWith(SoftEnv.QQCallback))
+                !string.IsNullOrEmpty(SoftEnv.QQCallback) && e.Uri.ToString().StartsWith(SoftEnv.QQCallback))
             {
                 wb.Visibility = System.Windows.Visibility.Hidden;
 
