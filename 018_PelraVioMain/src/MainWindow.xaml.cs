@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using PelraVio.Main.News;
 using PelraVio.Main.Passports;
 using PelraVio.Main.Portal;
@@ -30,6 +31,7 @@ namespace PelraVio.Main
             tabMobile.Tag = MobilePanel;
             tabSetting.Tag = SettingPanel;
             PageTabControl.SelectionChanged += PageTabControl_SelectionChanged;
+            PageTabControl.PreviewMouseLeftButtonDown += PageTabControl_PreviewMouseLeftButtonDown;
             WPFHelper.RegisterMainWindow(this);
             taskbarIcon.Icon = Properties.Resources.ico;
             taskbarIcon.DataContext = this;
@@ -99,6 +101,19 @@ namespace PelraVio.Main
             foreach (TabItem tab in PageTabControl.Items)
             {
                 ((Grid)tab.Tag).Visibility = tab.IsSelected ? Visibility.Visible : Visibility.Collapsed;
+            }
+        }
+
+        /// <summary>
+        /// A click on the tab already shown takes its page back to the page's own control, the way
+        /// back from a control that has no return of its own (such as the customer list).
+        /// </summary>
+        private void PageTabControl_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            TabItem tab = ItemsControl.ContainerFromElement(PageTabControl, e.OriginalSource as DependencyObject) as TabItem;
+            if (tab != null && tab.IsSelected)
+            {
+                BackPageControl(FormPage.StartPage);
             }
         }
 
