@@ -73,9 +73,7 @@ namespace PelraVio.Main
             this.Title = SoftEnv.Version.name + " - " + wpfHelper.Passport.name;
             SetPage(tabStudio, true, () => new MainNavigate());
             SetPage(tabMovie, SoftEnv.OpenWeiMovie && SoftEnv.HasMovieAccess, () => new MainMovieNavigate());
-            // The WeiShop page's own rights are "shop" and "advice" (its tabs check them; the account
-            // editor offers "shop" for pc_weishop).
-            SetPage(tabWeiShop, SoftEnv.OpenWeiShop && (SoftEnv.HasShopAccess || SoftEnv.HasAdviceAccess), () => new PelraVio.WeiShop.MainUI.MainPage());
+            SetPage(tabWeiShop, SoftEnv.OpenWeiShop && SoftEnv.HasWeiShopAccess, () => new PelraVio.WeiShop.MainUI.MainPage());
             SetPage(tabWeiLink, SoftEnv.OpenWeiLink, () => new WeiLinkNavigate());
             SetPage(tabNews, SoftEnv.OpenNews, () => new WPFNewsList());
             SetPage(tabMobile, true, () => new MobileMainPage());
