@@ -148,6 +148,22 @@ namespace PelraVio.Tests.DAL
                 Assert.Equal(global::Mivinex.SecureHelper.MD5("newpw1"), db.DbShop.Single(p => p.ID == shop._id).Password);
         }
 
+        /// <summary>The websocket MainWindow keeps up after login, and its stop at exit.</summary>
+        [Fact]
+        public void RemoteConnect_OpensTheWebsocketUntilStopped()
+        {
+            S.Dal.RemoteConnect();
+            try
+            {
+                Assert.True(DalServer.Poll(() => S.Dal.IsRemoteConnected, c => c));
+            }
+            finally
+            {
+                S.Dal.StopRemoteConnect();
+            }
+            Assert.False(DalServer.Poll(() => S.Dal.IsRemoteConnected, c => !c));
+        }
+
         [Fact]
         public void LevelRules_SetTheOpenFlagsOnlyWhenTheServerHasThem()
         {
