@@ -93,6 +93,37 @@ namespace PelraVio.Tests.DAL
             Assert.Empty(S.Dal.PhotoGetAllByCustomerID(c._id, true).data);
         }
 
+        private static string Clip(string path, string source, int seconds)
+        {
+            using (var ffmpeg = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffmpeg",
+                "-y -loglevel error -f lavfi -i " + source + " -t " + seconds + " \"" + path + "\"") { UseShellExecute = false }))
+            {
+                ffmpeg.WaitForExit();
+            }
+            return path;
+        }
+
+        [Fact]
+        public void Videos_AreConvertedAndMeasured_AndTooLongOnesRefused()
+        {
+            // The ffmpeg of this machine (VideoHelper.FFmpegPath is a setting).
+            global::Mivinex.Video.VideoHelper.FFmpegPath = "ffmpeg";
+            var c = Customer(Guid.NewGuid().ToString("N"), "Video Customer");
+            string mov = Clip(S.Dir + "clip.mov", "testsrc=size=64x48:rate=5", 1);
+            var added = S.Dal.PhotoAddWithFile(new[] { mov }, c._id, video: true);
+            Assert.True(added.success, added.msg);
+            var video = added.data.Single();
+            Assert.EndsWith(".mp4", video.FilePath);
+            Assert.True(File.Exists(video.FilePath));
+            Assert.Equal(64, video.width);
+            Assert.Equal(48, video.height);
+
+            string longer = Clip(S.Dir + "long.mp4", "color=c=black:s=16x16:r=1", (SoftEnv.VideoFileMaxMinute + 1) * 60);
+            var refused = S.Dal.PhotoAddWithFile(new[] { longer }, c._id, video: true);
+            Assert.False(refused.success);
+            Assert.Contains("动态影像长度大于", refused.msg);
+        }
+
         [Fact]
         public void Albums_CreateListUpdateAndDelete()
         {
