@@ -1332,7 +1332,7 @@ namespace PelraVio.APPBuilder.Customers
 
             if (albumResult.success && albumResult.data != null)
             {
-                if (albumResult.data.Length > 0)
+                if (albumResult.data.Length > 0 && albumResult.data[0].application != null)
                 {
                     var album = albumResult.data[0];
                     // The download address is the configured base URL followed by the
@@ -1373,7 +1373,7 @@ namespace PelraVio.APPBuilder.Customers
 
             if (albumResult.success && albumResult.data != null)
             {
-                if (albumResult.data.Length > 0)
+                if (albumResult.data.Length > 0 && albumResult.data[0].application != null)
                 {
                     var album = albumResult.data[0];
                     string downloadURLPath = SoftEnv.APPDownloadURL + album.application.@private;//相册下载地址
