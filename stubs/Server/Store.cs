@@ -122,6 +122,7 @@ public class Store
     static JsonNode Typed(string s)
     {
         var t = s.Trim();
+        if (t == "null") return null;
         if (t.Equals("true", StringComparison.OrdinalIgnoreCase)) return JsonValue.Create(true);
         if (t.Equals("false", StringComparison.OrdinalIgnoreCase)) return JsonValue.Create(false);
         if ((t.StartsWith('{') && t.EndsWith('}')) || (t.StartsWith('[') && t.EndsWith(']')))

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using Mivinex.Resources;
+using Mivinex.Serializable;
 using PelraVio.SDK;
 using PelraVio.SDK.Models;
 using PelraVio.SDK.RemoteModels;
@@ -54,11 +55,18 @@ namespace PelraVio.Tests.DAL
             req.AddParameter("type", "baby");
             var posted = req.POST<RCustomer>("customer");
             Assert.True(posted.success, posted.msg);
+            // An album made without a template (as the movie wizard makes it) goes up as the upload
+            // sends it, and the fork still reads the batch it comes back in.
+            var album = new PelraVio.Shop.DB.DbAlbum { Name = "Movie", CustomerID = posted.data._id, Video = true, Template = ((MJsonModel)null).Serialize() };
+            album.SetEntityID(PelraVio.Shop.DB.PelraVioData.GenerateNewId());
+            var up = album.RemoteInsert(PelraVio.Shop.Remote.PelraVioRemote.GetShopClientRestRequest());
+            Assert.True(up.success, up.msg);
 
             S.Dal.StartRemoteFork();
             var got = DalServer.Poll(() => S.Dal.CustomerFilter(posted.data._id, shop._id, "").data, d => d.Length == 1);
             Assert.Equal("From Server", got.Single().name);
             Assert.Equal("baby", got.Single().type);
+            Assert.Equal("Movie", S.Dal.AlbumGetByID(album.ID).data.name);
 
             req.AddUrlSegment("id", posted.data._id);
             Assert.True(req.DELETE("customer/{id}").success);
