@@ -6,7 +6,7 @@ using PelraVio.WPFControls._Lib.WPFCommon;
 namespace PelraVio.WeiShop.MainUI
 {
     /// <summary>
-    /// 微相本的链接页：在浏览器中打开微店的管理网站、推广页和帮助页（SoftEnv.WeiShopUrl、
+    /// 微嗨的链接页：在浏览器中打开微店的管理网站、推广页和帮助页（SoftEnv.WeiShopUrl、
     /// PromotionUrl、HelpUrl，由主程序设置）
     /// </summary>
     public partial class UCLinkPanel : KWPFUserControl

@@ -310,7 +310,7 @@ namespace PelraVio.WeiShop.Activities.Edit
                     this._DeletePhotosToServer(mActivity, dps);
                 }
 
-                // Once all photo requests finish, the form reloads on the UI thread; individual
+                // Once all photo requests finish, the form closes on the UI thread; individual
                 // photo failures are only logged, so "保存成功" is shown even if some uploads or
                 // deletes failed.
                 ts.Dispatcher.Invoke(new Action(() => {
