@@ -4,6 +4,8 @@
 //   /pelraviomanage/, /im/, /news/                     a store each
 // Uploaded files are served back at <any prefix>/files/<name>[/<size>]; a websocket is accepted on
 // any path. Start: dotnet run --project stubs/Server -- --urls http://127.0.0.1:5080 [--data DIR]
+// The level rules (the suite's purchase check) answer unpaid; only the tests' fixture passes
+// --test-levels true, which lets PUT level/key/{key} set them.
 using System.Net.WebSockets;
 using System.Security.Cryptography;
 using System.Text.Encodings.Web;
@@ -17,7 +19,8 @@ builder.Logging.SetMinimumLevel(LogLevel.Warning);
 builder.WebHost.ConfigureKestrel(k => k.Limits.MaxRequestBodySize = null);
 var app = builder.Build();
 app.UseWebSockets();
-var api = new Api(new Store(builder.Configuration["data"] ?? Path.Combine(Path.GetTempPath(), "pelravio-server-" + Environment.ProcessId)));
+var api = new Api(new Store(builder.Configuration["data"] ?? Path.Combine(Path.GetTempPath(), "pelravio-server-" + Environment.ProcessId)),
+    builder.Configuration["test-levels"] == "true");
 app.Run(api.Handle);
 app.Run();
 
@@ -36,7 +39,8 @@ namespace PelraVio.Server
         static readonly string[] Controls = { "offset", "skip", "limit", "q", "query", "sort", "time", "nophoto" };
         static readonly JsonSerializerOptions JsonOut = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
         readonly Store S;
-        public Api(Store store) { S = store; }
+        readonly bool TestLevels;
+        public Api(Store store, bool testLevels) { S = store; TestLevels = testLevels; }
 
         public async Task Handle(HttpContext ctx)
         {
@@ -97,6 +101,7 @@ namespace PelraVio.Server
             var (kind, id) = pairs[^1];
             var parents = pairs.Take(pairs.Count - 1).Where(x => x.id != null).ToList();
             var album = parents.FirstOrDefault(x => x.name == "album").id;
+            if (ns == "shop" && kind == "level" && m != "GET") return new Reply(403, null, "等级不能修改");
             if (ns == "shop" && album != null)
             {
                 if (m == "POST" && kind == "application" && id == null) return BuildApp(s, album, parents, input);
@@ -280,19 +285,19 @@ namespace PelraVio.Server
             return new Reply(200, true);
         }
 
-        // GET answers the rules stored for the key (none: the unpaid level). PUT is test-only:
-        // it sets the rules, e.g. rules=["pc_gift","pc_coupon"].
+        // GET answers the rules stored for the key (none: the unpaid level). PUT exists only when
+        // the tests started the stand-in: it sets the rules, e.g. rules=["pc_gift","pc_coupon"].
         Reply Level(string m, string key, JsonObject input)
         {
             var level = S.All("shop", "level").FirstOrDefault(d => Store.Text(d["key"]) == key);
-            if (m == "PUT")
+            if (m == "PUT" && TestLevels)
             {
                 var rules = input["rules"] as JsonArray ?? new JsonArray();
                 level ??= S.Put("shop", "level", new JsonObject { ["key"] = key });
                 level["rules"] = rules.DeepClone();
                 level["updated"] = S.Tick();
             }
-            else if (m != "GET") return new Reply(405, null, "method not allowed");
+            else if (m != "GET") return new Reply(403, null, "等级不能修改");
             return new Reply(200, level == null ? new JsonObject { ["key"] = key, ["rules"] = new JsonArray() } : Store.Out(level));
         }
 

@@ -33,7 +33,7 @@ namespace PelraVio.Tests.DAL
             Url = "http://127.0.0.1:" + Mivinex.RestRequestTests.FreePort() + "/";
             Dir = Path.Combine(Path.GetTempPath(), "pelravio-dal-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             string dll = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../stubs/Server/bin/Debug/Server.dll"));
-            _server = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" --urls " + Url + " --data \"" + Dir + "server\"") { UseShellExecute = false });
+            _server = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" --urls " + Url + " --data \"" + Dir + "server\" --test-levels true") { UseShellExecute = false });
             for (int i = 0; ; i++)
             {
                 try { new WebClient().DownloadString(Url + "shopclient/level/key/up"); break; }
