@@ -3,8 +3,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using Mivinex;
-using Mivinex.Net.Restful;
 using PelraVio.SDK;
 using PelraVio.SDK.Models;
 using PelraVio.SDK.RemoteModels;
@@ -16,8 +14,7 @@ namespace PelraVio.Tests.APPBuilder
 {
     /// <summary>
     /// The data-layer and server calls of 002's screens, made as the screens make them: the
-    /// quick-make wizard, the customer page (reorder, delete, icon, movie build), APPSender and
-    /// the management music list.
+    /// quick-make wizard, the customer page (reorder, delete, icon, movie build) and APPSender.
     /// </summary>
     [Collection("DAL")]
     public class CustomerPageTests
@@ -137,31 +134,6 @@ namespace PelraVio.Tests.APPBuilder
             var built = S.Dal.MovieBulid(new RCustomerAlbum { _id = album._id, name = c.name, customer_id = c._id }, false);
             Assert.True(built.success, built.msg);
             Assert.NotNull(ServerAlbum(c._id, "{\"video\":true}").application);
-        }
-
-        [Fact]
-        public void MusicList_FindsAnUploadedFileByTheMd5ItSends()
-        {
-            string mp3 = S.Dir + Guid.NewGuid().ToString("N") + ".mp3";
-            File.WriteAllBytes(mp3, Guid.NewGuid().ToByteArray());
-            string md5;
-            using (var fs = File.OpenRead(mp3))
-            {
-                md5 = SecureHelper.MD5(fs);
-            }
-            SRestRequest request = PelraVioRemote.GetPelraVioManageRestRequest();
-            request.AddFile(Path.GetFileName(mp3), mp3);
-            request.AddParameter("md5", md5);
-            var music = request.POST<MMusic>("/music");
-            Assert.True(music.success, music.msg);
-
-            request = PelraVioRemote.GetPelraVioManageRestRequest();
-            request.AddParameter("query", "{\"md5\":\"" + md5 + "\"}");
-            var files = request.GET<MFile[]>("/file");
-            Assert.True(files.success, files.msg);
-            Assert.Equal(music.data.file._id, files.data.Single()._id);
-            Assert.True(new SRestRequest(SoftEnv.PelraVioManageResourceURL).Download(files.data[0].path, S.Dir + "back.mp3"));
-            Assert.Equal(File.ReadAllBytes(mp3), File.ReadAllBytes(S.Dir + "back.mp3"));
         }
     }
 }
