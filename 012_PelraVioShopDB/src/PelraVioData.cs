@@ -531,7 +531,7 @@ namespace PelraVio.Shop.DB
         /// run before any connection from CreateDB is opened; otherwise the file exists with no
         /// tables.
         /// </summary>
-        private static string _connectionString = string.Format("data source={0}{1};Pooling=true;FailIfMissing=false;", SoftEnv.BaseDirectory, SoftEnv.DBFile);
+        private static string _connectionString = string.Format("data source={0}{1};Pooling=true;FailIfMissing=false;Foreign Keys=False;", SoftEnv.BaseDirectory, SoftEnv.DBFile);
 
         #endregion
         /// <summary>
