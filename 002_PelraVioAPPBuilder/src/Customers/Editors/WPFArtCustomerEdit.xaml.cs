@@ -228,6 +228,11 @@ namespace PelraVio.APPBuilder.Customers.Editors
                 var preCustomer = wpfHelper.ShopDAL.CustomerGetByID(CustomerId);
 
                 customer._id = CustomerId;
+                if (preCustomer.data == null)
+                {
+                    wpfHelper.ShowMessage("读取客户信息出错,请稍后重试！");
+                    return;
+                }
                 if (preCustomer.data != null)
                 {
                     customer.file_path = preCustomer.data.file_path;
