@@ -238,6 +238,12 @@ namespace PelraVio.APPBuilder.Customers.Editors
             if (this.EditMode == PopMode.Edit)
             {
                 var preCustomer = wpfHelper.ShopDAL.CustomerGetByID(CustomerId);
+                if (preCustomer.data == null)
+                {
+                    SoftEnv.Logger.Error(preCustomer.msg);
+                    wpfHelper.ShowMessage("查询客户信息出错,请稍后重试！");
+                    return;
+                }
 
                 customer._id = CustomerId;
                 if (preCustomer.data != null)
