@@ -217,10 +217,10 @@ namespace PelraVio.APPBuilder.Customers.Editors
                 }
                 else
                 {
-                    // If the record is missing, the message is shown but the update below still
-                    // runs, without those three fields.
+                    // If the record is missing, the message is shown and the update is not run.
                     SoftEnv.Logger.Error("修改该客户信息失败,客户信息未找到。");
                     wpfHelper.ShowMessage("未找到要修改的客户信息,可能已被删除,请确认后操作！");
+                    return;
                 }
                 var rs = wpfHelper.ShopDAL.CustomerUpdateByID(CustomerId,p);
                 wpfHelper.ViewResult(rs, (m) => {
