@@ -598,6 +598,7 @@ namespace PelraVio.APPBuilder.Customers
                         maxCount = fns.Length;
                     }
 
+                    int addedVideos = 0;
                     for (var i = 0; i < maxCount; i++)
                     {
                         ts.Dispatcher.Invoke(new Action(() =>
@@ -617,11 +618,11 @@ namespace PelraVio.APPBuilder.Customers
                             }));
                             break;
                         }
-                        // Video items are counted from the current list. A video is skipped once
-                        // the count equals SoftEnv.VideoFileMaxCount, and the loop moves on to the
-                        // next file.
-                        int videoCount = ts.lvPhotos.PictureItems.Count(p => !p.IsImageFile);
-                        if (VideoHelper.CheckVideoFile(fns[i]) && videoCount == SoftEnv.VideoFileMaxCount)
+                        // Video items are counted from the current list plus those added in this
+                        // batch. A video is skipped once the count reaches
+                        // SoftEnv.VideoFileMaxCount, and the loop moves on to the next file.
+                        int videoCount = ts.lvPhotos.PictureItems.Count(p => !p.IsImageFile) + addedVideos;
+                        if (VideoHelper.CheckVideoFile(fns[i]) && videoCount >= SoftEnv.VideoFileMaxCount)
                         {
                             wpfHelper.ShowMessage("最多可添加" + SoftEnv.VideoFileMaxCount + "个微动像文件。", "");
                             continue;
@@ -636,6 +637,10 @@ namespace PelraVio.APPBuilder.Customers
                                 // Any content change clears the built flag, so the next send
                                 // builds a new app instead of reusing the old one.
                                 SetCustomerIsBuild(Customer._id, false);
+                                if (VideoHelper.CheckVideoFile(fns[i]))
+                                {
+                                    addedVideos++;
+                                }
                                 //注意在这里不要修改_InitPhotos调用位置,因为在监控中已经设置了这个事件，所以不用再这里直接调用。不会重复调用的。
                             }
                             else
@@ -1193,7 +1198,7 @@ namespace PelraVio.APPBuilder.Customers
                 var selPhotos = this.lvPhotos.SelectedItems.OfType<PictureListView.PictureItem>().ToArray();
                 var photo = selPhotos[0];
                 string path = photo.Path;
-                if (File.Exists(photo.Path))
+                if (photo.IsImageFile && File.Exists(photo.Path))
                 {
                     System.Drawing.Size size;
                     using (var img = System.Drawing.Image.FromFile(photo.Path))
