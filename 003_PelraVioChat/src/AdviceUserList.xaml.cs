@@ -178,8 +178,7 @@ namespace PelraVio.Chat
         }
 
         /// <summary>
-        /// Called after a chat closed, so the dictionary holds at least that chat's entry (an
-        /// empty one would not read back).
+        /// Called after a chat closed, so the dictionary holds at least that chat's entry.
         /// </summary>
         private static void _SaveLastReadMessage()
         {

@@ -56,8 +56,11 @@ namespace PelraVio.Chat.HelperClass
         public void ReadXml(XmlReader reader)
         {
             // Steps past the wrapper element's start tag; an empty wrapper written as a
-            // self-closing tag would not have the end tag read at the end of the method.
+            // self-closing tag has no end tag, so the method returns right after it.
+            bool wasEmpty = reader.IsEmptyElement;
             reader.Read();
+            if (wasEmpty)
+                return;
             XmlSerializer keySer = new XmlSerializer(typeof(TKey));
             XmlSerializer valueSer = new XmlSerializer(typeof(TValue));
             // Reads entries until the wrapper's end tag; the entry order follows the XML.
