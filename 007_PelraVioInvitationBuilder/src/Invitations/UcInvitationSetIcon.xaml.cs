@@ -54,38 +54,50 @@ namespace PelraVio.InvitationBuilder.Invitations
             ThreadPoolHelper.QueueUserWorkItem<UcInvitationSetIcon, Image>((ts, oiSource) =>
                 {
 
-                    // Scaled to fit 512 by 512 before saving, so the upload size stays bounded
-                    // whatever the crop size.
-                    Image afterImage = (Image)oiSource.GetNewSizedImage(512, 512,ImageFormat.Jpeg);
-                    // The "hh" format is 12-hour, so two saves twelve hours apart in the same
-                    // second share a name and the later overwrites the earlier.
-                    string savePath = SoftEnv.BaseDirectory + SoftEnv.TEMPDirectory + DateTime.Now.ToString("'iavatar_'yyyyMMddhhmmss'.jpg'");
-                    afterImage.Save(savePath);
-
-                    SRestRequest restRequest = PelraVioRemote.GetShopClientRestRequest();
-                    restRequest.AddFile("file", savePath);
-                    restRequest.AddUrlSegment("invitation_id", this.invitationID);
-                    IResult result = restRequest.PUT("/invitation/{invitation_id}");
-
-                    // The result handling runs on the UI thread because it changes the busy
-                    // indicator and shows dialogs.
-                    this.Dispatcher.Invoke(new Action(delegate
+                    try
                     {
-                        ts.busyIndicator.IsBusy = false;
+                        // Scaled to fit 512 by 512 before saving, so the upload size stays bounded
+                        // whatever the crop size.
+                        Image afterImage = (Image)oiSource.GetNewSizedImage(512, 512,ImageFormat.Jpeg);
+                        // The "hh" format is 12-hour, so two saves twelve hours apart in the same
+                        // second share a name and the later overwrites the earlier.
+                        string savePath = SoftEnv.BaseDirectory + SoftEnv.TEMPDirectory + DateTime.Now.ToString("'iavatar_'yyyyMMddhhmmss'.jpg'");
+                        afterImage.Save(savePath);
 
-                        if (result.success)
+                        SRestRequest restRequest = PelraVioRemote.GetShopClientRestRequest();
+                        restRequest.AddFile("file", savePath);
+                        restRequest.AddUrlSegment("invitation_id", this.invitationID);
+                        IResult result = restRequest.PUT("/invitation/{invitation_id}");
+
+                        // The result handling runs on the UI thread because it changes the busy
+                        // indicator and shows dialogs.
+                        this.Dispatcher.Invoke(new Action(delegate
                         {
-                            wpfHelper.ShowMessage("请帖头像设置成功", "");
-                            wpfHelper.CloseOwnerForm(true);
-                        }
-                        else
+                            ts.busyIndicator.IsBusy = false;
+
+                            if (result.success)
+                            {
+                                wpfHelper.ShowMessage("请帖头像设置成功", "");
+                                wpfHelper.CloseOwnerForm(true);
+                            }
+                            else
+                            {
+                                SoftEnv.Logger.Error(result.msg);
+                                wpfHelper.ShowMessage("请帖头像设置失败，请稍后重试！", "");
+                            }
+
+
+                        }));
+                    }
+                    catch (Exception ex)
+                    {
+                        SoftEnv.Logger.Error(ex.Message);
+                        this.Dispatcher.Invoke(new Action(delegate
                         {
-                            SoftEnv.Logger.Error(result.msg);
+                            ts.busyIndicator.IsBusy = false;
                             wpfHelper.ShowMessage("请帖头像设置失败，请稍后重试！", "");
-                        }
-
-
-                    }));
+                        }));
+                    }
                 }, this, this.oImage.GetCropImage());
         }
 
