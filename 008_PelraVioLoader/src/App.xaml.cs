@@ -102,9 +102,9 @@ namespace PelraVio.Loader
         {
 
             // 初始化程序基础路径
-            string startupPath = System.Environment.CurrentDirectory;
-            // The current directory can differ from the executable's folder when the process is
-            // started from a shortcut or another process.
+            string startupPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\');
+            // The executable's folder, not the current directory, which differs when the process
+            // is started from a shortcut or another process.
             SoftEnv.BaseDirectory = startupPath;
             SoftEnv.Logger.Debug("程序基础路径" + SoftEnv.BaseDirectory);
 
