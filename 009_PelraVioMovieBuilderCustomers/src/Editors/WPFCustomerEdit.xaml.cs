@@ -119,6 +119,7 @@ namespace PelraVio.MovieBuilder.Customers.Editors {
                 } else {
                     PelraVio.SDK.SoftEnv.Logger.Error("修改该客户信息失败,客户信息未找到。");
                     wpfHelper.ShowMessage("未找到要修改的客户信息,可能已被删除,请确认后操作！");
+                    return;
                 }
                 var _updCustResult = wpfHelper.ShopDAL.CustomerUpdateByID(CustomerId, mcustomer);
                 wpfHelper.ViewResult(_updCustResult, (updatedCustomer) => {
