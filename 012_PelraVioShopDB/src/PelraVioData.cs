@@ -319,6 +319,7 @@ namespace PelraVio.Shop.DB
                     entity.Deleted = true;
                 }
                 base.SubmitChanges();
+                this.Deletes.Clear();
             }
             catch (Exception ex)
             {
@@ -333,6 +334,13 @@ namespace PelraVio.Shop.DB
                     {
                         SoftEnv.Logger.Error(ex2);
                     }
+                }
+                // A marked submit reports the failure to its caller, which turns it into a failed
+                // result or logs it. An unmarked one stores data taken from the server, mostly on
+                // the sync workers, which have no handler, so it is only logged.
+                if (mark)
+                {
+                    throw;
                 }
             }
         }
@@ -614,8 +622,8 @@ namespace PelraVio.Shop.DB
                 Expression<Func<IDBEntity, bool>> idPredicate = p => p.Deleted;
                 ParameterExpression pe = Expression.Parameter(entityType, "p");
                 var boolValue = Expression.Constant(false);
-                //{ p=>p.Deleted != false}
-                var equalExp = Expression.NotEqual(idPredicate.Body, boolValue);
+                //{ p=>p.Deleted == false}
+                var equalExp = Expression.Equal(idPredicate.Body, boolValue);
                 Expression lambdaExp = Expression.Lambda(equalExp, pe);
                 MethodCallExpression result = Expression.Call(typeof(Queryable), "Where", new Type[] { entityType }, Expression.Constant(table), lambdaExp);
                 IQueryable queryable = table.AsQueryable().Provider.CreateQuery(result);
@@ -632,7 +640,7 @@ namespace PelraVio.Shop.DB
         {
             using (PelraVioData db = PelraVioData.CreateDB())
             {
-                return SelectAll(db, pager, func);
+                return SelectAll(db, pager, func).ToList().AsQueryable();
             }
         }
 

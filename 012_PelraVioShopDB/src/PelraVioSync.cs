@@ -688,8 +688,16 @@ namespace PelraVio.Shop.DB
                     var dbAlbum = albums[i];
                     // Marks the album's photos as synced and saves at once, before the build call.
                     dbAlbum.PhotoStatus = "已同步";
-                    // SubmitChanges(true) here, unlike the false used elsewhere in this class.
-                    db.SubmitChanges(true);
+                    // SubmitChanges(true) here, unlike the false used elsewhere in this class. A
+                    // marked submit throws when it fails; that is logged and the build goes on.
+                    try
+                    {
+                        db.SubmitChanges(true);
+                    }
+                    catch (Exception ex)
+                    {
+                        SoftEnv.Logger.Error("保存相册同步状态失败", ex);
+                    }
                     var album = new RCustomerAlbum()
                     {
                         _id = dbAlbum.ID,

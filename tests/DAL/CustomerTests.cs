@@ -48,6 +48,17 @@ namespace PelraVio.Tests.DAL
             Assert.True(S.Dal.CustomerDeleteByID(ann._id).success);
             Assert.Equal(new[] { bob._id }, S.Dal.CustomerFilter("", shop).data.Select(c => c._id));
             Assert.False(S.Dal.CustomerDeleteByID(ann._id).success);
+
+            // A context that deletes one customer and later saves a change to another keeps it.
+            var cy = Customer(shop, "Cy Ho");
+            using (var db = PelraVio.Shop.DB.PelraVioData.CreateDB())
+            {
+                db.DeleteOnSubmit(db.DbCustomer.Single(p => p.ID == bob._id));
+                db.SubmitChanges();
+                db.DbCustomer.Single(p => p.ID == cy._id).Name = "Cy Lee";
+                db.SubmitChanges();
+            }
+            Assert.Equal(new[] { "Cy Lee" }, S.Dal.CustomerFilter("", shop).data.Select(c => c.name));
         }
 
         [Fact]
