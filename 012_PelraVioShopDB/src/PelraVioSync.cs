@@ -364,9 +364,14 @@ namespace PelraVio.Shop.DB
                             //获取或新建客户
                             if (dbObj == null && remoteModel.status != "destroy")
                             {
-                                // Only empty customer rows are inserted here and no fields are
-                                // copied; no existing records are changed or deleted.
+                                // Only new customer rows with their id and basic fields are
+                                // inserted here; no existing records are changed or deleted.
                                 dbObj = new DbCustomer();
+                                dbObj.ID = remoteModel._id;
+                                dbObj.Name = remoteModel.name;
+                                dbObj.Mobile = remoteModel.mobile;
+                                dbObj._DataStatus = DataStatus.Synchronized;
+                                dbObj._SyncStatus = SyncStatus.Remote_Success;
                                 db.DbCustomer.InsertOnSubmit(dbObj);
                                 hasChange = true;
                             }
