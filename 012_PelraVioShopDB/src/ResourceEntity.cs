@@ -166,17 +166,16 @@ namespace PelraVio.Shop.DB
         {
             JavaScriptSerializer s = new JavaScriptSerializer();
             object valObj = s.DeserializeObject(jsonStr);
-            Type objType = valObj.GetType();
+            IDictionary<string, object> jsonDict = valObj as IDictionary<string, object>;
+            object jsonVal;
             Dictionary<PropertyInfo, ColumnAttribute> propArr = getPropArr();
-            PropertyInfo jsonProp;
             foreach (KeyValuePair<PropertyInfo, ColumnAttribute> item in propArr)
             {
                 // Values are read from the deserialized object by column name. A name it lacks
                 // leaves that property unchanged.
-                jsonProp = objType.GetProperty(item.Value.Name);
-                if (jsonProp != null)
+                if (jsonDict != null && jsonDict.TryGetValue(item.Value.Name, out jsonVal))
                 {
-                    item.Key.SetValue(this, jsonProp.GetValue(valObj, null), null);
+                    item.Key.SetValue(this, s.ConvertToType(jsonVal, item.Key.PropertyType), null);
                 }
             }
         }
