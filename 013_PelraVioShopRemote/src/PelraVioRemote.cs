@@ -271,8 +271,8 @@ namespace PelraVio.Shop.Remote
                 return;
             }
             // Only one watcher thread runs at a time; a live thread makes repeat calls to
-            // StartConnect a no-op here. The thread is not a background thread, so it keeps the
-            // process alive until StopConnect aborts it.
+            // StartConnect a no-op here. The thread is a background thread, so it does not keep
+            // the process alive.
             NetworkCardWatchThread = new Thread(new ThreadStart(() =>
             {
                 while (true)
@@ -306,6 +306,7 @@ namespace PelraVio.Shop.Remote
                     Thread.Sleep(1000);
                 }
             }));
+            NetworkCardWatchThread.IsBackground = true;
             NetworkCardWatchThread.Start();
         }
 
