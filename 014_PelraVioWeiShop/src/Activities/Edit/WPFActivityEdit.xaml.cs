@@ -237,20 +237,24 @@ namespace PelraVio.WeiShop.Activities.Edit
                 if (this.EditMode == PopMode.Edit)
                 {
                     restRequest.AddUrlSegment("activity_id", mActivity._id);
-                    result = restRequest.PUT<MActivity>("/activity/{activity_id}");
-                    if (result.success)
-                    {
-                        SoftEnv.Logger.Info("修改活动基础信息成功");
-                        SoftEnv.Logger.Info("修改活动基础信息成功");
-                        //更新相片
-                        _updatePhotos(mActivity, false);
-                    }
-                    else
-                    {
-                        SoftEnv.Logger.Info("修改失败" + result.msg);
-                        this.HideBusy();
-                        this.wpfHelper.ShowMessage("修改未完成" + result.msg);
-                    }
+                    ThreadPoolHelper.QueueUserWorkItem<WPFActivityEdit>(ts => {
+                        result = restRequest.PUT<MActivity>("/activity/{activity_id}");
+                        ts.Dispatcher.Invoke(new Action(() => {
+                            if (result.success)
+                            {
+                                SoftEnv.Logger.Info("修改活动基础信息成功");
+                                SoftEnv.Logger.Info("修改活动基础信息成功");
+                                //更新相片
+                                _updatePhotos(mActivity, false);
+                            }
+                            else
+                            {
+                                SoftEnv.Logger.Info("修改失败" + result.msg);
+                                this.HideBusy();
+                                this.wpfHelper.ShowMessage("修改未完成" + result.msg);
+                            }
+                        }));
+                    }, this);
 
                 }
                 else
@@ -258,20 +262,24 @@ namespace PelraVio.WeiShop.Activities.Edit
                     // In create mode the server receives the home-page module index shifted by
                     // one, so index 0 is sent as 1.
                     restRequest.AddParameter("index", Convert.ToInt32(index + 1));
-                    result = restRequest.POST<MActivity>("/activity"); //result.data 是保存成功以后返回的 instance
-                    if (result.success)
-                    {
-                        SoftEnv.Logger.Info("保存活动基础信息成功");
-                        SoftEnv.Logger.Info("保存活动基础信息成功");
-                        //更新相片
-                        _updatePhotos(result.data, true);
-                    }
-                    else
-                    {
-                        SoftEnv.Logger.Info("保存失败" + result.msg);
-                        this.HideBusy();
-                        this.wpfHelper.ShowMessage("保存失败" + result.msg);
-                    }
+                    ThreadPoolHelper.QueueUserWorkItem<WPFActivityEdit>(ts => {
+                        result = restRequest.POST<MActivity>("/activity"); //result.data 是保存成功以后返回的 instance
+                        ts.Dispatcher.Invoke(new Action(() => {
+                            if (result.success)
+                            {
+                                SoftEnv.Logger.Info("保存活动基础信息成功");
+                                SoftEnv.Logger.Info("保存活动基础信息成功");
+                                //更新相片
+                                _updatePhotos(result.data, true);
+                            }
+                            else
+                            {
+                                SoftEnv.Logger.Info("保存失败" + result.msg);
+                                this.HideBusy();
+                                this.wpfHelper.ShowMessage("保存失败" + result.msg);
+                            }
+                        }));
+                    }, this);
                 }
             }
         }
