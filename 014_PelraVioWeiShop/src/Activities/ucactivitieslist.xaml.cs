@@ -131,7 +131,7 @@ namespace PelraVio.WeiShop.Activities
                 sr.AddParameter("offset", 0);
                 sr.AddParameter("limit", 1000000);
                 IResult<MActivity[]> iResult = sr.GET<MActivity[]>("/activity");
-                if (iResult != null && iResult.success)
+                if (iResult != null && iResult.success && iResult.data != null)
                 {
                     var MaxIndex = 1;
                     for (int i = 0; i < iResult.data.Length; i++)
