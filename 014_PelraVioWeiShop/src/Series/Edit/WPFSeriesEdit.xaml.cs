@@ -32,6 +32,7 @@ namespace PelraVio.WeiShop.Series.Edit
         /// </summary>
         public int index { get; set; }
         public PelraVio.SDK.Models.MSeries mSeries { get; set; }
+        private bool photoSaveFailed;
 
         /// <summary>
         /// A null mSeries opens in create mode. Otherwise its _id is used to reload the package and
@@ -79,8 +80,8 @@ namespace PelraVio.WeiShop.Series.Edit
                     request.AddUrlSegment("series_id", series._id);
                     MPhoto local = delPhotos.ToArray<MPhoto>()[num];
                     request.AddUrlSegment("photo_id", local._id);
-                    // Each deletion is a separate request. A failure is only logged, and the loop
-                    // moves on to the remaining photos.
+                    // Each deletion is a separate request. A failure is logged and recorded, and the
+                    // loop moves on to the remaining photos.
                     IResult result = request.DELETE("/series/{series_id}/photo/{photo_id}");
                     if (result.success)
                     {
@@ -89,6 +90,7 @@ namespace PelraVio.WeiShop.Series.Edit
                     else
                     {
                         SoftEnv.Logger.Error("删除照片出错。" + result.msg);
+                        this.photoSaveFailed = true;
                     }
                     num++;
                 }
@@ -186,7 +188,7 @@ namespace PelraVio.WeiShop.Series.Edit
                     request.AddUrlSegment("series_id", series._id);
                     MPhoto local = newPhotos.ToArray<MPhoto>()[num];
                     // Each upload is one multipart POST carrying the local file and its
-                    // dimensions. A failure is only logged.
+                    // dimensions. A failure is logged and recorded.
                     request.AddFile("file", local.path);
                     request.AddParameter("width", local.width);
                     request.AddParameter("height", local.height);
@@ -198,6 +200,7 @@ namespace PelraVio.WeiShop.Series.Edit
                     else
                     {
                         SoftEnv.Logger.Error("上传照片出错。" + result.msg);
+                        this.photoSaveFailed = true;
                     }
                     num++;
                 }
@@ -213,6 +216,7 @@ namespace PelraVio.WeiShop.Series.Edit
             List<MPhoto> newPhotos = this.editPhotoPanel.NewPhotos;
             IEnumerable<MPhoto> delPhotos = this.editPhotoPanel.delPhotos;
             ThreadPoolHelper.QueueUserWorkItem<PelraVio.SDK.Models.MSeries, List<MPhoto>, IEnumerable<MPhoto>, WPFSeriesEdit>(delegate (PelraVio.SDK.Models.MSeries a, List<MPhoto> nps, IEnumerable<MPhoto> dps, WPFSeriesEdit ts) {
+                this.photoSaveFailed = false;
                 this._InsertPhotosToServer(mSeries, newPhotos);
                 // A newly created package has no photos on the server yet, so deletions are
                 // skipped.
@@ -222,7 +226,14 @@ namespace PelraVio.WeiShop.Series.Edit
                 }
                 ts.Dispatcher.Invoke(new Action(delegate {
                     this.HideBusy();
-                    this.wpfHelper.ShowMessage("保存成功", "");
+                    if (this.photoSaveFailed)
+                    {
+                        this.wpfHelper.ShowMessage("部分照片保存失败", "");
+                    }
+                    else
+                    {
+                        this.wpfHelper.ShowMessage("保存成功", "");
+                    }
                     // Closing with true makes the list reload.
                     this.wpfHelper.CloseOwnerForm(true);
                 }));
