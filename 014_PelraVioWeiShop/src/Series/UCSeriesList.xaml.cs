@@ -103,7 +103,7 @@ namespace PelraVio.WeiShop.Series
                     http.AddParameter("offset", 0);
                     http.AddParameter("limit", 1000000);
                     var _result = http.GET<MSeries[]>("/series");
-                    if (_result != null && _result.success == true)
+                    if (_result != null && _result.success == true && _result.data != null)
                     {
 
                         // Starts at 1, so LastIndex is at least 1 even when no series exist.
