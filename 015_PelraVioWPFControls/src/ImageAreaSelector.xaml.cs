@@ -244,6 +244,7 @@ namespace PelraVio.WPFControls
                 // from them, not from the previous move, so small errors don't build up.
                 startRect = this.CurrentSelectedRect;
                 startMPoint = e.GetPosition(this);
+                this.CaptureMouse();
 
 
             };
@@ -272,6 +273,7 @@ namespace PelraVio.WPFControls
 
                 startRect = default(DoubleRectangle);
                 startMPoint = new Point();
+                this.ReleaseMouseCapture();
 
             };
 
