@@ -74,6 +74,7 @@ namespace PelraVio.WPFControls._Lib.Controls {
         private List<MPhoto> _GetOldPhotos() {
             // A photo whose _id is set came from the server. Photos without an _id were picked
             // locally and are counted as new below.
+            _oldPhotos = new List<MPhoto>();
             for (int i = photoPanel.Children.Count - 1; i >= 0; i--) {
                 Grid grid = photoPanel.Children[i] as Grid;
                 if (grid.Tag != null) {
@@ -92,6 +93,7 @@ namespace PelraVio.WPFControls._Lib.Controls {
         /// </summary>
         /// <returns></returns>
         private List<MPhoto> _GetNewPhotos() {
+            _newPhotos = new List<MPhoto>();
             for (int i = photoPanel.Children.Count - 1; i >= 0; i--) {
                 Grid grid = photoPanel.Children[i] as Grid;
                 if (grid.Tag != null) {
@@ -315,6 +317,9 @@ namespace PelraVio.WPFControls._Lib.Controls {
         private void _delPhoto(Grid grid) {
             photoPanel.Children.Remove(grid);
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
         
         /// <summary>
         /// Draws the picture scaled to the size GetThumbnailSize returns for width by height.
@@ -326,17 +331,23 @@ namespace PelraVio.WPFControls._Lib.Controls {
 
             System.Drawing.Size thumbnailSize = Mivinex.Drawing.ImageHelper.GetThumbnailSize(image.Size, new System.Drawing.Size(width, height));
 
-            Bitmap bitmap = new Bitmap(thumbnailSize.Width, thumbnailSize.Height);
+            using (Bitmap bitmap = new Bitmap(thumbnailSize.Width, thumbnailSize.Height)) {
 
-            using (Graphics graphics = Graphics.FromImage(bitmap)) {
-                graphics.DrawImage(image,
-                                   0,
-                                   0,
-                                   thumbnailSize.Width,
-                                   thumbnailSize.Height);
+                using (Graphics graphics = Graphics.FromImage(bitmap)) {
+                    graphics.DrawImage(image,
+                                       0,
+                                       0,
+                                       thumbnailSize.Width,
+                                       thumbnailSize.Height);
+                }
+
+                IntPtr hBitmap = bitmap.GetHbitmap();
+                try {
+                    return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                } finally {
+                    DeleteObject(hBitmap);
+                }
             }
-
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
         }
 
         /// <summary>
