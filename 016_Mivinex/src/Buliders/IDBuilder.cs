@@ -95,12 +95,11 @@ namespace Mivinex.Buliders
             NewIncrement();
             // Example: seed "20" with increment 7 gives "2097".
             var idString = CurrentSeed + "9" + CurrentIncrement;
-            uint id = Convert.ToUInt32(idString);
+            uint id;
 
             // When the value no longer fits in Int32, a new seed is taken and the counter restarts
-            // at 0. A digit string above UInt32 range throws in Convert before this check is
-            // reached.
-            if (id>2147483647)
+            // at 0. A digit string above UInt32 range also takes a new seed.
+            if (!uint.TryParse(idString, out id) || id>2147483647)
             {
                 Reset();
                 return GetInt32NewID();
