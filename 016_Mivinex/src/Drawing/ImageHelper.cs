@@ -97,9 +97,11 @@ namespace Mivinex.Drawing
         {
             // The resized image is copied into a new Bitmap before saving, so the saved file
             // carries only pixels.
-            Bitmap destImg = new System.Drawing.Bitmap(GetNewSizedImage(pic, DestWidth, DestHeight, format));
+            Image resized = GetNewSizedImage(pic, DestWidth, DestHeight, format);
+            Bitmap destImg = new System.Drawing.Bitmap(resized);
             destImg.Save(reSizePicPath, format);
             destImg.Dispose();
+            resized.Dispose();
         }
 
         /// <summary>
@@ -511,12 +513,13 @@ namespace Mivinex.Drawing
             // disposal, while it is still usable.
             using (image)
             {
-                Size s = GetThumbnailSize(image.Size, new Size(maxWidth, maxHeight));
+                byte orientation = GetImageRotate(image);
+                Size s = GetThumbnailSize(image.Size, orientation >= 5 && orientation <= 8 ? new Size(maxHeight, maxWidth) : new Size(maxWidth, maxHeight));
                 Image resize = GetNewSizedImage(image, s.Width, s.Height, System.Drawing.Imaging.ImageFormat.Jpeg);
 
-                // Rotation happens after resizing, so the target size was computed from the
-                // unrotated dimensions.
-                RotateImage(resize, GetImageRotate(image));
+                // Rotation happens after resizing, so for orientations 5 to 8 the target size is
+                // swapped before it is computed.
+                RotateImage(resize, orientation);
 
                 return resize;
             }
