@@ -239,7 +239,7 @@ namespace Mivinex.Net.Restful
 
         /// <summary>
         /// Uses a fresh request, so headers and parameters added to this builder are not sent.
-        /// success is set whatever the HTTP status.
+        /// Once the transfer completes, success is set whatever the HTTP status.
         /// </summary>
         public IResult<long> GETLength(string path)
         {
@@ -250,6 +250,10 @@ namespace Mivinex.Net.Restful
             try
             {
                 IRestResponse response = this._RestClient.Execute(r);
+                if (response.ResponseStatus != ResponseStatus.Completed)
+                {
+                    return Result<long>.CreateFailedResult(string.Format("网络访问出错：{0}", response.ErrorMessage));
+                }
 
                 result.success = true;
                 result.data = response.ContentLength;
