@@ -23,7 +23,7 @@ namespace Mivinex.Resources
         [DataMember]
         public T data { get; set; }
 
-        [DataMember]
+        [IgnoreDataMember]
         object IResult.data
         {
             get { return data; }
