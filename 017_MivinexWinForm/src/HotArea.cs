@@ -32,6 +32,7 @@ namespace Mivinex.WinForm {
             Parent.MouseUp += new MouseEventHandler(Parent_MouseUp);
             Parent.MouseMove += new MouseEventHandler(Parent_MouseMove);
             Parent.DoubleClick += new EventHandler(Parent_DoubleClick);
+            Parent.MouseLeave += new EventHandler(Parent_MouseLeave);
         }
 
         #region Properties
@@ -90,6 +91,13 @@ namespace Mivinex.WinForm {
             if (Rectangle.Contains(Parent.PointToClient(Control.MousePosition))) {
                 _IsMouseDown = true;
                 if (MouseDown != null) { MouseDown(this); }
+            }
+        }
+
+        void Parent_MouseLeave(Object sender, EventArgs e) {
+            if (_IsMouseOver) {
+                if (MouseLeave != null) { MouseLeave(this); }
+                _IsMouseOver = false;
             }
         }
 
@@ -172,6 +180,7 @@ namespace Mivinex.WinForm {
                         Parent.MouseUp -= new MouseEventHandler(Parent_MouseUp);
                         Parent.MouseMove -= new MouseEventHandler(Parent_MouseMove);
                         Parent.DoubleClick -= new EventHandler(Parent_DoubleClick);
+                        Parent.MouseLeave -= new EventHandler(Parent_MouseLeave);
                     }
                 }
                 disposed = true;
