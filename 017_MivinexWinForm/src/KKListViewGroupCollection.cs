@@ -38,8 +38,12 @@ namespace Mivinex.WinForm {
 
 		public KKListViewGroup this[int index] {
 			get { return l [index]; }
-			// Replacing a group this way neither sets its owner nor notifies the list.
-			set { l [index] = value; }
+			// Replacing a group this way sets its owner and notifies the list.
+			set {
+				value.Parent = Parent;
+				l [index] = value;
+				Parent.DoGroupCollectionChanged (value);
+			}
 		}
 
 		public void Clear(){
