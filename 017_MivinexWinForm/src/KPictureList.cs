@@ -40,6 +40,7 @@ namespace Mivinex.WinForm
             if (callback == null) callback = (p, b) => { };
             ThreadPool.QueueUserWorkItem((state) =>
                 {
+                    lock (_ResetBufferLock)
                     if (Count > 0)
                     {
                         if (pic != null)
@@ -142,8 +143,11 @@ namespace Mivinex.WinForm
         {
             KPicture kp = new KPicture(key, path);
             kp.Parent = this;
-            dic.Add(key, kp);
-            list.Add(kp);
+            lock (_ResetBufferLock)
+            {
+                dic.Add(key, kp);
+                list.Add(kp);
+            }
         }
 
         public bool ContainsKey(string key)
@@ -167,8 +171,13 @@ namespace Mivinex.WinForm
             KPicture kp;
             if (TryGetValue(key, out kp))
             {
-                list.Remove(kp);
-                dic.Remove(key);
+                lock (_ResetBufferLock)
+                {
+                    list.Remove(kp);
+                    dic.Remove(key);
+                    if (_CurrentPicture == kp) _CurrentPicture = null;
+                    kp.Clear();
+                }
             }
             return true;
         }
@@ -195,8 +204,13 @@ namespace Mivinex.WinForm
 
         public void Clear()
         {
-            dic.Clear();
-            list.Clear();
+            lock (_ResetBufferLock)
+            {
+                foreach (var kp in list) kp.Clear();
+                dic.Clear();
+                list.Clear();
+                _CurrentPicture = null;
+            }
         }
 
         public int Count { get { return list.Count; } }
