@@ -43,6 +43,9 @@ namespace Mivinex.WinForm
             }
             catch
             {
+                Image placeholder = _image;
+                _image = null;
+                this.Image = placeholder;
             }
             this.Group = group;
         }
