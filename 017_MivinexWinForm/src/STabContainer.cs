@@ -64,13 +64,13 @@ namespace Mivinex.WinForm
         /// <summary>
         /// 缓存已经打开的 tab 的 参数信息
         /// </summary>
-        private static Dictionary<STabItem, object[]> _dicTabInfos = new Dictionary<STabItem, object[]>();
+        private Dictionary<STabItem, object[]> _dicTabInfos = new Dictionary<STabItem, object[]>();
 
         /// <summary>
-        /// Both maps are static, so every STabContainer shares them and GetTab can return a tab
-        /// held by another container.
+        /// Both maps belong to this STabContainer, so GetTab only returns tabs held by this
+        /// container.
         /// </summary>
-        private static Dictionary<STabItem, Type> _dicTabInfos_type = new Dictionary<STabItem, Type>();
+        private Dictionary<STabItem, Type> _dicTabInfos_type = new Dictionary<STabItem, Type>();
 
         private void AddTabInfo(STabItem tp, Type type, object[] args)
         {
