@@ -164,6 +164,10 @@ namespace Mivinex.WinForm
             {
                 components.Dispose();
             }
+            if (disposing && g != null)
+            {
+                g.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -288,7 +292,6 @@ namespace Mivinex.WinForm
                 get { return _button.Text; }
                 set
                 {
-                    float strWidth = new STabControl().g.MeasureString(value, new Font("微软雅黑", 12)).Width;
                     // Texts of five or more characters are cut to five plus "...". "abcdefg"
                     // becomes "abcde...", and a text of exactly five characters also gets the
                     // ellipsis.
@@ -457,9 +460,17 @@ namespace Mivinex.WinForm
 
                 public void Clear()
                 {
-                    // Only the list changes here: there is no relayout, selection update or
-                    // disposal.
+                    // The selection is cleared, and every tab is taken out and disposed as Remove
+                    // does.
+                    TabControl.SelectedTab = null;
+                    var removed = l.ToList();
                     l.Clear();
+                    TabControl.ReLayout();
+                    foreach (var item in removed)
+                    {
+                        TabControl.OnTabRemoved(item);
+                        item.Dispose();
+                    }
                 }
 
                 public bool Contains(STabItem item)
@@ -502,6 +513,10 @@ namespace Mivinex.WinForm
                                 TabControl.SelectedIndex = selectedIndex;
                             else
                                 TabControl.SelectedIndex = selectedIndex - 1;
+                        }
+                        else if (TabControl.SelectedTab != null)
+                        {
+                            TabControl._selectedIndex = TabControl.SelectedTab.Index;
                         }
                         TabControl.ReLayout();
                         // The handler runs before disposal, so it still sees the item's button and
