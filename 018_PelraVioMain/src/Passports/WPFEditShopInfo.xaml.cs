@@ -268,6 +268,11 @@ namespace PelraVio.Main.Passports
         {
             if (newPhotos != null && newPhotos.Count() > 0)
             {
+                if (this.gallery == null)
+                {
+                    SoftEnv.Logger.Error("上传照片出错。画廊未加载。");
+                    return;
+                }
                 for (int i = 0; i < newPhotos.Count; i++)
                 {
                     var p = newPhotos.ToArray()[i];
