@@ -231,6 +231,7 @@ namespace PelraVio.Main.Shop.Tag
             ThreadPoolHelper.QueueUserWorkItem((UCTagManager ts) =>
             {
                 bool result = false;
+                string failMsg = "";
 
                 //如果样照标签名称或图片被填写上了
                 if (!string.IsNullOrEmpty(albumTagName) || !string.IsNullOrEmpty(albumTagIamgeFilePath))
@@ -244,6 +245,7 @@ namespace PelraVio.Main.Shop.Tag
                     result = SaveTag(albumTagName, albumTagIamgeFilePath, albumTagID, albumTagHidden, "album");
                     if (!result)
                     {
+                        failMsg += "样照数据保存失败。";
                         ts.Dispatcher.Invoke(new Action(() =>
                         {
                             ts.busyIndicator.BusyContent = "样照数据保存失败。";
@@ -271,6 +273,7 @@ namespace PelraVio.Main.Shop.Tag
                     result = SaveTag(activityTagName, activityTagIamgeFilePath, activityTagID, activityHidden, "activity");
                     if (!result)
                     {
+                        failMsg += "活动数据保存失败。";
                         ts.Dispatcher.Invoke(new Action(() =>
                         {
                             ts.busyIndicator.BusyContent = "活动数据保存失败。";
@@ -298,6 +301,7 @@ namespace PelraVio.Main.Shop.Tag
                     result = SaveTag(seriesTagName, seriesTagIamgeFilePath, seriesTagID, seriesTagHidden, "series");
                     if (!result)
                     {
+                        failMsg += "套系数据保存失败。";
                         ts.Dispatcher.Invoke(new Action(() =>
                         {
                             ts.busyIndicator.BusyContent = "套系数据保存失败。";
@@ -316,7 +320,7 @@ namespace PelraVio.Main.Shop.Tag
 
                 ts.Dispatcher.Invoke(new Action(() =>
                 {
-                    wpfHelper.ShowMessage("操作完成");
+                    wpfHelper.ShowMessage(string.IsNullOrEmpty(failMsg) ? "操作完成" : failMsg);
                     ts.busyIndicator.IsBusy = false;
                     _initData();
                 }));
