@@ -83,6 +83,10 @@ namespace PelraVio.Main.VoucherUser.Editors
                 wpfHelper.ShowMessage("名称必须输入");
                 return;
             }
+            if (this.mVoucherUser == null)
+            {
+                this.mVoucherUser = new MVoucherUser();
+            }
             this.mVoucherUser.name = tbName.Text;
             SaveVoucher(this.mVoucherUser);
         }
@@ -98,25 +102,30 @@ namespace PelraVio.Main.VoucherUser.Editors
             {
                 var request = PelraVioRemote.GetWeiShopManageRestRequest();
                 request.AddParameter("name", sVoucherUser.name);
+                IResult<MVoucherUser> r;
                 if (EditMode == PopMode.Edit)
                 {
                     request.AddUrlSegment("voucherUser_id", sVoucherUser._id);
-                    var r = request.PUT<MVoucherUser>("/user/{voucherUser_id}");
-                    ts.Dispatcher.Invoke(new Action(() =>
-                    {
-                        ts.busyIndicator.IsBusy = false;
-                        if (r.success)
-                        {
-                            wpfHelper.ShowMessage("修改地址成功");
-                            wpfHelper.CloseOwnerForm(true);
-                        }
-                        else
-                        {
-                            SoftEnv.Logger.Info("修改失败" + r.msg);
-                            wpfHelper.ShowMessage("修改未完成" + r.msg);
-                        }
-                    }));
+                    r = request.PUT<MVoucherUser>("/user/{voucherUser_id}");
                 }
+                else
+                {
+                    r = request.POST<MVoucherUser>("/user");
+                }
+                ts.Dispatcher.Invoke(new Action(() =>
+                {
+                    ts.busyIndicator.IsBusy = false;
+                    if (r.success)
+                    {
+                        wpfHelper.ShowMessage("修改地址成功");
+                        wpfHelper.CloseOwnerForm(true);
+                    }
+                    else
+                    {
+                        SoftEnv.Logger.Info("修改失败" + r.msg);
+                        wpfHelper.ShowMessage("修改未完成" + r.msg);
+                    }
+                }));
             }, this, mVoucherUser);
         }
     }
