@@ -9,7 +9,7 @@ namespace PelraVio.Loader
     using System.Windows.Interop;
 
     /// <summary>
-    /// The splash: starts the main program from the current folder and closes when it sends
+    /// The splash: starts the main program from its own folder and closes when it sends
     /// WM_COPYDATA "close" to the window titled "LoadWindow".
     /// </summary>
     public partial class MainWindow : Window
@@ -28,9 +28,9 @@ namespace PelraVio.Loader
         {
             try
             {
-                Process.Start(new ProcessStartInfo(Path.Combine(Environment.CurrentDirectory, MainProgram))
+                Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, MainProgram))
                 {
-                    WorkingDirectory = Environment.CurrentDirectory
+                    WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
                 });
             }
             catch (Exception ex)
