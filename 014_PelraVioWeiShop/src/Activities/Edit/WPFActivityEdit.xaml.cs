@@ -21,6 +21,7 @@ namespace PelraVio.WeiShop.Activities.Edit
     {
         public MActivity mActivity { get; set; }
         public PopMode EditMode { get; set; } //编辑状态
+        private bool photoSaveFailed;
 
         //关于活动中的照片需要手动提交，不能随着活动的基本信息的save 一起提交，因为instance photo 中的photo 批量的添加到数据库中。
         //需要在活动基本信息save 成功以后，按照成功后的活动ID添加照片
@@ -145,8 +146,8 @@ namespace PelraVio.WeiShop.Activities.Edit
             //批量删除照片
             if (delPhotos != null && delPhotos.Count() > 0)
             {
-                // Each photo gets its own request; a failure is logged and the loop continues with
-                // the next one.
+                // Each photo gets its own request; a failure is logged and recorded, and the loop
+                // continues with the next one.
                 for (int j = 0; j < delPhotos.Count(); j++)
                 {
                     var restRequest = PelraVioRemote.GetWeiShopManageRestRequest();
@@ -163,6 +164,7 @@ namespace PelraVio.WeiShop.Activities.Edit
                     else
                     {
                         SoftEnv.Logger.Error("删除照片出错。" + result.msg);
+                        this.photoSaveFailed = true;
                     }
                 }
             }
@@ -191,6 +193,7 @@ namespace PelraVio.WeiShop.Activities.Edit
                     else
                     {
                         SoftEnv.Logger.Error("上传照片出错。" + result.msg);
+                        this.photoSaveFailed = true;
                     }
                 }
             }
@@ -309,7 +312,7 @@ namespace PelraVio.WeiShop.Activities.Edit
             // because the photo endpoints need the activity ID; on create that ID only exists in
             // the returned instance.
             ThreadPoolHelper.QueueUserWorkItem<MActivity, List<MPhoto>, IEnumerable<MPhoto>, WPFActivityEdit>((a, nps, dps, ts) => {
-
+                this.photoSaveFailed = false;
                 this._InsertPhotosToServer(mActivity, nps);
                 // A newly created activity has no photos on the server yet, so deletions are only
                 // sent when editing.
@@ -318,12 +321,18 @@ namespace PelraVio.WeiShop.Activities.Edit
                     this._DeletePhotosToServer(mActivity, dps);
                 }
 
-                // Once all photo requests finish, the form closes on the UI thread; individual
-                // photo failures are only logged, so "保存成功" is shown even if some uploads or
-                // deletes failed.
+                // Once all photo requests finish, the form closes on the UI thread; if any upload
+                // or delete failed, the message says so instead of "保存成功".
                 ts.Dispatcher.Invoke(new Action(() => {
                     this.HideBusy();
-                    ts.wpfHelper.ShowMessage("保存成功");
+                    if (this.photoSaveFailed)
+                    {
+                        ts.wpfHelper.ShowMessage("部分照片保存失败");
+                    }
+                    else
+                    {
+                        ts.wpfHelper.ShowMessage("保存成功");
+                    }
                     // Closing with true makes the list reload.
                     ts.wpfHelper.CloseOwnerForm(true);
                 }));
