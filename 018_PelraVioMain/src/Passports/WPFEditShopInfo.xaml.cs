@@ -30,6 +30,7 @@ namespace PelraVio.Main.Passports
         /// before that load finishes has no gallery to target.
         /// </summary>
         public MGallery gallery { get; set; }
+        private bool photoSaveFailed;
 
         public WPFEditShopInfo()
         {
@@ -232,8 +233,8 @@ namespace PelraVio.Main.Passports
         }
 
         /// <summary>
-        /// Deletes each photo from the current gallery one request at a time. A failure is only
-        /// logged and does not stop the remaining deletions.
+        /// Deletes each photo from the current gallery one request at a time. A failure is logged
+        /// and recorded, and does not stop the remaining deletions.
         /// </summary>
         private void _DeletePhotosToServer(IEnumerable<MPhoto> delPhotos)
         {
@@ -254,6 +255,7 @@ namespace PelraVio.Main.Passports
                     else
                     {
                         SoftEnv.Logger.Error("删除照片出错。" + result.msg);
+                        this.photoSaveFailed = true;
                     }
                 }
             }
@@ -261,8 +263,8 @@ namespace PelraVio.Main.Passports
 
         /// <summary>
         /// Uploads each new photo's file from its local path, along with its width and height.
-        /// Failures are only logged, so the final "saved" message appears even if some uploads
-        /// failed.
+        /// A failure is logged and recorded, so the final message tells that some photos were not
+        /// saved.
         /// </summary>
         private void _InsertPhotosToServer(List<MPhoto> newPhotos)
         {
@@ -271,6 +273,7 @@ namespace PelraVio.Main.Passports
                 if (this.gallery == null)
                 {
                     SoftEnv.Logger.Error("上传照片出错。画廊未加载。");
+                    this.photoSaveFailed = true;
                     return;
                 }
                 for (int i = 0; i < newPhotos.Count; i++)
@@ -290,6 +293,7 @@ namespace PelraVio.Main.Passports
                     else
                     {
                         SoftEnv.Logger.Error("上传照片出错。" + result.msg);
+                        this.photoSaveFailed = true;
                     }
                 }
             }
@@ -372,12 +376,13 @@ namespace PelraVio.Main.Passports
             //插入照片和删除照片基本上不可能需要等待，所以异步处理，然后提示修改成功。
             ThreadPoolHelper.QueueUserWorkItem((dps, nps, ts) =>
             {
+                this.photoSaveFailed = false;
                 _InsertPhotosToServer(nps);
                 _DeletePhotosToServer(dps);
                 ts.busyIndicator.Dispatcher.Invoke(new Action(() =>
                 {
                     ts.busyIndicator.IsBusy = false;
-                    ts.wpfHelper.ShowMessage("保存成功");
+                    ts.wpfHelper.ShowMessage(ts.photoSaveFailed ? "部分照片保存失败" : "保存成功");
 
                     // Reloads shop fields and gallery photos from the server, so the panel shows
                     // the server's state after the changes.
