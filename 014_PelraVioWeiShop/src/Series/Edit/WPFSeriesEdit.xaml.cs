@@ -252,8 +252,8 @@ namespace PelraVio.WeiShop.Series.Edit
             {
                 this.busyIndicator.BusyContent = "正在保存数据,请稍后...";
                 this.ShowBusy();
-                // The base fields are saved synchronously on the UI thread. Only the photo uploads
-                // and deletions run in the background.
+                // The base fields are saved on a pool thread, and the result is handled on the UI
+                // thread.
                 Mivinex.Net.Restful.SRestRequest request = PelraVioRemote.GetWeiShopManageRestRequest();
                 int num = 0;
                 int num2 = 0;
@@ -288,37 +288,45 @@ namespace PelraVio.WeiShop.Series.Edit
                 if (this.EditMode == PelraVio.WPFControls._Lib.PopMode.Edit)
                 {
                     request.AddUrlSegment("series_id", this.mSeries._id);
-                    IResult<PelraVio.SDK.Models.MSeries> result = request.PUT<PelraVio.SDK.Models.MSeries>("/series/{series_id}");
-                    if (result.success)
-                    {
-                        SoftEnv.Logger.Info("修改套系基础信息成功");
-                        SoftEnv.Logger.Info("修改套系基础信息成功");
-                        this._updatePhotos(this.mSeries, false);
-                    }
-                    else
-                    {
-                        SoftEnv.Logger.Info("修改失败" + result.msg);
-                        this.HideBusy();
-                        this.wpfHelper.ShowMessage("修改未完成" + result.msg, "");
-                    }
+                    ThreadPoolHelper.QueueUserWorkItem<WPFSeriesEdit>(ts => {
+                        IResult<PelraVio.SDK.Models.MSeries> result = request.PUT<PelraVio.SDK.Models.MSeries>("/series/{series_id}");
+                        ts.Dispatcher.Invoke(new Action(() => {
+                            if (result.success)
+                            {
+                                SoftEnv.Logger.Info("修改套系基础信息成功");
+                                SoftEnv.Logger.Info("修改套系基础信息成功");
+                                this._updatePhotos(this.mSeries, false);
+                            }
+                            else
+                            {
+                                SoftEnv.Logger.Info("修改失败" + result.msg);
+                                this.HideBusy();
+                                this.wpfHelper.ShowMessage("修改未完成" + result.msg, "");
+                            }
+                        }));
+                    }, this);
                 }
                 else
                 {
                     // index + 1 is already an int, so Convert.ToInt32 leaves the value unchanged.
                     request.AddParameter("index", Convert.ToInt32(this.index + 1));
-                    IResult<PelraVio.SDK.Models.MSeries> result2 = request.POST<PelraVio.SDK.Models.MSeries>("/series");
-                    if (result2.success)
-                    {
-                        SoftEnv.Logger.Info("保存套系基础信息成功");
-                        SoftEnv.Logger.Info("保存套系基础信息成功");
-                        this._updatePhotos(result2.data, true);
-                    }
-                    else
-                    {
-                        SoftEnv.Logger.Info("保存失败" + result2.msg);
-                        this.HideBusy();
-                        this.wpfHelper.ShowMessage("保存失败" + result2.msg, "");
-                    }
+                    ThreadPoolHelper.QueueUserWorkItem<WPFSeriesEdit>(ts => {
+                        IResult<PelraVio.SDK.Models.MSeries> result2 = request.POST<PelraVio.SDK.Models.MSeries>("/series");
+                        ts.Dispatcher.Invoke(new Action(() => {
+                            if (result2.success)
+                            {
+                                SoftEnv.Logger.Info("保存套系基础信息成功");
+                                SoftEnv.Logger.Info("保存套系基础信息成功");
+                                this._updatePhotos(result2.data, true);
+                            }
+                            else
+                            {
+                                SoftEnv.Logger.Info("保存失败" + result2.msg);
+                                this.HideBusy();
+                                this.wpfHelper.ShowMessage("保存失败" + result2.msg, "");
+                            }
+                        }));
+                    }, this);
                 }
             }
         }
