@@ -790,6 +790,9 @@ namespace PelraVio.WPFControls
         }
 
         #region 创建BitmapSource
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         internal static BitmapSource CreateBitmapSource(System.Drawing.Image img, int width, int height)
         {
             // The rotation is applied to the passed image itself, and the result keeps its aspect
@@ -802,7 +805,15 @@ namespace PelraVio.WPFControls
                 {
                     g.DrawImage(img, 0, 0, size.Width, size.Height);
                 }
-                return Imaging.CreateBitmapSourceFromHBitmap(bm.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                IntPtr hBitmap = bm.GetHbitmap();
+                try
+                {
+                    return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    DeleteObject(hBitmap);
+                }
             }
         }
 

@@ -251,6 +251,9 @@ namespace PelraVio.WeiShop.Album.Photos.Edit
         /// <param name="width"></param>
         /// <param name="height"></param>
         /// <returns></returns>
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         private BitmapSource CreateBitmapSource(MPhoto p, int width, int height)
         {
             Image image = Image.FromFile(p.path);
@@ -259,17 +262,27 @@ namespace PelraVio.WeiShop.Album.Photos.Edit
             // Scaled to fit a 400x400 box; for example a 1600x800 image gives about 400x200,
             // depending on ImageHelper.
             Size newsize = ImageHelper.GetThumbnailSize(image.Size, new Size(width, height));
-            Bitmap bitmap = new Bitmap(newsize.Width, newsize.Height);
-            using (Graphics mygraphics = Graphics.FromImage(bitmap))
+            using (Bitmap bitmap = new Bitmap(newsize.Width, newsize.Height))
             {
-                // The image is drawn onto a new bitmap so WPF gets a thumbnail, not the full-size
-                // picture.
-                mygraphics.DrawImage(image, 0, 0, newsize.Width, newsize.Height);
-            }
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(),
+                using (Graphics mygraphics = Graphics.FromImage(bitmap))
+                {
+                    // The image is drawn onto a new bitmap so WPF gets a thumbnail, not the
+                    // full-size picture.
+                    mygraphics.DrawImage(image, 0, 0, newsize.Width, newsize.Height);
+                }
+                IntPtr hBitmap = bitmap.GetHbitmap();
+                try
+                {
+                    return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
                                                                                           IntPtr.Zero,
                                                                                           System.Windows.Int32Rect.Empty,
                                                                                           BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    DeleteObject(hBitmap);
+                }
+            }
         }
 
         /// <summary>
