@@ -230,7 +230,19 @@ namespace PelraVio.Tests.WinForm
             Assert.Equal(new[] { t1, t2 }, tabs.Items);
             Assert.Same(t2, tabs.SelectedTab);
             Assert.Equal(100, t2.TabButton.Left);
-            Assert.NotSame(t3, tabs.AddTab<Page>(103));
+            var t4 = tabs.AddTab<Page>(103);
+            Assert.NotSame(t3, t4);
+
+            // Closing a tab left of the selected one: a new tab still goes right after it.
+            var t5 = tabs.AddTab<Page>(104);
+            t4.Select();
+            ((Button)t1.TabButton.Controls[0]).PerformClick();
+            Assert.Equal(new[] { t2, t4, tabs.AddTab<Page>(105), t5 }, tabs.Items);
+
+            // Another container opens its own tab for the same page and arguments.
+            var other = Host(new STabContainer { Size = new Size(600, 400) });
+            Assert.NotSame(t2, other.AddTab<Page>(102));
+            Assert.Single(other.Items);
         }
     }
 }
