@@ -6,7 +6,7 @@ using System.Reflection;
 namespace Mivinex.WinForm.Animations
 {
     /// <summary>
-    /// The rest of AnimationHelper: queued property animations played one after another on Timer.
+    /// AnimationHelper's queue: property animations played one after another on Timer.
     /// </summary>
     public partial class AnimationHelper<TControl>
     {
