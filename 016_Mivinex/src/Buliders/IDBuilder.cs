@@ -99,7 +99,7 @@ namespace Mivinex.Buliders
 
             // When the value no longer fits in Int32, a new seed is taken and the counter restarts
             // at 0. A digit string above UInt32 range also takes a new seed.
-            if (!uint.TryParse(idString, out id) || id>2147483647)
+            if (!uint.TryParse(idString, out id) || id>int.MaxValue)
             {
                 Reset();
                 return GetInt32NewID();
@@ -114,7 +114,7 @@ namespace Mivinex.Buliders
             // A digit string above UInt64 range throws in Convert before the range check below.
             ulong id = Convert.ToUInt64(idString);
 
-            if (id > 9223372036854775807)
+            if (id > long.MaxValue)
             {
                 Reset();
                 return GetInt64NewID();
