@@ -100,8 +100,8 @@ namespace PelraVio.Coupon.View
                     {
                         // The service's total is narrowed to int for both the pager and the view
                         // model's count.
-                        ts.listVIPPager.TotalCount = (int)iResult.total;
-                        ts.vipViewModel._Count = (int)iResult.total;
+                        ts.listVIPPager.TotalCount = iResult.total;
+                        ts.vipViewModel._Count = iResult.total;
                         ts.listVIPPager.PageIndex = pi;
                         _initListData(iResult.data);
                     }

@@ -1200,7 +1200,7 @@ namespace PelraVio.Shop.DB
             SoftEnv.Logger.Debug("短信发送开始>>>>>");
             try
             {
-                IResult result = (IResult<MSMS>)null;
+                IResult result = null;
                 var request = Remote.PelraVioRemote.GetShopClientRestRequest();
                 SoftEnv.Logger.Debug("远程请求发送短信");
                 request.AddParameter("action", msms.action);

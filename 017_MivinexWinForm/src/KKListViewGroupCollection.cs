@@ -78,11 +78,11 @@ namespace Mivinex.WinForm {
 		}
 
 		public IEnumerator<KKListViewGroup> GetEnumerator(){
-			return (IEnumerator<KKListViewGroup>)l.GetEnumerator ();
+			return l.GetEnumerator ();
 		}
 
 		IEnumerator IEnumerable.GetEnumerator(){
-			return (IEnumerator)l.GetEnumerator ();
+			return l.GetEnumerator ();
 		}
 	}
 }

@@ -75,11 +75,11 @@ namespace Mivinex.WinForm {
 			return e;
 		}
 		public IEnumerator<KKListViewItem> GetEnumerator(){
-			return (IEnumerator<KKListViewItem>)l.GetEnumerator ();
+			return l.GetEnumerator ();
 		}
 
 		IEnumerator IEnumerable.GetEnumerator(){
-			return (IEnumerator)l.GetEnumerator ();
+			return l.GetEnumerator ();
 		}
 		/// <summary>
 		/// Removes each listed item quietly, then sends one notification for the whole list, even

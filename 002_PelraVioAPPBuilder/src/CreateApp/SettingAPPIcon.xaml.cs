@@ -39,7 +39,7 @@ namespace PelraVio.APPBuilder.CreateApp
                     // The path is set before the rotated image is loaded.
                     oImage.ImageSorcePath = imagePath;                    
                     oImage.ImageSource = PelraVio.WPFControls._Lib.Helper.ImageHelper.GetImageSource(
-                        (System.Drawing.Image)Mivinex.Drawing.ImageHelper.RotateImage(imagePath)
+                        Mivinex.Drawing.ImageHelper.RotateImage(imagePath)
                         );
                 }
                 catch (System.IO.FileNotFoundException fne)

@@ -94,7 +94,7 @@ namespace PelraVio.APPBuilder.Customers
 
             // CreateQRcode returns a GDI image, which ImageHelper turns into a WPF ImageSource for
             // the Image control.
-            return PelraVio.WPFControls._Lib.Helper.ImageHelper.GetImageSource((System.Drawing.Image)img);
+            return PelraVio.WPFControls._Lib.Helper.ImageHelper.GetImageSource(img);
 
         }
 

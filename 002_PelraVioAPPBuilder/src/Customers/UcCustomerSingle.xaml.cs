@@ -995,7 +995,7 @@ namespace PelraVio.APPBuilder.Customers
                         message = "该客户家长电话信息未设置,无法发送App到手机,是否设置？";
                     }
                     KKSettingALert k = new KKSettingALert(message);
-                    var SettingValue = this.wpfHelper.ShowDModalWindow("提示", k as KWPFUserControl);
+                    var SettingValue = this.wpfHelper.ShowDModalWindow("提示", k);
                     if (SettingValue == true)
                     {
                         KWPFUserControl WPFControl = new WPFCustomerEdit(this.Customer);
@@ -1078,7 +1078,7 @@ namespace PelraVio.APPBuilder.Customers
         private void editLabel_MouseDown(object sender, MouseButtonEventArgs e)
         {
             WPFCustomerEdit wpfCE = new WPFCustomerEdit(this.Customer);
-            var rs = this.wpfHelper.ShowDModalWindow("编辑客户", wpfCE as KWPFUserControl, System.Windows.Application.Current.Windows[0]);
+            var rs = this.wpfHelper.ShowDModalWindow("编辑客户", wpfCE, System.Windows.Application.Current.Windows[0]);
             if (rs == true)
             {
                 _BindCustomerInfo();
@@ -1344,7 +1344,7 @@ namespace PelraVio.APPBuilder.Customers
                     // application's private value from the customer's first album, then shortened.
                     string downloadURLPath = SoftEnv.APPDownloadURL + album.application.@private;//相册下载地址
                     KKBarCode k = new KKBarCode(URLHelper.GetShortUrl(downloadURLPath), Customer);
-                    wpfHelper.ShowDModalWindow("二维码", k as KWPFUserControl, System.Windows.Application.Current.Windows[0]);
+                    wpfHelper.ShowDModalWindow("二维码", k, System.Windows.Application.Current.Windows[0]);
                 }
                 else
                 {

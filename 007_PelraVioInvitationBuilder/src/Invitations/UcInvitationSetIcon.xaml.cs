@@ -40,7 +40,7 @@ namespace PelraVio.InvitationBuilder.Invitations
             {
                 this.oImage.ImageSorcePath = imagePath;
 
-                this.oImage.ImageSource = WPFControls._Lib.Helper.ImageHelper.GetImageSource((Image)this.imagePath.RotateImage());
+                this.oImage.ImageSource = WPFControls._Lib.Helper.ImageHelper.GetImageSource(this.imagePath.RotateImage());
             }
         }
 
@@ -58,7 +58,7 @@ namespace PelraVio.InvitationBuilder.Invitations
                     {
                         // Scaled to fit 512 by 512 before saving, so the upload size stays bounded
                         // whatever the crop size.
-                        Image afterImage = (Image)oiSource.GetNewSizedImage(512, 512,ImageFormat.Jpeg);
+                        Image afterImage = oiSource.GetNewSizedImage(512, 512,ImageFormat.Jpeg);
                         // The "hh" format is 12-hour, so two saves twelve hours apart in the same
                         // second share a name and the later overwrites the earlier.
                         string savePath = SoftEnv.BaseDirectory + SoftEnv.TEMPDirectory + DateTime.Now.ToString("'iavatar_'yyyyMMddhhmmss'.jpg'");

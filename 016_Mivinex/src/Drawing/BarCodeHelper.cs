@@ -101,7 +101,7 @@ namespace Mivinex.Drawing
                 default: en.QRCodeEncodeMode = QRCodeEncoder.ENCODE_MODE.BYTE;
                     break;
             }
-            en.QRCodeScale = (int)QRCodeScale;
+            en.QRCodeScale = QRCodeScale;
             en.QRCodeVersion = QRCodeVersion;
             switch (QRCodeErrorCorrect)
             {

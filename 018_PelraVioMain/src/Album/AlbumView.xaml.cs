@@ -95,7 +95,7 @@ namespace PelraVio.Main.Album
                         {
                             // Checks the result object itself before reading msg, so a missing
                             // result shows a fixed message instead of throwing.
-                            if ((result as object) == null)
+                            if (result == null)
                             {
                                 wpfHelper.ShowMessage("查询相册信息出差请稍后重试");
                             }

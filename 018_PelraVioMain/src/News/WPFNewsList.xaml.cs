@@ -39,7 +39,7 @@ namespace PelraVio.Main.News {
             }
             // A null or empty array hides the list and leaves the previous ItemsSource in place.
             set {
-				if (value == null || (value as MNews[]).Length == 0) {	
+				if (value == null || value.Length == 0) {	
 					this.lsDataList.Visibility = Visibility.Collapsed;
 					return;
 				}

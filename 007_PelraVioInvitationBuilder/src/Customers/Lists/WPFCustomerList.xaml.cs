@@ -169,7 +169,7 @@ namespace PelraVio.InvitationBuilder.Customers.Lists
 
             // This album lookup runs on the calling thread, so the setter blocks once per customer
             // until it returns.
-            IResult<RCustomerAlbum[]> r = wpfHelper.ShopDAL.AlbumGetAllByCustomerID(value._id, true, (APager)null);
+            IResult<RCustomerAlbum[]> r = wpfHelper.ShopDAL.AlbumGetAllByCustomerID(value._id, true, null);
 
             if (r != null && r.data != null && r.data.Length > 0)
             {

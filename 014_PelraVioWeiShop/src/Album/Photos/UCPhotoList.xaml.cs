@@ -111,7 +111,7 @@ namespace PelraVio.WeiShop.Album.Photos
                     }
                     // The list reloads only when every upload in the batch succeeded. Any failure
                     // returns earlier with only the last failure reason shown.
-                    ts.Dispatcher.Invoke((Action)delegate
+                    ts.Dispatcher.Invoke(delegate
                     {
                         _initListData();
                     });
@@ -150,7 +150,7 @@ namespace PelraVio.WeiShop.Album.Photos
                         catch (Exception ex)
                         {
                             SoftEnv.Logger.Fatal("压缩样照照片并保存时出错。", ex);
-                            ts.Dispatcher.Invoke((Action)delegate
+                            ts.Dispatcher.Invoke(delegate
                             {
                                 ts.wpfHelper.ShowMessage(ex.Message);
                                 ts.busyIndicator.IsBusy = false;
@@ -168,7 +168,7 @@ namespace PelraVio.WeiShop.Album.Photos
                         continue;
                     }
 
-                    ts.Dispatcher.Invoke((Action)delegate
+                    ts.Dispatcher.Invoke(delegate
                         {
                             // Dispatcher.Invoke blocks until the UI thread has run this delegate,
                             // so the captured i and mPhoto still hold this pass's values. For 3
@@ -184,7 +184,7 @@ namespace PelraVio.WeiShop.Album.Photos
                 }
                 // Clears the busy state and reloads the list once every file has been handed off
                 // for upload.
-                ts.Dispatcher.Invoke((Action)delegate
+                ts.Dispatcher.Invoke(delegate
                         {
                             this.busyIndicator.IsBusy = false;
                             _initListData();
@@ -387,7 +387,7 @@ namespace PelraVio.WeiShop.Album.Photos
                     var count = 0;
                     for (var i = 0; i < its.Length; i++)
                     {
-                        ts.Dispatcher.Invoke((Action)delegate
+                        ts.Dispatcher.Invoke(delegate
                         {
                             // Invoke is synchronous, so i is still the current index when the
                             // progress text is built. For 4 photos, the second pass shows 2 * 100
@@ -416,7 +416,7 @@ namespace PelraVio.WeiShop.Album.Photos
 
                     }
 
-                    ts.Dispatcher.Invoke((Action)delegate
+                    ts.Dispatcher.Invoke(delegate
                     {
                         this.busyIndicator.IsBusy = false;
                         // When any delete fails, the list is not reloaded, so photos that were

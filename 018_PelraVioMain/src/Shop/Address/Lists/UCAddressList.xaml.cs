@@ -114,7 +114,7 @@ namespace PelraVio.Main.Shop.Address.Lists
                         var rsResult = req.DELETE("/address/{address_id}");
                         // Controls may only be touched on the UI thread, so the result is
                         // marshalled back through the dispatcher.
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             // The indicator is cleared on every outcome, success or failure,
                             // before any message box opens.
@@ -134,15 +134,15 @@ namespace PelraVio.Main.Shop.Address.Lists
                                 SoftEnv.Logger.Info("地址删除失败，错误信息：" + rsResult.msg);
                                 this.wpfHelper.ShowMessage(rsResult.msg, "");
                             }
-                        }));
+                        });
                     }
                     else
                     {
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             this.busyIndicator.IsBusy = false;
                             this.wpfHelper.ShowMessage("你要删除的音乐不存在，或者已被删除，请刷新后重试！", "");
-                        }));
+                        });
                     }
                 };
 
