@@ -107,8 +107,7 @@ namespace PelraVio.Shop.DAL
         /// <returns></returns>
         private bool _CheckMusicType(string ext)
         {
-            var type = new[] { "mp3" }.Contains(ext.Trim(new char[] { '.' }).ToLower());
-            return type;
+            return new[] { "mp3" }.Contains(ext.Trim(new char[] { '.' }).ToLower());
         }
 
         /// <summary>
@@ -765,8 +764,7 @@ namespace PelraVio.Shop.DAL
                     DbShop model = lpd.DbShop.SingleOrDefault(p => p.ID == ShopID);
                     if (model == null)
                     {
-                        IResult<bool> result = new Result<bool>() { total = 0, data = false, errmsg = "根据商铺ID未查询到查询商铺信息,异常发生方法:修改密码(ChangePassword)", success = false, msg = "商铺信息不存在" };
-                        return result;
+                        return new Result<bool>() { total = 0, data = false, errmsg = "根据商铺ID未查询到查询商铺信息,异常发生方法:修改密码(ChangePassword)", success = false, msg = "商铺信息不存在" };
                     }
                     model.Password = Mivinex.SecureHelper.MD5(newPwd);
                     // Not marked, as CacheShop: the local hash must not be uploaded as the password.
@@ -1167,8 +1165,7 @@ namespace PelraVio.Shop.DAL
         /// <returns></returns>
         private bool _CheckImgType(string ext)
         {
-            var type = new[] { "jpg", "jpeg", "png" }.Contains(ext.Trim(new char[] { '.' }).ToLower());
-            return type;
+            return new[] { "jpg", "jpeg", "png" }.Contains(ext.Trim(new char[] { '.' }).ToLower());
         }
 
         /// <summary>

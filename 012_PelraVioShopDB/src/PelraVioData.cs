@@ -267,8 +267,7 @@ namespace PelraVio.Shop.DB
             // filtered to IResourceEntity.
             var command = db.GetIDbCommand(queryable);
             var list = db.ExecuteQuery(type, command.CommandText, null);
-            var entity = list.OfType<IResourceEntity>().SingleOrDefault();
-            return entity;
+            return list.OfType<IResourceEntity>().SingleOrDefault();
         }
 
         /// <summary>
@@ -606,8 +605,7 @@ namespace PelraVio.Shop.DB
         /// </summary>
         public IQueryable<T> GetQuery<T>() where T : class, IDBEntity
         {
-            var query = this.GetTable<T>().Where(p => !p.Deleted);
-            return query;
+            return this.GetTable<T>().Where(p => !p.Deleted);
         }
         /// <summary>
         /// For IDBEntity types the query runs immediately, and operators added to the returned

@@ -111,8 +111,7 @@ namespace PelraVio.Shop.DB
             request.AddJsonString(this.ToJsonString());
             // An insert posts to the collection path with no id segment, because the record may
             // not yet have a remote ID.
-            IResult<BaseRemoteModel> result = request.POST<BaseRemoteModel>(path);
-            return result;
+            return request.POST<BaseRemoteModel>(path);
         }
 
         public virtual string GetID()
@@ -132,8 +131,7 @@ namespace PelraVio.Shop.DB
                 // Each {name} placeholder must match exactly one mapped column name, or Single
                 // throws. A null property value also throws on ToString. For example,
                 // "shops/{shop_id}/items" with shop_id "7" gives "shops/7/items".
-                string rvalue = propArr.Where(p => p.Value.Name == pname).Select(p => p.Key.GetValue(this,null).ToString()).Single();
-                return rvalue;
+                return propArr.Where(p => p.Value.Name == pname).Select(p => p.Key.GetValue(this,null).ToString()).Single();
             });
             return routePath;
         }

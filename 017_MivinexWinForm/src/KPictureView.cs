@@ -53,8 +53,7 @@ namespace Mivinex.WinForm
 
         public static KPictureView Show(KPictureList pl, string key)
         {
-            KPictureView kPicView = new KPictureView(pl, key);
-            return kPicView;
+            return new KPictureView(pl, key);
         }
 
         public KPictureList PictureList

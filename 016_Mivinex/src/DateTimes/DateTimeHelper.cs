@@ -21,8 +21,7 @@ namespace Mivinex.DateTimes
             DateTime startTime = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // Rounds down to whole milliseconds, so times before the epoch round toward more
             // negative values.
-            long t = Convert.ToInt64(Math.Floor((time.ToUniversalTime() - startTime).TotalMilliseconds)); //相差毫秒数
-            return t;
+            return Convert.ToInt64(Math.Floor((time.ToUniversalTime() - startTime).TotalMilliseconds)); //相差毫秒数
         }
     }
 }

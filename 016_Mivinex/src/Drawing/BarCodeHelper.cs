@@ -20,8 +20,7 @@ namespace Mivinex.Drawing
             en.QRCodeScale = 3;
             en.QRCodeVersion = 5;
             en.QRCodeErrorCorrect = QRCodeEncoder.ERROR_CORRECTION.L;
-            Image image = en.Encode(qRcodeURL, System.Text.Encoding.UTF8);
-            return image;
+            return en.Encode(qRcodeURL, System.Text.Encoding.UTF8);
         }
         public static Image CreateQRcode(string qRcodeURL,
             QRCodeEncoder.ENCODE_MODE QRCodeEncodeMode,
@@ -35,8 +34,7 @@ namespace Mivinex.Drawing
             en.QRCodeVersion = QRCodeVersion;
             en.QRCodeErrorCorrect = QRCodeErrorCorrect;
 
-            Image image = en.Encode(qRcodeURL, System.Text.Encoding.UTF8);
-            return image;
+            return en.Encode(qRcodeURL, System.Text.Encoding.UTF8);
         }
         /// <summary>
         /// Builds a QR code from the config and, when hasLogo is set, draws the logo at the centre

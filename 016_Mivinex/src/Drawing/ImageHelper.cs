@@ -537,8 +537,7 @@ namespace Mivinex.Drawing
                 {
                     try
                     {
-                        Image newImage = GetNewSizedImageByConvert(imagePath, s.Width, savePath);
-                        return newImage;
+                        return GetNewSizedImageByConvert(imagePath, s.Width, savePath);
                     }
                     catch (Exception)
                     {

@@ -282,8 +282,7 @@ namespace PelraVio.Gift.Gift.Edits
                 {
                        dt = DateTime.Parse(p);
                        DateTime unixTimeStampStartTime = new System.DateTime(1970, 1, 1);
-                       long unixTimeStamp = Convert.ToInt64((dt-unixTimeStampStartTime).TotalMilliseconds);
-                    return unixTimeStamp;
+                       return Convert.ToInt64((dt-unixTimeStampStartTime).TotalMilliseconds);
                 }
                 catch (Exception e)
                 {

@@ -198,8 +198,7 @@ namespace PelraVio.WeiShop.Album.Photos
         {
             // The path is built by plain string concatenation, so BaseDirectory and TEMPDirectory
             // must already end with a separator.
-            string tempPath = SoftEnv.BaseDirectory + SoftEnv.TEMPDirectory + DateTime.Now.ToString("yyyyMMddhhmmss") + i;
-            return tempPath;
+            return SoftEnv.BaseDirectory + SoftEnv.TEMPDirectory + DateTime.Now.ToString("yyyyMMddhhmmss") + i;
         }
 
 

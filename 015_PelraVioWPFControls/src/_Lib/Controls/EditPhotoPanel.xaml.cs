@@ -180,8 +180,7 @@ namespace PelraVio.WPFControls._Lib.Controls {
         }
 
         private string GetTHUMName(int i) {
-            var filename = SoftEnv.BaseDirectory + SoftEnv.TEMPDirectory + DateTime.Now.ToString("yyyyMMddhhmmss") + i;
-            return filename;
+            return SoftEnv.BaseDirectory + SoftEnv.TEMPDirectory + DateTime.Now.ToString("yyyyMMddhhmmss") + i;
         }
 
         /// <summary>

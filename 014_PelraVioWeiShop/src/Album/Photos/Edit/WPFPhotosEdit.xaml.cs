@@ -185,8 +185,7 @@ namespace PelraVio.WeiShop.Album.Photos.Edit
         /// <returns></returns>
         private string CheckInputs()
         {
-            string result = "";
-            return result;
+            return "";
         }
 
         /// <summary>
