@@ -70,16 +70,16 @@ namespace PelraVio.WeiShop.Series.Edit
         private void _DeletePhotosToServer(PelraVio.SDK.Models.MSeries series, IEnumerable<MPhoto> delPhotos)
         {
             // Count() and ToArray() enumerate delPhotos again on every pass. The sequence must
-            // give the same items each time, and each request uses the item at position num.
+            // give the same items each time, and each request uses the item at position index.
             if ((delPhotos != null) && (delPhotos.Count<MPhoto>() > 0))
             {
-                int num = 0;
-                while (num < delPhotos.Count<MPhoto>())
+                int index = 0;
+                while (index < delPhotos.Count<MPhoto>())
                 {
                     Mivinex.Net.Restful.SRestRequest request = PelraVioRemote.GetWeiShopManageRestRequest();
                     request.AddUrlSegment("series_id", series._id);
-                    MPhoto local = delPhotos.ToArray<MPhoto>()[num];
-                    request.AddUrlSegment("photo_id", local._id);
+                    MPhoto photo = delPhotos.ToArray<MPhoto>()[index];
+                    request.AddUrlSegment("photo_id", photo._id);
                     // Each deletion is a separate request. A failure is logged and recorded, and the
                     // loop moves on to the remaining photos.
                     IResult result = request.DELETE("/series/{series_id}/photo/{photo_id}");
@@ -92,7 +92,7 @@ namespace PelraVio.WeiShop.Series.Edit
                         SoftEnv.Logger.Error("删除照片出错。" + result.msg);
                         this.photoSaveFailed = true;
                     }
-                    num++;
+                    index++;
                 }
             }
         }
@@ -181,17 +181,17 @@ namespace PelraVio.WeiShop.Series.Edit
         {
             if ((newPhotos != null) && (newPhotos.Count<MPhoto>() > 0))
             {
-                int num = 0;
-                while (num < newPhotos.Count)
+                int index = 0;
+                while (index < newPhotos.Count)
                 {
                     Mivinex.Net.Restful.SRestRequest request = PelraVioRemote.GetWeiShopManageRestRequest();
                     request.AddUrlSegment("series_id", series._id);
-                    MPhoto local = newPhotos.ToArray<MPhoto>()[num];
+                    MPhoto photo = newPhotos.ToArray<MPhoto>()[index];
                     // Each upload is one multipart POST carrying the local file and its
                     // dimensions. A failure is logged and recorded.
-                    request.AddFile("file", local.path);
-                    request.AddParameter("width", local.width);
-                    request.AddParameter("height", local.height);
+                    request.AddFile("file", photo.path);
+                    request.AddParameter("width", photo.width);
+                    request.AddParameter("height", photo.height);
                     IResult result = request.POST("/series/{series_id}/photo");
                     if (result.success)
                     {
@@ -202,7 +202,7 @@ namespace PelraVio.WeiShop.Series.Edit
                         SoftEnv.Logger.Error("上传照片出错。" + result.msg);
                         this.photoSaveFailed = true;
                     }
-                    num++;
+                    index++;
                 }
             }
         }
@@ -255,15 +255,15 @@ namespace PelraVio.WeiShop.Series.Edit
                 // The base fields are saved on a pool thread, and the result is handled on the UI
                 // thread.
                 Mivinex.Net.Restful.SRestRequest request = PelraVioRemote.GetWeiShopManageRestRequest();
-                int num = 0;
-                int num2 = 0;
+                int marketPrice = 0;
+                int salePrice = 0;
                 try
                 {
                     // CheckInput already checked these are numbers, but Convert.ToInt32 still
                     // throws on decimals or values beyond int range, such as "12.5". The catch
                     // turns that into a message.
-                    num = string.IsNullOrEmpty(this.tbMarketPrice.Text) ? 0 : Convert.ToInt32(this.tbMarketPrice.Text);
-                    num2 = string.IsNullOrEmpty(this.tbPrice.Text) ? 0 : Convert.ToInt32(this.tbPrice.Text);
+                    marketPrice = string.IsNullOrEmpty(this.tbMarketPrice.Text) ? 0 : Convert.ToInt32(this.tbMarketPrice.Text);
+                    salePrice = string.IsNullOrEmpty(this.tbPrice.Text) ? 0 : Convert.ToInt32(this.tbPrice.Text);
                 }
                 catch (Exception)
                 {
@@ -275,8 +275,8 @@ namespace PelraVio.WeiShop.Series.Edit
                     name = this.tbName.Text,
                     description = this.tbDescription.Text,
                     detail = this.tbDetail.Text,
-                    market_price = num,
-                    price = num2
+                    market_price = marketPrice,
+                    price = salePrice
                 };
                 request.AddParameter("name", series.name);
                 request.AddParameter("description", series.description);
