@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Threading;
+using Fenrora.Core.Math;
 using Mivinex;
 using Mivinex.Buliders;
 using Mivinex.Configuring;
@@ -107,6 +108,16 @@ namespace PelraVio.Tests.Mivinex
             Assert.Equal(new Size(20, 30), cropped.Size);
             Assert.Equal(Color.Red.ToArgb(), cropped.GetPixel(5, 5).ToArgb());
             Assert.NotEqual(Color.Red.ToArgb(), cropped.GetPixel(15, 5).ToArgb());
+
+            // Overlaid at its fitted 100x50, centred; turned 90 degrees it stands 50x100.
+            var overlay = new Bitmap(100, 100);
+            ImageHelper.DrawImage(overlay, Picture(400, 200), new Size(100, 100), 0);
+            Assert.Equal(Color.Red.ToArgb(), overlay.GetPixel(25, 50).ToArgb());
+            Assert.NotEqual(Color.Red.ToArgb(), overlay.GetPixel(75, 50).ToArgb());
+            overlay = new Bitmap(100, 100);
+            ImageHelper.DrawImage(overlay, Picture(400, 200), new Size(100, 100), 90);
+            Assert.Equal(Color.Red.ToArgb(), overlay.GetPixel(50, 25).ToArgb());
+            Assert.NotEqual(Color.Red.ToArgb(), overlay.GetPixel(50, 75).ToArgb());
         }
 
         [Fact]
@@ -157,6 +168,12 @@ namespace PelraVio.Tests.Mivinex
 
             config.Values["seed"] = "9";
             Assert.ThrowsAny<Exception>(() => new IDBuilder(config, "seed").GetInt32NewID());
+
+            // Other bases: letter digits both ways, a sign, and a sum that leaves its operand as it was.
+            var hex = new IntegerNumber("fF", 16);
+            Assert.Equal("100", (hex + 1).ToString());
+            Assert.Equal("ff", hex.ToString());
+            Assert.Equal("-1a", new IntegerNumber("0", 16) { TenBaseValue = -26 }.ToString());
         }
     }
 }

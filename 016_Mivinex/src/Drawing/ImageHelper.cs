@@ -594,9 +594,8 @@ namespace Mivinex.Drawing
         }
 
         /// <summary>
-        /// img1 is centred on bgImg using the rotated bounds of its fitted size. It is still drawn
-        /// at img1's own width and height, not at s. The draw position is computed before rotation
-        /// but applied under the rotated transform.
+        /// img1 is drawn at its fitted size s, turned by angle, with the bounds of the turned image
+        /// centred on bgImg.
         /// </summary>
         public static void DrawImage(System.Drawing.Image bgImg, System.Drawing.Image img1, Size size, float angle)
         {
@@ -610,10 +609,11 @@ namespace Mivinex.Drawing
 
             using (Graphics pGraphic = Graphics.FromImage(bgImg))
             {
+                pGraphic.TranslateTransform((bgImg.Width - rct.Width) / 2 - rct.X, (bgImg.Height - rct.Height) / 2 - rct.Y);
                 pGraphic.RotateTransform(angle);
 
                 pGraphic.InterpolationMode = InterpolationMode.HighQualityBilinear;
-                pGraphic.DrawImage(img1, (bgImg.Width - rct.Width) / 2, (bgImg.Height - rct.Height) / 2, img1.Width, img1.Height);
+                pGraphic.DrawImage(img1, 0, 0, s.Width, s.Height);
             }
         }
     }

@@ -14,6 +14,8 @@ namespace Fenrora.Core.Math
 
         private int? _TenBaseValue = null;
 
+        private const string Digits = "0123456789abcdefghijklmnopqrstuvwxyz";
+
         public IntegerNumber(string orgionalNumber, int orgionalBase)
         {
             _OrgionalNumber = orgionalNumber;
@@ -52,9 +54,8 @@ namespace Fenrora.Core.Math
             int tenBaseNumber = 0;
             for (int i = 0; i < number.Length; i++)
             {
-                // Each character is parsed as a single decimal digit, so bases above 10 cannot be
-                // read.
-                var currentNum = Convert.ToInt32(number[(number.Length - i - 1)].ToString());
+                // Each character is read as a hex digit, so "ff" in base 16 reads 255.
+                var currentNum = Convert.ToInt32(number[(number.Length - i - 1)].ToString(), 16);
 
                 tenBaseNumber += (int)(currentNum * System.Math.Pow(fromBase, i));
             }
@@ -65,33 +66,32 @@ namespace Fenrora.Core.Math
         private string CovertFromTenToOtherBase(int number, int toBase)
         {
             string num = "";
-            int n1 = number;
+            int n1 = System.Math.Abs(number);
 
             do
             {
-                // For a negative number the loop runs once and emits a negative remainder.
                 int n2 = n1 % toBase;
-                num = n2.ToString() + num;
+                num = Digits[n2] + num;
                 n1 = (n1 - n2) / toBase;
             }
             while (n1 > 0);
 
-           return num;
+           return number < 0 ? "-" + num : num;
         }
 
         /// <summary>
-        /// Changes num in place and returns the same instance, so the left operand changes too.
+        /// Returns a new number in the same base; the operand keeps its value.
         /// </summary>
         public static IntegerNumber operator +(IntegerNumber num, int intNum)
         {
-            num.TenBaseValue += intNum;
+            num = new IntegerNumber(null, num._OrgionalBase) { TenBaseValue = num.TenBaseValue + intNum };
 
             return num;
         }
 
         public static IntegerNumber operator -(IntegerNumber num, int intNum)
         {
-            num.TenBaseValue -= intNum;
+            num = new IntegerNumber(null, num._OrgionalBase) { TenBaseValue = num.TenBaseValue - intNum };
 
             return num;
         }
