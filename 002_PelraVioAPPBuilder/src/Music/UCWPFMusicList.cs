@@ -373,13 +373,14 @@ namespace PelraVio.APPBuilder.Music
                                 var restreq = PelraVioRemote.GetPelraVioManageRestRequest();
                                 restreq.AddUrlSegment("music_id", music._id);
                                 IResult rs = restreq.DELETE("/music/{music_id}");
+                                string name = music.file != null ? music.file.name : music._id;
                                 if (rs.success)
                                 {
-                                    SoftEnv.Logger.Info("音乐" + music.file.name + "删除成功！");
+                                    SoftEnv.Logger.Info("音乐" + name + "删除成功！");
                                 }
                                 else
                                 {
-                                    SoftEnv.Logger.Info("音乐" + music.file.name + "删除失败，错误信息：" + rs.msg);
+                                    SoftEnv.Logger.Info("音乐" + name + "删除失败，错误信息：" + rs.msg);
                                     ts.wpfHelper.ShowMessage(rs.msg);
                                 }
                             }
