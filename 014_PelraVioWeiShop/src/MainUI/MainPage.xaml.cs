@@ -226,14 +226,14 @@ namespace PelraVio.WeiShop.MainUI
                 }
             }
             this._InitNavPanel();
-            // Advice is removed whenever IM is off, even after _InitNavPanel may already have
-            // built and selected the Advice page.
+            // The handler is attached after the first page is set up, so that does not trigger it,
+            // but before Advice is removed: when IM is off and Advice was the starting page, the
+            // tab that takes its place gets its page through the handler.
+            this.ContentTabControl.SelectionChanged += new SelectionChangedEventHandler(this.ContentTabControl_SelectionChanged);
             if (!SoftEnv.OpenIM)
             {
                 this.ContentTabControl.Items.Remove(this.tab_advice);
             }
-            // The handler is attached last so setting up the first page does not trigger it.
-            this.ContentTabControl.SelectionChanged += new SelectionChangedEventHandler(this.ContentTabControl_SelectionChanged);
         }
 
         /// <summary>
