@@ -683,7 +683,7 @@ namespace PelraVio.WPFControls
 
                             //获取拖动列表的第一个实体
                             var firstImageItem = listOfFiles[0] as PictureItem;
-                            // Only the first dragged item's position is used as the source. It
+                            // The first dragged item's position sets the direction of the move. It
                             // comes from PictureItems, which may include the add button at index 0.
                             int indx = PictureItems.IndexOf(firstImageItem); //被拖动item所在的索引
                             if (indx == index)
@@ -691,13 +691,15 @@ namespace PelraVio.WPFControls
                                 e.Handled = true;
                                 return;
                             }
-                            // Each pass moves whatever sits at indx to index and reports that same
-                            // pair to SortAction. For example, with two selected items, indx 1 and
-                            // index 4, Move(1,4) runs twice.
+                            // Each dragged item is moved from where it sits now, and that pair is
+                            // reported to SortAction. Dragged down, each lands at index and the
+                            // earlier ones move up before it; dragged up, they fill index onwards.
                             for (int i = 0; i < listOfFiles.Count; i++)
                             {
-                                PictureItems.Move(indx, index);
-                                SortAction(indx, index);
+                                int from = PictureItems.IndexOf(listOfFiles[i] as PictureItem);
+                                int to = indx < index ? index : Math.Min(index + i, PictureItems.Count - 1);
+                                PictureItems.Move(from, to);
+                                SortAction(from, to);
                             }
                             //清空选择列表
                             this.ListView.SelectedItems.Clear();
