@@ -206,6 +206,7 @@ namespace PelraVio.DAL
 		public IResult<bool> ChangePassword(string oldPwd, string newPwd, string mid)
 		{
 			var rr = PelraVioRemote.GetPelraVioManageRestRequest();
+			rr.AddParameter("password_old", oldPwd);
 			rr.AddParameter("password", newPwd);
 			rr.AddUrlSegment("member_id", mid);
 			var result = rr.PUT<bool>("/member/{member_id}");
@@ -984,11 +985,12 @@ namespace PelraVio.DAL
 		{
 			var result = PelraVioData.Insert<TEntity>(entity =>
 			{
+				// The model is loaded first, so func sees the entity's final ID and what it sets is kept.
+				loadEntityFunc(entity, model);
 				if (func != null)
 				{
 					func(entity);
 				}
-				loadEntityFunc(entity, model);
 			});
 			if (result.success)
 			{
