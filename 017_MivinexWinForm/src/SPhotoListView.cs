@@ -577,6 +577,8 @@ namespace Mivinex.WinForm
                     return;
                 }
             }
+            // Over no group (the blank space below the last one) there is no target.
+            ClearDragInfo();
         }
 
         private void drawLine(Int32 x1, Int32 y1, Int32 x2, Int32 y2)

@@ -158,6 +158,14 @@ namespace PelraVio.Tests.WinForm
             Assert.Equal(new object[] { "a", "c", "d", "b" }, Tags(view.Items));
             Assert.Null(mark());
 
+            // Over the blank space below the groups there is no target: the mark goes and nothing moves.
+            int below = view.Groups.Max(g => g.Top + g.Height) + 10;
+            Raise(view, "OnDragOver", Drag(photos, view, 400, 90));
+            Raise(view, "OnDragOver", Drag(photos, view, 400, below));
+            Assert.Null(mark());
+            Raise(view, "OnDragDrop", Drag(photos, view, 400, below));
+            Assert.Equal(new object[] { "a", "c", "d", "b" }, Tags(view.Items));
+
             // Over the empty second group the mark stands inside that group, then the item joins it.
             var empty = view.Groups[1];
             Raise(view, "OnDragOver", Drag(photos, view, 30, empty.Top + 20));
