@@ -233,9 +233,10 @@ namespace PelraVio.APPBuilder.Music
                             }
                             else
                             {
-                                // A failed lookup is only logged: rs stays true and no message
-                                // names this file, so the batch can still report success.
+                                // A failed lookup adds nothing for this file, so it counts as a failure.
                                 SoftEnv.Logger.Error("音乐文件验证出错");
+                                rmsg += Path.GetFileName(fileName) + ",";
+                                rs = false;
                             }
                         }
                         ts.Dispatcher.Invoke(new Action(() =>
